@@ -1,0 +1,575 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Cocos2D;
+using CocosDenshion;
+using ExitGames.Client.Photon;
+using Plugin.InAppBilling;
+using Xamarin.Essentials;
+
+namespace SuperAsqr
+{
+    public partial class GameScene : CCScene, KTMXLayerDelegate, IMessageBackCallback, IMultiPlayerCallback
+    {
+        #region "Methods"
+
+        /// <summary>
+        /// Starts the next move of each detector enemy that is idle and has a player standing
+        /// inside its detection area.
+        /// </summary>
+        private void UpdateDetectorEnemies()
+        {
+            // Player keys are copied once so the loop below indexes players by position; this
+            // assumes Players is not changed while it runs.
+            int[] numArray = GameState.Players.Keys.ToArray();
+            for (int i = 0; i < MyDetectorEnemies.Count; i++)
+            {
+                KTileSprite ktileSprite = MyDetectorEnemies[i];
+                // An enemy that is still running its previous move is skipped, so moves never
+                // overlap.
+                if (ktileSprite.NumberOfRunningActions() == 0)
+                {
+                    for (int j = 0; j < GameState.Players.Count; j++)
+                    {
+                        HeroSprite player = GameState.Players[numArray[j]];
+                        int num1 = (int)(player.Position.X / MyLevelMap.TileWidth);
+                        // Converts to tile coordinates with Y counted from the top of the map.
+                        // Note this subtracts Y/TileHeight from Height as written, so Height must
+                        // be in tiles for the result to be a tile row.
+                        int num2 = (int)(MyLevelMap.Height - player.Position.Y / MyLevelMap.TileHeight);
+                        if (MyDetectorEnemyAreas[ktileSprite.TileLocation].ContainsPoint(new CCPoint(num1, num2)))
+                        {
+                            List<string> stringList = (List<string>)ktileSprite.Properties["MovementData"];
+                            int index = (int)ktileSprite.Properties["MovementIndex"];
+                            ++index;
+                            // MovementIndex cycles through MovementData and wraps to 0 after the
+                            // last entry, so with three entries the order runs 1, 2, 0, 1, and so
+                            // on.
+                            if (index >= stringList.Count)
+                                index = 0;
+                            string animationSequence = stringList[index];
+                            ktileSprite.RunAction(new CCSequence(CreateMovementAction(animationSequence).ToArray()));
+                            ktileSprite.Properties["MovementIndex"] = index;
+                            if (GameState.PlaySound)
+                            {
+                                // A still-playing move sound is stopped first so only one enemy
+                                // move sound plays at a time.
+                                if (MyEnemyMoveSoundId > -1)
+                                    CCSimpleAudioEngine.SharedEngine.StopEffect(MyEnemyMoveSoundId);
+                                MyEnemyMoveSoundId = CCSimpleAudioEngine.SharedEngine.PlayEffect("EnemyMove");
+                                // One triggering player is enough, and the enemy moves once
+                                // whichever branch is taken.
+                                break;
+                            }
+                            break;
+                        }
+                    }
+                }
+            }
+        }
+        /// <summary>
+        /// Fires a beam from the gun toward the target. If target and gun share a position the
+        /// distance is zero and the direction is not a number.
+        /// </summary>
+        private void ShootEnemyLaser(KTileSprite laserGun, HeroSprite target)
+        {
+            CCPoint ccPoint = (target.Position - laserGun.Position) / CCPoint.Distance(target.Position, laserGun.Position);
+            KTileSprite node = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(19U));
+            node.AnchorPoint = new CCPoint(0.5f, 0.5f);
+            // The beam starts half a tile from the gun centre along the aim direction, so it
+            // appears at the muzzle rather than inside the gun.
+            node.Position = laserGun.Position + (ccPoint * MyLevelMap.TileWidth / 2f);
+            node.Rotation = laserGun.Rotation;
+            // Tag -1 marks an enemy beam, while player beams carry their PlayerNo.
+            node.Tag = -1;
+            node.PhysicsEditorName = "LaserBeam";
+            MyLevelForeLayer.AddChild(node);
+            MyLaserBeams.Add(node);
+            // The beam keeps travelling 25 tiles per second until something else removes it.
+            CCRepeatForever ccRepeatForever = new CCRepeatForever(new CCMoveBy(1f, ((ccPoint * MyLevelMap.TileWidth) * 25f)));
+            node.RunAction(ccRepeatForever);
+            if (!GameState.PlaySound)
+                return;
+            CCSimpleAudioEngine.SharedEngine.PlayEffect("Laser");
+        }
+        /// <summary>
+        /// Drops a half-scale copy of the hero as a mine that drifts 2 tiles per second in
+        /// shootingDirection. In online play the local player also sends the shot to the other
+        /// players.
+        /// </summary>
+        private void ShootPlayerBomb(HeroSprite heroSprite, CCPoint heroPosition, CCPoint shootingDirection)
+        {
+            HeroSprite node = new HeroSprite(heroSprite.Texture, heroSprite.TextureRect);
+            node.Position = heroSprite.Position;
+            node.Scale = 0.5f;
+            node.Tag = heroSprite.PlayerNo;
+            node.PhysicsEditorName = "Mine";
+            // Seeding the shadow position with the spawn point makes shadow trails measure
+            // distance from where the mine appeared.
+            node.LastShadowPosition = heroSprite.Position;
+            MyPlayerNode.AddChild(node);
+            CCRepeatForever ccRepeatForever = new CCRepeatForever(new CCMoveBy(1f, shootingDirection * MyLevelMap.TileWidth * 2f));
+            node.RunAction(ccRepeatForever);
+            MyBombs.Add(node);
+            if (GameState.PlaySound)
+                CCSimpleAudioEngine.SharedEngine.PlayEffect("BombShoot");
+            --heroSprite.BombCount;
+            UpdatePlayerBombs(heroSprite);
+            // The power-up ends when the last bomb is used.
+            if (heroSprite.BombCount == 0)
+                heroSprite.PowerUp = PowerUps.NoPowerUp;
+            // Only the local player's shots are sent, so shots received from others are not sent
+            // back again.
+            if (GameState.GameType != GameTypes.OnlineMultiPlayer || !IsLocalPlayer(heroSprite))
+                return;
+            Hashtable customEventContent = new Hashtable();
+            // Positions are divided by MyDataScaleRatio so peers with other screen scales receive
+            // values in a shared scale.
+            customEventContent.Add("X", heroSprite.PositionX / MyDataScaleRatio);
+            customEventContent.Add("Y", heroSprite.PositionY / MyDataScaleRatio);
+            customEventContent.Add("SX", shootingDirection.X / MyDataScaleRatio);
+            customEventContent.Add("SY", shootingDirection.Y / MyDataScaleRatio);
+            // Event code 8 is a bomb shot and 9 is a laser shot. The receiving side must use the
+            // same codes.
+            KMultiPlayer.SendData(true, customEventContent, 8, false);
+        }
+        private void ShootPlayerLaser(HeroSprite heroSprite, CCPoint heroPosition, CCPoint shootingDirection)
+        {
+            KTileSprite node = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(19U));
+            node.AnchorPoint = new CCPoint(0.5f, 0.5f);
+            node.Position = heroSprite.Position + ((shootingDirection * MyLevelMap.TileWidth) / 2f);
+            node.Rotation = heroSprite.DirectionAngle;
+            node.Tag = heroSprite.PlayerNo;
+            node.PhysicsEditorName = "LaserBeam";
+            MyLevelForeLayer.AddChild(node);
+            MyLaserBeams.Add(node);
+            CCRepeatForever ccRepeatForever = new CCRepeatForever(new CCMoveBy(1f, ((shootingDirection * MyLevelMap.TileWidth) * 25f)));
+            node.RunAction(ccRepeatForever);
+            if (GameState.PlaySound)
+                CCSimpleAudioEngine.SharedEngine.PlayEffect("Laser");
+            --heroSprite.LaserCount;
+            if (heroSprite.LaserCount == 0)
+            {
+                heroSprite.PowerUp = PowerUps.NoPowerUp;
+                // Child tag 2 is the laser ammo gauge. It is removed when ammo runs out and shrunk
+                // otherwise.
+                heroSprite.RemoveChildByTag(2, true);
+            }
+            else
+            {
+                CCSprite childByTag = (CCSprite)heroSprite.GetChildByTag(2);
+                int num = 5;
+                // Gauge height scales with LaserCount out of 5. For example, with 3 lasers left
+                // the height is 3/5 of the current height. The current height is already shrunk,
+                // so the shrinking compounds from shot to shot.
+                CCSize ccSize = new CCSize(childByTag.ContentSize.Width, childByTag.ContentSize.Height * heroSprite.LaserCount / num);
+                childByTag.ContentSize = ccSize;
+            }
+            if (GameState.GameType != GameTypes.OnlineMultiPlayer || !IsLocalPlayer(heroSprite))
+                return;
+            Hashtable customEventContent = new Hashtable();
+            customEventContent.Add("X", heroSprite.PositionX / MyDataScaleRatio);
+            customEventContent.Add("Y", heroSprite.PositionY / MyDataScaleRatio);
+            customEventContent.Add("SX", shootingDirection.X / MyDataScaleRatio);
+            customEventContent.Add("SY", shootingDirection.Y / MyDataScaleRatio);
+            KMultiPlayer.SendData(true, customEventContent, 9, false);
+        }
+        /// <summary>
+        /// Returns false when the local player is out before the game is won, or when only one room
+        /// member remains before the match is completed. Otherwise it marks departed players as not
+        /// playing and updates the active ones.
+        /// </summary>
+        private bool UpdateMultiplayerSession()
+        {
+            if (GameState.Players[KMultiPlayer.PlayerNo] is HeroSprite player && !player.IsPlaying && MyGameState < GameStates.GameWon)
+                return false;
+            Photon.Realtime.Player[] array = KMultiPlayer.Players.Values.ToArray();
+            int[] numArray = GameState.Players.Keys.ToArray();
+            for (int i = 0; i < numArray.Length; i++)
+            {
+                HeroSprite player1 = GameState.Players[numArray[i]];
+                bool flag = false;
+                for (int index = 0; index < array.Length; ++index)
+                {
+                    if (array[index].ActorNumber == numArray[i])
+                    {
+                        flag = true;
+                        // A player still in the room who stopped without finishing, with
+                        // FinishTime 0, is treated like one who left.
+                        if (!player1.IsPlaying && player1.FinishTime == 0f)
+                        {
+                            flag = false;
+                            break;
+                        }
+                    }
+                }
+                if (!flag && player1 != null && player1.IsPlaying)
+                    player1.IsPlaying = false;
+                if (player1 != null && player1.IsPlaying && player1.FinishTime == 0f)
+                    UpdateMultiPlayerPlayer(player1);
+            }
+            // A single remaining player is the local client alone, so the session cannot go on
+            // unless the match already ended.
+            if (array.Length == 1 && !MyMultiPlayerGameCompleted)
+                return false;
+            return true;
+        }
+        public void OnUpdateTile(KTileSprite tile)
+        {
+            // Only tile 27 spins, and only while it is attached to the scene.
+            if (tile.Parent == null || tile.TileNo != 27U)
+                return;
+            tile.Rotation = MyTileUpdateCounter * 100f;
+        }
+		void CreateFireWork(float delay)
+		{
+			// The value 1 marks a channel not yet chosen, since the random values below are only
+			// ever 0, 128 or 255.
+			byte byteColor1 = 1, byteColor2 = 1, byteColor3 = 1;
+			while (byteColor1 == 1 || byteColor2 == 1 || byteColor3 == 1)
+			{
+				byte randomColor = (byte)Cocos2D.CCRandom.Next(100);
+				if (randomColor < 33) 
+                {
+					randomColor = 0;
+				} 
+                else if (randomColor < 66)
+				{
+					randomColor = 128;
+				}
+				else
+				{
+					randomColor = 255;
+				}
+				if (byteColor1 == 1)
+				{
+					byteColor1= randomColor;
+				} 
+                else if (byteColor2 == 1)
+				{
+					byteColor2 = randomColor;	
+				}
+				else 
+                {
+					byteColor3 = randomColor;
+				}
+			}
+		
+			// Launch X lies in the middle half of the screen, and the peak is 1/2 to 3/4 of the
+			// screen height above the start.
+			float randomX = Cocos2D.CCRandom.Next((int)MyScreenSize.Width / 2);
+			float randomY = Cocos2D.CCRandom.Next((int)MyScreenSize.Height / 4);
+	
+			float directionX = Cocos2D.CCRandom.Next((int)MyScreenSize.Width / 4) - MyScreenSize.Width / 8;
+			float durationFall = 1f+Cocos2D.CCRandom.Next(10)/10f;
+	
+			FireWorkSprite fireWorkSprite = new FireWorkSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("FireWork.png"));
+			fireWorkSprite.Color = new CCColor3B(byteColor1, byteColor2, byteColor3);
+			// Starting one sprite height below the bottom edge keeps the launch out of sight until
+			// it moves.
+			fireWorkSprite.Position = new CCPoint(MyScreenSize.Width /4 + randomX, -fireWorkSprite.ContentSize.Height);
+
+            CCDelayTime delayTime = new CCDelayTime(delay);
+            CCCallFuncN playSound = new CCCallFuncN(PlayFireworkLaunchSound);
+            CCEaseSineOut easeFall = new CCEaseSineOut(new CCMoveBy(durationFall, new CCPoint(directionX, MyScreenSize.Height / 2 + randomY)));
+            CCFadeTo fadeTo = new CCFadeTo(0.5f, 64);
+            CCSpawn spawn = new CCSpawn(easeFall, fadeTo);
+            CCCallFuncN explodeFireWork = new CCCallFuncN(ExplodeFireWork);
+
+            fireWorkSprite.RunAction(new CCSequence(delayTime, playSound, spawn, explodeFireWork));
+
+			MyFireWorksNode.AddChild(fireWorkSprite, 1);
+	
+			fireWorkSprite.LastShadowPosition = fireWorkSprite.Position;
+            MyFireWorks.Add(fireWorkSprite);
+		}
+		
+		/// <summary>
+		/// Bursts a firework into sparks at random angle steps of 0 to 29 degrees until a full
+		/// turn. A step of 0 puts two sparks at the same angle.
+		/// </summary>
+		void ExplodeFireWork(CCNode sender)
+		{
+			FireWorkSprite originalFireWork = (FireWorkSprite)sender;
+	
+			float angle = 0f;
+            bool skipSound = true;
+			while(angle<360)
+			{
+				angle+=Cocos2D.CCRandom.Next(30);
+				float durationBlow = 0.5f + ((float)Cocos2D.CCRandom.Next(5))/10f;	
+				CCPoint relativeDestination = CCPoint.RotateByAngle(new CCPoint(-(40 + Cocos2D.CCRandom.Next(40)),0), new CCPoint(0,0),CCMathHelper.ToRadians(360-angle));
+                FireWorkSprite fireWork = new FireWorkSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("FireWork.png"));
+                fireWork.Color = originalFireWork.Color;
+                fireWork.Position = originalFireWork.Position;
+                fireWork.Opacity = 255;
+                if (skipSound)
+                {
+                    // Exactly one spark per burst carries tag -99. When it ends, a new firework is
+                    // launched, which keeps the show running.
+                    fireWork.Tag = -99;
+                    skipSound = false;
+                } 
+                else
+                {
+                    fireWork.Tag = 0;
+                }
+				CCEaseSineOut easeBlow = new CCEaseSineOut(new CCMoveBy(durationBlow,relativeDestination));
+				CCFadeTo fadeTo = new CCFadeTo(0.5f,64);
+				CCSpawn blowSpawn = new CCSpawn(easeBlow,fadeTo);
+				CCCallFuncN endFireWork = new CCCallFuncN(EndFireWork);
+				fireWork.RunAction(new CCSequence(blowSpawn,endFireWork));
+				MyFireWorksNode.AddChild(fireWork, 1);
+				
+				fireWork.LastShadowPosition = originalFireWork.Position;
+				MyFireWorks.Add(fireWork);
+			}
+	
+			if(GameState.PlaySound)
+			{
+				CCSimpleAudioEngine.SharedEngine.PlayEffect("FireworkExplosion");
+			}
+			originalFireWork.RemoveFromParentAndCleanup(true);
+			MyFireWorks.Remove(originalFireWork);
+		}
+
+        private void UpdateFireWorkShadows()
+        {
+            for (int i = 0; i < MyFireWorks.Count; i++)
+            {
+                FireWorkSprite fireWork = MyFireWorks[i];
+
+                // A fading shadow copy is left every 16 points of travel, so fast particles leave
+                // a dotted trail.
+                if (CCPoint.Distance(fireWork.Position, fireWork.LastShadowPosition) > 16f)
+                {
+                    FireWorkSprite shadowFireWork = new FireWorkSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("FireWork.png"));
+                    shadowFireWork.Color = fireWork.Color;
+                    shadowFireWork.Position = fireWork.Position;
+                    shadowFireWork.Opacity = (byte)(fireWork.Opacity / 2);
+                    this.MyFireWorksNode.AddChild(shadowFireWork, 0);
+                    CCFadeTo fadeOut = new CCFadeTo(0.5f, 0);
+                    CCScaleTo shrink = new CCScaleTo(0.5f, 0.1f);
+                    CCSpawn spawn = new CCSpawn(fadeOut, shrink);
+                    CCCallFuncN removeShadow = new CCCallFuncN(this.RemoveShadow);
+                    shadowFireWork.RunAction(new CCSequence(spawn, removeShadow));
+
+                    fireWork.LastShadowPosition = fireWork.Position;
+                }
+            }
+        }
+
+        private void PlayFireworkLaunchSound(CCNode sender)
+        {
+            if (GameState.PlaySound)
+            {
+                CCSimpleAudioEngine.SharedEngine.PlayEffect("FireworkLaunch");
+            }
+        }
+		void EndFireWork(CCNode sender)
+		{
+			FireWorkSprite fireWork = (FireWorkSprite)sender;
+            if (fireWork.Tag == -99)
+            {
+                // The next launch waits a random 0 to 4.9 seconds.
+                this.CreateFireWork(Cocos2D.CCRandom.Next(50) / 10f);
+            }
+
+			fireWork.RemoveFromParentAndCleanup(true);
+			MyFireWorks.Remove(fireWork);
+		}
+        private SpeedDirections GetOppositeDirection(SpeedDirections direction)
+        {
+            SpeedDirections oppositeDirection = SpeedDirections.SpeedDirection_None;
+            switch (direction)
+            {
+                case SpeedDirections.SpeedDirection_Up:
+                    {
+                        oppositeDirection = SpeedDirections.SpeedDirection_Down;
+                        break;
+                    }
+                case SpeedDirections.SpeedDirection_Down:
+                    {
+                        oppositeDirection = SpeedDirections.SpeedDirection_Up;
+                        break;
+                    }
+                case SpeedDirections.SpeedDirection_Left:
+                    {
+                        oppositeDirection = SpeedDirections.SpeedDirection_Right;
+                        break;
+                    }
+                case SpeedDirections.SpeedDirection_Right:
+                    {
+                        oppositeDirection = SpeedDirections.SpeedDirection_Left;
+                        break;
+                    }
+            }
+
+            return oppositeDirection;
+        }
+        void StartElectricSound(CCNode sender)
+        {
+            KTileSprite tile = (KTileSprite)sender;
+
+            if (GameState.PlaySound)
+            {
+                // The looping sound id is kept on the tile so StopElectricSound can stop that
+                // exact sound.
+                tile.SoundId = CCSimpleAudioEngine.SharedEngine.PlayEffect("ElectricLoop", true);
+            }
+        }
+
+        void StopElectricSound(CCNode sender)
+        {
+            KTileSprite tile = (KTileSprite)sender;
+            if (GameState.PlaySound)
+            {
+                CCSimpleAudioEngine.SharedEngine.StopEffect(tile.SoundId);
+            }
+        }
+        /// <summary>
+        /// Slides a menu half a screen width, to the right when directionLeft is true, easing out
+        /// on entry and in on exit.
+        /// </summary>
+        private void AnimateMenu(CCMenu menu, float delay, bool enter, bool directionLeft)
+        {
+            float moveX = directionLeft ? MyScreenSize.Width / 2 : -MyScreenSize.Width / 2;
+            CCActionEase easeMove;
+            if (enter)
+            {
+                easeMove = new CCEaseSineOut(new CCMoveBy(0.25f, new CCPoint(moveX, 0)));
+            }
+            else
+            {
+                easeMove = new CCEaseSineIn(new CCMoveBy(0.25f, new CCPoint(moveX, 0)));
+            }
+            CCDelayTime delayMove = new CCDelayTime(delay);
+            menu.RunAction(new CCSequence(delayMove, easeMove));
+        }
+        private CCLabelBMFont CreateLabel(string text)
+        {
+            return new CCLabelBMFont(text, "Font.fnt")
+            {
+                AnchorPoint = new CCPoint(0.5f, 0.5f),
+                Scale = 0.5f,
+                Position = new CCPoint(MyScreenSize.Width / 2f, MyScreenSize.Height / 2f)
+            };
+        }
+        private void AnimateLabel(CCLabelBMFont label, CCPoint moveBy, float delay, float scaleTo)
+        {
+            // The label is reset to the centre, hidden and tiny first, so calling this again
+            // replays the animation from the same start.
+            label.StopAllActions();
+            label.Position = new CCPoint(MyScreenSize.Width / 2f, MyScreenSize.Height / 2f);
+            label.Visible = false;
+            label.Scale = 0.1f;
+            CCDelayTime delayTime = new CCDelayTime(delay);
+            CCShow show = new CCShow();
+            CCEaseElasticOut scaleTime = new CCEaseElasticOut(new CCScaleTo(2f, scaleTo));
+            CCEaseElasticOut moveTime = new CCEaseElasticOut(new CCMoveBy(2f, moveBy));
+            CCSpawn spawnTime = new CCSpawn(scaleTime , moveTime);
+            CCSequence seq = new CCSequence(delayTime, show, spawnTime);
+            label.RunAction(seq);
+        }
+        private CCPoint PointFromString(string point)
+        {
+            // Parses "{x,y}" into a point. Each part must be an integer, otherwise Convert throws.
+            string[] strArray = point.Replace("{", "").Replace("}", "").Split(",".ToArray());
+            return new CCPoint(Convert.ToInt32(strArray[0]), Convert.ToInt32(strArray[1]));
+        }
+        private void StartFingerTutorialAnimation()
+        {
+            MyFingerSprite = new CCSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("Hand.png"));
+            MyFingerSprite.AnchorPoint = new CCPoint(0.5f, 0.5f);
+            MyFingerSprite.Scale = 2f;
+            MyFingerSprite.Position = new CCPoint(MyScreenSize.Width / 2f, -MyScreenSize.Height / 4f);
+
+            AddChild(MyFingerSprite, 71);
+
+            CCEaseSineOut easeMove = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(0, MyScreenSize.Height * 3 / 8)));
+            CCScaleTo scale = new CCScaleTo(easeMove.Duration, 1f);
+            CCSpawn spawnTime = new CCSpawn(easeMove, scale);
+
+            CCEaseSineOut easeMoveLeft1 = new CCEaseSineOut(new CCMoveBy(0.8f, new CCPoint(-MyScreenSize.Width / 4, 0)));
+            CCEaseSineIn easeMoveRight1 = new CCEaseSineIn(new CCMoveBy(0.8f, new CCPoint(MyScreenSize.Width / 4, 0)));
+            CCEaseSineOut easeMoveRight2 = new CCEaseSineOut(new CCMoveBy(0.8f, new CCPoint(MyScreenSize.Width / 4, 0)));
+            CCEaseSineIn easeMoveLeft2 = new CCEaseSineIn(new CCMoveBy(0.8f, new CCPoint(-MyScreenSize.Width / 4, 0)));
+            CCRepeatForever animationX = new CCRepeatForever(new CCSequence(easeMoveLeft1, easeMoveRight1, easeMoveRight2, easeMoveLeft2));
+
+            CCEaseSineOut easeMoveDown1 = new CCEaseSineOut(new CCMoveBy(0.4f, new CCPoint(0, -MyScreenSize.Width / 8)));
+            CCEaseSineIn easeMoveUp1 = new CCEaseSineIn(new CCMoveBy(0.4f, new CCPoint(0, MyScreenSize.Width / 8)));
+            CCEaseSineOut easeMoveUp2 = new CCEaseSineOut(new CCMoveBy(0.4f, new CCPoint(0, MyScreenSize.Width / 8)));
+            CCEaseSineIn easeMoveDown2 = new CCEaseSineIn(new CCMoveBy(0.4f, new CCPoint(0, -MyScreenSize.Width / 8)));
+            CCRepeatForever animationY = new CCRepeatForever(new CCSequence(easeMoveDown1, easeMoveUp1, easeMoveUp2, easeMoveDown2));
+
+            // Three separate actions run together: the rise and scale-up, then an X sway and a Y
+            // bob that start once the rise ends. The Y loop is 1.6 s and the X loop 3.2 s, so the
+            // finger traces a figure-of-eight.
+            MyFingerSprite.RunAction(new CCSequence(spawnTime));
+            MyFingerSprite.RunAction(new CCSequence(new CCDelayTime(easeMove.Duration), animationX));
+            MyFingerSprite.RunAction(new CCSequence(new CCDelayTime(easeMove.Duration), animationY));
+
+            // If the player has already touched, the hint stays invisible but keeps animating.
+            if (MyTouched)
+            {
+                MyFingerSprite.Opacity = 0;
+            }
+        }
+        private void RunNextFingerLocationAnimation()
+        {
+            // Picks a random target within a square a quarter of the screen width on each side.
+            // The square's offset comes from Width for both axes.
+            float X = MyScreenSize.Width / 2 - MyScreenSize.Width / 8 + CCRandom.Next((int)MyScreenSize.Width / 4);
+            float Y = MyScreenSize.Height / 8 - MyScreenSize.Width / 8 + CCRandom.Next((int)MyScreenSize.Width / 4);
+
+            CCEaseSineOut easeMove = new CCEaseSineOut(new CCMoveTo(0.5f + (float)CCRandom.NextDouble() * 0.25f, new CCPoint(X, Y)));
+            CCDelayTime delay = new CCDelayTime((float)CCRandom.NextDouble() * 0.5f);
+            // The animation reschedules itself without end until the sprite's actions are stopped.
+            CCCallFunc nextAnimation = new CCCallFunc(RunNextFingerLocationAnimation);
+
+            MyFingerSprite.RunAction(new CCSequence(easeMove, delay, nextAnimation));
+        }
+        /// <summary>
+        /// Empties the scene's collections before the base cleanup. Only the first group is
+        /// null-checked, so the lists cleared afterwards must always exist.
+        /// </summary>
+        public override void Cleanup()
+        {
+            if(MyEnemies != null)
+                MyEnemies.Clear();
+            if (MyCollectedStars != null)
+                MyCollectedStars.Clear();
+            if (MyCollisions != null)
+                MyCollisions.Clear();
+            if(MySpeedUps != null)
+                MySpeedUps.Clear();
+            if (MyRedDoorBlocks != null)
+                MyRedDoorBlocks.Clear();
+            if (MyLaserGuns != null)
+                MyLaserGuns.Clear();
+            if (MyLaserBeams != null)
+                MyLaserBeams.Clear();
+            if (MyBombs != null)
+                MyBombs.Clear();
+            if (MyDetectorEnemies != null)
+                MyDetectorEnemies.Clear();
+            for (int i = 0; i < MyHiddenEnemies.Count; i++)
+            {
+                MyHiddenEnemies[i].ActiveHeros.Clear();
+            }
+            MyHiddenEnemies.Clear();
+            MyCheckPoints.Clear();
+            MyScrollZones.Clear();
+            MyScoreLabels.Clear();
+            MyPowerUps.Clear();
+            MyLaserGunAreas.Clear();
+            MyDetectorEnemyAreas.Clear();
+            MySurvivalEnemyLayers.Clear();
+            MySurvivalGemLayers.Clear();
+            MySurvivalLaserGunLayers.Clear();
+            base.Cleanup();
+        }
+
+        #endregion
+    }
+}

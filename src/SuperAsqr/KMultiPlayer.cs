@@ -1,0 +1,304 @@
+using ConnectionProtocol = ExitGames.Client.Photon.ConnectionProtocol;
+using ReceiverGroup = Photon.Realtime.ReceiverGroup;
+
+namespace SuperAsqr
+{
+    /// <summary>
+    /// Static wrapper around one Photon LoadBalancingClient. It keeps the room name, local player
+    /// number, host flag and last event, and forwards events, responses and state changes to
+    /// Callback.
+    /// </summary>
+    public static class KMultiPlayer
+    {
+        private static IMultiPlayerCallback PCallback;
+        private static System.Collections.Generic.Dictionary<int, Photon.Realtime.Player> PPlayers;
+        private static Photon.Realtime.LoadBalancingClient MyClient;
+        private static int MyShoudlUpdateClient;
+        public static string AppId
+        {
+            get;
+            set;
+        }
+
+        public static string AppVersion
+        {
+            get;
+            set;
+        }
+
+        public static byte MaxPlayers
+        {
+            get;
+            set;
+        }
+
+        public static string MessageSeparator
+        {
+            get;
+            set;
+        }
+
+        public static string UserName
+        {
+            get;
+            set;
+        }
+
+        public static string RoomName
+        {
+            get;
+            set;
+        }
+
+        public static Photon.Realtime.ClientState State
+        {
+            get;
+            set;
+        }
+
+        public static IMultiPlayerCallback Callback
+        {
+            get
+            {
+                return PCallback;
+            }
+            set
+            {
+                PCallback = value;
+            }
+        }
+
+        /// <summary>
+        /// Outside a room this returns a dictionary that stays empty. Inside a room it returns the
+        /// room's live player map.
+        /// </summary>
+        public static System.Collections.Generic.Dictionary<int, Photon.Realtime.Player> Players
+        {
+            get
+            {
+                if (MyClient.CurrentRoom == null)
+                {
+                    return PPlayers;
+                }
+                return MyClient.CurrentRoom.Players;
+            }
+        }
+
+        public static void SetCurrentRoomOpen(bool open)
+        {
+            // Only valid while in a room. With no room, CurrentRoom is null and this throws.
+            MyClient.CurrentRoom.IsOpen = open;
+        }
+
+        public static int PlayerNo
+        {
+            get;
+            set;
+        }
+
+        public static bool IsHost
+        {
+            get;
+            set;
+        }
+
+        public static int LastEventPlayerNo
+        {
+            get;
+            set;
+        }
+
+        public static byte LastEventCode
+        {
+            get;
+            set;
+        }
+
+        public static ExitGames.Client.Photon.Hashtable LastEventData
+        {
+            get;
+            set;
+        }
+
+        static KMultiPlayer()
+        {
+            KMultiPlayer.PCallback = null;
+            KMultiPlayer.PPlayers = new System.Collections.Generic.Dictionary<int, Photon.Realtime.Player>();
+            KMultiPlayer.MyClient = null;
+            KMultiPlayer.MyShoudlUpdateClient = 0;
+            KMultiPlayer.RoomName = string.Empty;
+            KMultiPlayer.AppId = "YOUR_PHOTON_APP_ID";
+            KMultiPlayer.AppVersion = "1.0";
+            KMultiPlayer.MaxPlayers = 4;
+            KMultiPlayer.MessageSeparator = "%*";
+            KMultiPlayer.MyClient = new Photon.Realtime.LoadBalancingClient(ConnectionProtocol.Udp);
+            KMultiPlayer.MyClient.EventReceived += new System.Action<ExitGames.Client.Photon.EventData>(MyClient_EventReceived);
+            KMultiPlayer.MyClient.OpResponseReceived += new System.Action<ExitGames.Client.Photon.OperationResponse>(MyClient_OpResponseReceived);
+            KMultiPlayer.MyClient.StateChanged += new System.Action<Photon.Realtime.ClientState, Photon.Realtime.ClientState>(MyClient_StateChanged);
+            KMultiPlayer.State = Photon.Realtime.ClientState.Disconnected;
+        }
+
+        public static void Connect(string roomName = null)
+        {
+            KMultiPlayer.PlayerNo = -1;
+            KMultiPlayer.IsHost = false;
+            // Without a name a new GUID is used. CreateRoom only applies this name to rooms that
+            // are not visible.
+            KMultiPlayer.RoomName = ((roomName == null) ? System.Guid.NewGuid().ToString() : roomName);
+            Photon.Realtime.AppSettings appSettings = new Photon.Realtime.AppSettings();
+            appSettings.AppIdRealtime = KMultiPlayer.AppId;
+            appSettings.AppVersion = AppVersion;
+            appSettings.UseNameServer = true;
+            appSettings.Protocol = ConnectionProtocol.Udp;
+            KMultiPlayer.MyClient.NickName = KMultiPlayer.UserName;
+            KMultiPlayer.MyClient.ConnectUsingSettings(appSettings);
+            // Set directly, because the StateChanged handler only updates State when the client
+            // reports a change.
+            KMultiPlayer.State = Photon.Realtime.ClientState.ConnectingToNameServer;
+        }
+
+        public static void Disconnect()
+        {
+            KMultiPlayer.MyClient.Disconnect(Photon.Realtime.DisconnectCause.DisconnectByClientLogic);
+        }
+
+        /// <summary>
+        /// Services the client only on every second call. The counter is shared with
+        /// UpdateOutgoingCommands, so calling both alternately changes which call does the work.
+        /// </summary>
+        public static void Update()
+        {
+            KMultiPlayer.MyShoudlUpdateClient++;
+            if (KMultiPlayer.MyShoudlUpdateClient < 2)
+            {
+                return;
+            }
+            KMultiPlayer.MyClient.Service();
+            KMultiPlayer.MyShoudlUpdateClient = 0;
+        }
+
+        public static void UpdateOutgoingCommands()
+        {
+            KMultiPlayer.MyShoudlUpdateClient++;
+            if (KMultiPlayer.MyShoudlUpdateClient < 2)
+            {
+                return;
+            }
+            if (KMultiPlayer.MyClient != null)
+            {
+                KMultiPlayer.MyClient.LoadBalancingPeer.SendOutgoingCommands();
+            }
+            KMultiPlayer.MyShoudlUpdateClient = 0;
+        }
+
+        public static void JoinRandomRoom()
+        {
+            Photon.Realtime.OpJoinRandomRoomParams opJoinRandomRoomParams = new Photon.Realtime.OpJoinRandomRoomParams();
+            opJoinRandomRoomParams.TypedLobby = new Photon.Realtime.TypedLobby();
+            opJoinRandomRoomParams.ExpectedMaxPlayers = KMultiPlayer.MaxPlayers;
+            ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable();
+            opJoinRandomRoomParams.ExpectedCustomRoomProperties = hashtable;
+            KMultiPlayer.MyClient.OpJoinRandomRoom(opJoinRandomRoomParams);
+        }
+
+        public static void JoinRoom(string roomName)
+        {
+            Photon.Realtime.EnterRoomParams enterRoomParams = new Photon.Realtime.EnterRoomParams();
+            enterRoomParams.RoomName = roomName;
+            KMultiPlayer.MyClient.OpJoinRoom(enterRoomParams);
+        }
+
+        public static void LeaveRoom()
+        {
+            KMultiPlayer.MyClient.OpLeaveRoom(false, false);
+        }
+
+        public static void CreateRoom(bool isVisible = true)
+        {
+            Photon.Realtime.RoomOptions roomOptions = new Photon.Realtime.RoomOptions();
+            roomOptions.MaxPlayers = (byte)KMultiPlayer.MaxPlayers;
+            roomOptions.IsVisible = isVisible;
+            ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable();
+            roomOptions.CustomRoomProperties = hashtable;
+            Photon.Realtime.EnterRoomParams enterRoomParams = new Photon.Realtime.EnterRoomParams();
+            enterRoomParams.RoomOptions = roomOptions;
+            // Visible rooms get no name from this code. Hidden rooms use RoomName so others can
+            // join them by name.
+            if (!isVisible)
+            {
+                enterRoomParams.RoomName = KMultiPlayer.RoomName;
+            }
+            KMultiPlayer.MyClient.OpCreateRoom(enterRoomParams);
+        }
+
+        public static void SendData(bool reliable, ExitGames.Client.Photon.Hashtable data, byte eventCode, bool sendAll = false)
+        {
+            Photon.Realtime.RaiseEventOptions raiseEventOptions = new Photon.Realtime.RaiseEventOptions();
+            raiseEventOptions.Receivers = (sendAll ? ReceiverGroup.All : ReceiverGroup.Others);
+            raiseEventOptions.CachingOption = Photon.Realtime.EventCaching.DoNotCache;
+            KMultiPlayer.MyClient.OpRaiseEvent(eventCode, data, raiseEventOptions, ((reliable ? ExitGames.Client.Photon.SendOptions.SendReliable : ExitGames.Client.Photon.SendOptions.SendUnreliable)));
+        }
+
+        private static void MyClient_EventReceived(ExitGames.Client.Photon.EventData obj)
+        {
+            // The sender number and payload are only overwritten when present. An event without
+            // them leaves the previous values in place.
+            if (obj.Parameters.ContainsKey(254))
+            {
+                KMultiPlayer.LastEventPlayerNo = (int)obj.Parameters[254];
+            }
+            KMultiPlayer.LastEventCode = obj.Code;
+            if (obj.Parameters.ContainsKey(245))
+            {
+                KMultiPlayer.LastEventData = (ExitGames.Client.Photon.Hashtable)obj.Parameters[245];
+            }
+            // Recomputes IsHost when event code 254 arrives, since the master client can change
+            // while in the room.
+            if (obj.Code == 254)
+            {
+                KMultiPlayer.IsHost = (KMultiPlayer.MyClient.CurrentRoom.MasterClientId == KMultiPlayer.PlayerNo);
+            }
+            if (KMultiPlayer.PCallback != null)
+            {
+                KMultiPlayer.PCallback.OnMultiPlayerEvent(obj);
+            }
+        }
+
+        private static void MyClient_OpResponseReceived(ExitGames.Client.Photon.OperationResponse obj)
+        {
+            // When operation 225 fails with return code 32760, a visible room is created. The
+            // callback still receives the failed response afterwards.
+            if (obj.OperationCode == 225 && obj.ReturnCode == 32760)
+            {
+                CreateRoom();
+            }
+            if (KMultiPlayer.PCallback != null)
+            {
+                KMultiPlayer.PCallback.OnMultiPlayerOpResponse(obj);
+            }
+        }
+
+        private static void MyClient_StateChanged(Photon.Realtime.ClientState oldState, Photon.Realtime.ClientState newState)
+        {
+            KMultiPlayer.State = newState;
+            switch (newState)
+            {
+                case Photon.Realtime.ClientState.Joined:
+                    // The player number, host flag and room name are only filled in on Joined.
+                    // Until then PlayerNo stays at the -1 set by Connect.
+                    KMultiPlayer.PlayerNo = KMultiPlayer.MyClient.LocalPlayer.ActorNumber;
+                    KMultiPlayer.IsHost = (KMultiPlayer.MyClient.CurrentRoom.MasterClientId == KMultiPlayer.PlayerNo);
+                    KMultiPlayer.RoomName = KMultiPlayer.MyClient.CurrentRoom.Name;
+                    break;
+                case Photon.Realtime.ClientState.Leaving:
+                    break;
+                default:
+                    break;
+            }
+            if (PCallback != null)
+            {
+                KMultiPlayer.PCallback.OnMultiPlayerStateChange(oldState, newState);
+            }
+        }
+    }
+}

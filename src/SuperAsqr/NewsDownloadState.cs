@@ -1,0 +1,12 @@
+namespace SuperAsqr
+{
+    public enum NewsDownloadState
+    {
+        /// <summary>
+        /// Zero and the default value, distinct from both Downloaded and DownloadError.
+        /// </summary>
+        None,
+        Downloaded,
+        DownloadError
+    }
+}

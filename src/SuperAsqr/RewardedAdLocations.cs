@@ -1,0 +1,11 @@
+namespace SuperAsqr
+{
+    /// <summary>
+    /// ShieldOpportunity is zero and the default; there is no None member.
+    /// </summary>
+    public enum RewardedAdLocations
+    {
+        ShieldOpportunity,
+        MenuFreeOrbs
+    }
+}
