@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 using Cocos2D;
-using Android.Content;
 using SuperAsqr_Android;
 
 namespace SuperAsqr {

@@ -133,7 +133,7 @@ namespace SuperAsqr
         /// sprites' Points, CalculatedPoints and Edges are overwritten as a side effect. A key
         /// missing from the shape cache is not handled here.
         /// </summary>
-        public bool CheckCollision(CollisionSprite target, bool testRectIntersection, bool disregardVisibility = true)
+        public bool CheckCollision(CollisionSprite target, bool testRectIntersection = false, bool disregardVisibility = true)
         {
             CCPoint translationAxis = CCPoint.Zero;
             SpriteCollisionResult result = new SpriteCollisionResult();

@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using Cocos2D;
 using CocosDenshion;
 using Microsoft.Xna.Framework.Input;
-using Android.OS;
 
 using ExitGames.Client.Photon;
 
@@ -105,8 +104,8 @@ namespace SuperAsqr
 
     public override void Update(float time)
     {
-      // This range check depends on the order of the GameStates values, from Paused to InGame.
-      if ((MyGameState >= GameStates.Paused && MyGameState <= GameStates.InGame)) { AdManager.Instance.Counter -= time; }
+      // This range check depends on the order of the GameStates values, from ReadyMoveIn to InGame.
+      if ((MyGameState >= GameStates.ReadyMoveIn && MyGameState <= GameStates.InGame)) { AdManager.Instance.Counter -= time; }
 
       MenuManager.Update(time);
 
@@ -152,7 +151,7 @@ namespace SuperAsqr
         #endregion
 
         #region time attack timer
-        if (!General.IsMobile && GameState.GameType == GameTypes.SinglePlayer && GameState.SinglePlayerType == SinglePlayerTypes.TimeAttack)
+        if (!General.IsMobile && GameState.GameType == GameTypes.SinglePlayer && GameState.SinglePlayerType == SinglePlayerTypes.Levels)
         {
           MyCurrentEnergy -= time;
           UpdateEnergyOrbLevel();
@@ -172,7 +171,7 @@ namespace SuperAsqr
         #endregion
 
         #region borders fade out/up
-        if (GameState.GameType != GameTypes.SinglePlayer && GameState.MultiPlayerType == MultiPlayerTypes.MultiRace)
+        if (GameState.GameType != GameTypes.SinglePlayer && GameState.MultiPlayerType == MultiPlayerTypes.Race)
         {
           MyBorderCounter += time;
           if (MyBorderCounter > 60)
@@ -270,7 +269,7 @@ namespace SuperAsqr
         #endregion
       }
 
-      if (GameState.GameType != GameTypes.SinglePlayer && GameState.MultiPlayerType == MultiPlayerTypes.MultiRace && MyGameState == GameStates.InGame)
+      if (GameState.GameType != GameTypes.SinglePlayer && GameState.MultiPlayerType == MultiPlayerTypes.Race && MyGameState == GameStates.InGame)
       {
         int activeCountRacers = 0;
         CCRect raceRect = GetRaceRect();

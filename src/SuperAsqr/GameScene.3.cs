@@ -1,13 +1,9 @@
 using ExitGames.Client.Photon;
-using Android;
-using Android.Util;
 using CocosDenshion;
 using Cocos2D;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
-using RaceStorm;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -157,22 +153,22 @@ namespace SuperAsqr
 
 						switch (foreLayerSprite.TileNo)
 						{
-							case (uint)ForegroundLayerTileTypes.Rock:
-							case (uint)ForegroundLayerTileTypes.LavaRock:
-							case (uint)ForegroundLayerTileTypes.IceRock:
-							case (uint)ForegroundLayerTileTypes.RightTriangle:
-							case (uint)ForegroundLayerTileTypes.RightTriangleLava:
-							case (uint)ForegroundLayerTileTypes.RightTriangleIce:
-							case (uint)ForegroundLayerTileTypes.PanelRock:
-							case (uint)ForegroundLayerTileTypes.PanelRockLava:
-							case (uint)ForegroundLayerTileTypes.PanelRockIce:
+							case (uint)Tiles.Border_Gray:
+							case (uint)Tiles.Border_Red:
+							case (uint)Tiles.Border_Green:
+							case (uint)Tiles.Border_Gray_Half:
+							case (uint)Tiles.Border_Red_Half:
+							case (uint)Tiles.Border_Green_Half:
+							case (uint)Tiles.Border_Gray_Electric:
+							case (uint)Tiles.Border_Red_Electric:
+							case (uint)Tiles.Door_Block_Black:
 								{
 									float oldHeroRotation = heroSprite.Rotation;
 
 									// Triangle tile numbers are at or above RightTriangle. The
 									// hero is turned 45 degrees so its box matches the slope for
 									// this one test, and its old rotation is restored afterwards.
-									if (foreLayerSprite.TileNo >= (uint)ForegroundLayerTileTypes.RightTriangle)
+									if (foreLayerSprite.TileNo >= (uint)Tiles.Border_Gray_Half)
 									{
 										heroSprite.Rotation = 45;
 									}
@@ -180,22 +176,22 @@ namespace SuperAsqr
 									if (heroSprite.CheckCollision(foreLayerSprite))
 									{
 										// Lava kills the local hero only when its PowerUp is at or
-										// below EnemyHitPowerUp. Every other rock hit, including
+										// below ShieldPowerUp. Every other rock hit, including
 										// hits by remote heroes, only records the cell so the hero
 										// is pushed out below.
-										if (IsLocalPlayer(heroSprite) && heroSprite.PowerUp <= PowerUps.EnemyHitPowerUp)
+										if (IsLocalPlayer(heroSprite) && heroSprite.PowerUp <= PowerUps.ShieldPowerUp)
 										{
-											if (foreLayerSprite.TileNo == (uint)ForegroundLayerTileTypes.LavaRock ||
-												foreLayerSprite.TileNo == (uint)ForegroundLayerTileTypes.RightTriangleLava ||
-												foreLayerSprite.TileNo == (uint)ForegroundLayerTileTypes.PanelRockLava)
+											if (foreLayerSprite.TileNo == (uint)Tiles.Border_Red ||
+												foreLayerSprite.TileNo == (uint)Tiles.Border_Red_Half ||
+												foreLayerSprite.TileNo == (uint)Tiles.Border_Red_Electric)
 											{
 												//kill hero
 												EndGame(heroSprite);
 
-												// In single-player or RaceStorm the check stops at
+												// In single-player or Race the check stops at
 												// once. In other multiplayer modes the lava cell is
 												// still recorded, so the hero is also pushed back.
-												if (GameState.GameType != GameTypes.Game && GameState.MultiPlayerType != MultiPlayerGameTypes.RaceStorm)
+												if (GameState.GameType != GameTypes.SinglePlayer && GameState.MultiPlayerType != MultiPlayerTypes.Race)
 												{
 													MyCollisions.Add("{" + i + "," + j + "}");
 												}
@@ -220,13 +216,13 @@ namespace SuperAsqr
 										foreLayerSprite.RemoveFromParent();
 									}
 
-									if (foreLayerSprite.TileNo >= (uint)ForegroundLayerTileTypes.RightTriangle)
+									if (foreLayerSprite.TileNo >= (uint)Tiles.Border_Gray_Half)
 									{
 										heroSprite.Rotation = oldHeroRotation;
 									}
 									break;
 								}
-							case (uint)ForegroundLayerTileTypes.MineSwitch:
+							case (uint)Tiles.Mine_Off:
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									EnableMine(heroSprite, foreLayerSprite);
@@ -239,11 +235,11 @@ namespace SuperAsqr
 										hashtable.Add("X", i);
 										hashtable.Add("Y", j);
 
-										KMultiPlayer.SendData(true, hashtable, (int)DataTypes.MultiPlayerMineDown);
+										KMultiPlayer.SendData(true, hashtable, (int)MultiPlayerDatas.PlayerMineOn);
 									}
 								}
 								break;
-							case (uint)ForegroundLayerTileTypes.ActiveMine:
+							case (uint)Tiles.Mine_On:
 								// The hero who armed this mine can pass through it until the mine
 								// is dropped from EnabledMines for distance.
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite) && !heroSprite.EnabledMines.Contains(foreLayerSprite))
@@ -254,7 +250,7 @@ namespace SuperAsqr
 									endGame = true;
 								}
 								break;
-							case (uint)ForegroundLayerTileTypes.Speedway:
+							case (uint)Tiles.Speed_Up:
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									//Logic 1
@@ -284,7 +280,7 @@ namespace SuperAsqr
 									// tile. A hero already moving along the same direction is
 									// unaffected. Any other direction re-snaps the hero and turns
 									// it.
-									if (heroSprite.SpeedState == SpeedStates.Normal)
+									if (heroSprite.SpeedState == SpeedStates.NoSpeed)
 									{
 										speedUp = true;
 									}
@@ -304,7 +300,7 @@ namespace SuperAsqr
 											heroSprite.Position = foreLayerSprite.Position;
 										}
 
-										if (heroSprite.SpeedState == SpeedStates.Normal)
+										if (heroSprite.SpeedState == SpeedStates.NoSpeed)
 										{
 											heroSprite.SpeedState = SpeedStates.Up;
 
@@ -374,7 +370,7 @@ namespace SuperAsqr
 									}
 								}
 								break;
-							case (uint)ForegroundLayerTileTypes.DoorSwitch:
+							case (uint)Tiles.DoorSwitch_Off:
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									EnableDoorSwitch(foreLayerSprite);
@@ -387,12 +383,12 @@ namespace SuperAsqr
 										hashtable.Add("X", i);
 										hashtable.Add("Y", j);
 
-										KMultiPlayer.SendData(true, hashtable, (int)DataTypes.MultiPlayerDoorSwitch);
+										KMultiPlayer.SendData(true, hashtable, (int)MultiPlayerDatas.PlayerDoorSwitchOn);
 									}
 								}
 								break;
-							case (uint)ForegroundLayerTileTypes.Powerup:
-								if (foreLayerSprite.Visible && IsLocalPlayer(heroSprite) && heroSprite.PowerUp == PowerUps.Undefined)
+							case (uint)Tiles.PowerUp:
+								if (foreLayerSprite.Visible && IsLocalPlayer(heroSprite) && heroSprite.PowerUp == PowerUps.NoPowerUp)
 								{
 									// Next(3) + 1 gives 1 to 3, which map to a bomb, laser or
 									// shield power-up. The hero must hold no power-up to pick one
@@ -401,9 +397,9 @@ namespace SuperAsqr
 
 									CreatePowerUp(heroSprite, powerUp);
 
-									// The icon stays visible in single-player and RaceStorm, so
+									// The icon stays visible in single-player and Race, so
 									// other players can still collect it.
-									if (GameState.GameType != GameTypes.Game && GameState.MultiPlayerType != MultiPlayerGameTypes.RaceStorm)
+									if (GameState.GameType != GameTypes.SinglePlayer && GameState.MultiPlayerType != MultiPlayerTypes.Race)
 									{
 										foreLayerSprite.Visible = false;
 									}
@@ -415,11 +411,11 @@ namespace SuperAsqr
 
 										hashtable.Add("P", powerUp);
 
-										KMultiPlayer.SendData(true, hashtable, (int)DataTypes.MultiPlayerPowerUp);
+										KMultiPlayer.SendData(true, hashtable, (int)MultiPlayerDatas.PlayerPowerUp);
 									}
 								}
 								break;
-							case (uint)ForegroundLayerTileTypes.Sand:
+							case (uint)Tiles.SpeedTrap:
 								if (IsLocalPlayer(heroSprite))
 								{
 									// Sand lowers the slow-down multiplier by twice the frame
@@ -428,7 +424,7 @@ namespace SuperAsqr
 									cancelHeroSlowDown = true;
 								}
 								break;
-							case (uint)ForegroundLayerTileTypes.Orb:
+							case (uint)Tiles.Energy_Orb:
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									MyCurrentEnergy++;
@@ -480,8 +476,8 @@ namespace SuperAsqr
 									MyLevelForeLayer.SetTileAt(PlayerGridPoint, 0);
 								}
 								break;
-							case (uint)ForegroundLayerTileTypes.HiddenEnemy:
-							case (uint)ForegroundLayerTileTypes.HiddenEnemy2:
+							case (uint)Tiles.Door_Electric_Start:
+							case (uint)Tiles.Door_Electric_End:
 								if (foreLayerSprite.Opacity >= 255 && IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									EndGame(heroSprite);
@@ -559,13 +555,13 @@ namespace SuperAsqr
 
 					switch (tileNo)
 					{
-						case (uint)ForegroundLayerTileTypes.Rock:
-						case (uint)ForegroundLayerTileTypes.LavaRock:
-						case (uint)ForegroundLayerTileTypes.IceRock:
-						case (uint)ForegroundLayerTileTypes.Door:
-						case (uint)ForegroundLayerTileTypes.PanelRock:
-						case (uint)ForegroundLayerTileTypes.PanelRockLava:
-						case (uint)ForegroundLayerTileTypes.PanelRockIce:
+						case (uint)Tiles.Border_Gray:
+						case (uint)Tiles.Border_Red:
+						case (uint)Tiles.Border_Green:
+						case (uint)Tiles.Door_Block_Red:
+						case (uint)Tiles.Border_Gray_Electric:
+						case (uint)Tiles.Border_Red_Electric:
+						case (uint)Tiles.Door_Block_Black:
 							if (collisionPoint.X < x && collisionPoint.Y == y)
 							{
 								heroNewPositionX = MyLevelMap.TileWidth * (collisionPoint.X + 1) + heroSprite.ContentSize.Width / 2;
@@ -588,9 +584,9 @@ namespace SuperAsqr
 								heroNewPositionY = MyLevelMap.Height * MyLevelMap.TileHeight - MyLevelMap.TileHeight * (collisionPoint.Y) + heroSprite.ContentSize.Width / 2;
 							}
 							break;
-						case (uint)ForegroundLayerTileTypes.RightTriangle:
-						case (uint)ForegroundLayerTileTypes.RightTriangleLava:
-						case (uint)ForegroundLayerTileTypes.RightTriangleIce:
+						case (uint)Tiles.Border_Gray_Half:
+						case (uint)Tiles.Border_Red_Half:
+						case (uint)Tiles.Border_Green_Half:
 							KTileSprite triangleSprite = MyLevelForeLayer.GetTileSpriteAt(collisionPoint);
 
 							// Only two triangle orientations push the hero back. Both measure the
@@ -838,7 +834,7 @@ namespace SuperAsqr
 		/// </summary>
 		void UpdateEnergyOrbLevel()
 		{
-			if (GameState.GameType == GameTypes.Game)
+			if (GameState.GameType == GameTypes.SinglePlayer)
 			{
 				if (General.IsMobile)
 				{
@@ -883,7 +879,7 @@ namespace SuperAsqr
 		/// </summary>
 		void EnableDoorSwitch(KTileSprite doorSwitch)
 		{
-			if (MyLevelForeLayer.GetTileAt(doorSwitch.TileLocation) != (uint)ForegroundLayerTileTypes.DoorSwitch)
+			if (MyLevelForeLayer.GetTileAt(doorSwitch.TileLocation) != (uint)Tiles.DoorSwitch_Off)
 				return;
 
 			string[] doorData = doorSwitch.Properties["DoorData"].ToString().Split(";".ToArray());
@@ -990,7 +986,7 @@ namespace SuperAsqr
 				}
 			}
 
-			MyLevelForeLayer.SetTileAt(doorSwitch.TileLocation, (uint)ForegroundLayerTileTypes.DoorSwitchOn);
+			MyLevelForeLayer.SetTileAt(doorSwitch.TileLocation, (uint)Tiles.DoorSwitch_On);
 
 			CCRotateBy switchTurn = new CCRotateBy(0.25f, -90);
 
@@ -1022,7 +1018,7 @@ namespace SuperAsqr
 
 				// Once this tile is an ActiveMine, the collision pass kills any local hero who
 				// touches it, unless the mine is in that hero's EnabledMines.
-				MyLevelForeLayer.SetTileAt(mine.TileLocation, (uint)ForegroundLayerTileTypes.ActiveMine);
+				MyLevelForeLayer.SetTileAt(mine.TileLocation, (uint)Tiles.Mine_On);
 
 				mine.Properties.Clear();
 

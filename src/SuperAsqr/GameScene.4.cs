@@ -417,7 +417,7 @@ namespace SuperAsqr
                     CreatePlayerSprite(playerID);
                 }
 
-                SetPlayerRaceStartPositions();
+                SetPlayerRaceStartPositions(0);
 
                 CreatePlayerScoreLabels();
 

@@ -422,7 +422,7 @@ namespace SuperAsqr
         /// the power-up and calls itself again, so the cycle never ends. The loop spins forever if
         /// every entry is visible or if MyPowerUps is empty.
         /// </summary>
-        private void ShowPowerUpTile(CCNode sender)
+        private void ShowPowerUpTile(CCNode sender = null)
         {
             //Only show one PowerUp at a time
             KTileSprite sprite;

@@ -1,18 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
-using ExitGames.Client.Photon.Lite;
 using CocosDenshion;
 using Cocos2D;
-using KAlgorithms;
-using KObjectManagement;
-using KDataStructures;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
-using Kyub.TileMap;
 
 namespace SuperAsqr
 {   
@@ -389,7 +384,7 @@ namespace SuperAsqr
             {
                 HeroSprite tHero = GameState.Players[tPlayerNos[i]];
                 if ((GameState.GameType != GameTypes.SinglePlayer) &&
-                    (GameState.MultiPlayerType == MultiPlayerTypes.MultiRace))
+                    (GameState.MultiPlayerType == MultiPlayerTypes.Race))
                 {
                     tHero.IsRacing = true;
                 }
@@ -456,8 +451,8 @@ namespace SuperAsqr
                         hero.PowerUp = PowerUps.PostShieldPowerUp;
                     }
                     break;
-                // Invincibility and the grace state after a race hit ignore the hit completely.
-                case PowerUps.InvincibilityPowerUp:
+                // The grace states after a shield hit and after a race hit ignore the hit completely.
+                case PowerUps.PostShieldPowerUp:
                 case PowerUps.PostRaceHitPowerUp:
                     break;
                 default:
@@ -469,10 +464,10 @@ namespace SuperAsqr
                             Hashtable tEvent = new Hashtable();
                             tEvent.Add("D", true);
                             KMultiPlayer.SendData(true, tEvent, 
-                            (byte)MultiPlayerMessageTypes.PlayerDied, false);
+                            (byte)MultiPlayerDatas.PlayerExplosion, false);
                         }
                         if ((GameState.GameType != GameTypes.SinglePlayer) &&
-                            (GameState.MultiPlayerType == MultiPlayerTypes.MultiRace))
+                            (GameState.MultiPlayerType == MultiPlayerTypes.Race))
                         {
                         RunHeroRaceHitAnimation(hero);
                         hero.PowerUp = PowerUps.PostRaceHitPowerUp;
@@ -552,7 +547,7 @@ namespace SuperAsqr
                         }
                         CompleteMultiPlayerSession();
                         break;
-                    case MultiPlayerTypes.MultiRace:
+                    case MultiPlayerTypes.Race:
                         // A racer that was hit is reset to its start position and animated back in
                         // rather than removed, so a race never ends by dying.
                         if (tHero.IsRacing)

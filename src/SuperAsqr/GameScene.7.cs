@@ -20,7 +20,7 @@ namespace SuperAsqr
             MyPressLabel.Visible = false;
             MyASprite.Visible = false;
             MyToStartLabel.Visible = false;
-            if (GameState.GameType == GameTypes.SinglePlayer && GameState.SinglePlayerType == SinglePlayerTypes.Campaign)
+            if (GameState.GameType == GameTypes.SinglePlayer && GameState.SinglePlayerType == SinglePlayerTypes.Levels)
             {
 
                 MyCompletedLogo.StopAllActions();
@@ -365,9 +365,9 @@ namespace SuperAsqr
                 int aRank = 0;
                 for (int i = 0; i < sortedPlayerNos.Count; i++)
                 {
-                    // In MultiLast only the top-ranked entry gets the large rank, name and star
+                    // In Race only the top-ranked entry gets the large rank, name and star
                     // display. The rest are listed as smaller text.
-                    if (GameState.MultiPlayerType == MultiPlayerTypes.MultiLast && i == 0)
+                    if (GameState.MultiPlayerType == MultiPlayerTypes.Race && i == 0)
                     {
 
                         var aPlayer = GameState.Players[sortedPlayerNos[i]];

@@ -266,19 +266,19 @@ namespace SuperAsqr
 					if (MyAllReady && KMultiPlayer.IsHost)
 					{
 						var MyMessage = new Hashtable { { "D", true } };
-						KMultiPlayer.SendData(true, MyMessage, (byte)KMultiplayerEvents.StartCountDown, true);
+						KMultiPlayer.SendData(true, MyMessage, (byte)MultiPlayerDatas.StartSignal, true);
 
 						return;
 					}
 
 					break;
 
-				case (byte)KMultiplayerEvents.StartCountDown:
+				case (byte)MultiPlayerDatas.StartSignal:
 					//  Start the game
 					StartMultiplayerGame();
 					break;
 
-				case (byte)KMultiplayerEvents.SendPlayerLocation:
+				case (byte)MultiPlayerDatas.PlayerMove:
 					if (MyPlayer == null) break;
 
 					//  Get data
@@ -321,7 +321,7 @@ namespace SuperAsqr
 
 					break;
 
-				case (byte)KMultiplayerEvents.PlayerKilled:
+				case (byte)MultiPlayerDatas.PlayerExplosion:
 					// In a race a hit only slows and blinks the victim. In other modes the hero
 					// explodes.
 					if (GameState.MultiPlayerType == MultiPlayerTypes.Race)
@@ -338,7 +338,7 @@ namespace SuperAsqr
 					}
 					break;
 
-				case (byte)KMultiplayerEvents.PlayerFinished:
+				case (byte)MultiPlayerDatas.PlayerRaceElimination:
 					// The finisher's own hero is not exploded by this event.
 					if (!IsLocalPlayer(MyPlayer))
 					{
@@ -365,13 +365,13 @@ namespace SuperAsqr
 					}
 					break;
 
-				case (byte)KMultiplayerEvents.UpdatePowerUp:
+				case (byte)MultiPlayerDatas.PlayerPowerUp:
 					var MyPowerUp = (PowerUps)KMultiPlayer.LastEventData["P"];
 
 					CreatePowerUp(MyPlayer, MyPowerUp);
 					break;
 
-				case (byte)KMultiplayerEvents.UpdateMines:
+				case (byte)MultiPlayerDatas.PlayerMineOn:
 					MyData = KMultiPlayer.LastEventData;
 					
 					var MyX = (int)MyData["X"];
@@ -381,7 +381,7 @@ namespace SuperAsqr
 
 					break;
 
-				case (byte)KMultiplayerEvents.UpdateDoorSwitches:
+				case (byte)MultiPlayerDatas.PlayerDoorSwitchOn:
 					MyData = KMultiPlayer.LastEventData;
 					
 					MyX = (int)MyData["X"];
@@ -391,8 +391,8 @@ namespace SuperAsqr
 
 					break;
 
-				case (byte)KMultiplayerEvents.UpdateLaser:
-				case (byte)KMultiplayerEvents.UpdateBomb:
+				case (byte)MultiPlayerDatas.PlayerShotLaser:
+				case (byte)MultiPlayerDatas.PlayerShotBomb:
 					MyData = KMultiPlayer.LastEventData;
 					
 					var MyPX = (float)MyData["X"];
@@ -403,7 +403,7 @@ namespace SuperAsqr
 					var MyPosition = new CCPoint(MyPX * MyDataScaleRatio, MyPY * MyDataScaleRatio);
 					var MyDirection = new CCPoint(MyDirX * MyDataScaleRatio, MyDirY * MyDataScaleRatio);
 
-					if (KMultiPlayer.LastEventCode == (byte)KMultiplayerEvents.UpdateBomb)
+					if (KMultiPlayer.LastEventCode == (byte)MultiPlayerDatas.PlayerShotBomb)
 					{
 						ShootPlayerBomb(MyPlayer, MyPosition, MyDirection);
 					}

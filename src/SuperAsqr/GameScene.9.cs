@@ -181,7 +181,7 @@ namespace SuperAsqr
         /// </summary>
         private bool UpdateMultiplayerSession()
         {
-            if (GameState.Players[KMultiPlayer.PlayerNo] is HeroSprite player && !player.IsPlaying && MyGameState < GameStates.GameWon)
+            if (GameState.Players[KMultiPlayer.PlayerNo] is HeroSprite player && !player.IsPlaying && MyGameState < GameStates.MultiPlayerCompleted)
                 return false;
             Photon.Realtime.Player[] array = KMultiPlayer.Players.Values.ToArray();
             int[] numArray = GameState.Players.Keys.ToArray();

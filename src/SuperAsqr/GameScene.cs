@@ -178,7 +178,7 @@ namespace SuperAsqr
             this.AddChild(this.MyItemsLayer, 85);
             // The level label, orb bar, pause button, orb count and stars are made only in normal
             // single-player mode. These fields stay null in every other mode.
-            if (GameState.GameType == GameTypes.SinglePlayer && GameState.SinglePlayerType == SinglePlayerGameTypes.Normal)
+            if (GameState.GameType == GameTypes.SinglePlayer && GameState.SinglePlayerType == SinglePlayerTypes.Levels)
             {
                 this.MyLevelLabel = new CCLabelBMFont(Translation.Sentences[SentenceDefinitions.Level] + " : 1", "Font.fnt");
                 this.MyLevelLabel.AnchorPoint = new CCPoint(0, .5f);

@@ -11,6 +11,7 @@ namespace SuperAsqr
         MultiPlayerCompleted,
         MultiPlayerError,
         MultiPlayerRaceSessionEnd,
+        Menu,
         /// <summary>
         /// default(GameStates) is ReadyMoveIn, not None, since None is 100.
         /// </summary>

@@ -299,7 +299,7 @@ namespace SuperAsqr
             }
         }
 
-        public void update(float time)
+        public override void Update(float time)
         {
             MenuManager.Update(time);
         }

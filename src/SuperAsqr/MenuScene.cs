@@ -501,7 +501,7 @@ namespace SuperAsqr
 				 MyMenuState == MenuStates.Menu_LocalMultiPlayer)
 			{
 				// Check Gamepads
-				int tGamepadCount = KMultiPlayer.Players.Count;
+				int tGamepadCount = General.GetAvailableGamePadCount();
 				if (tGamepadCount != MyLocalPlayerCount)
 				{
 					MyLocalPlayerCount = tGamepadCount;
@@ -548,7 +548,7 @@ namespace SuperAsqr
 
 			MyMenuState = MenuStates.Menu_Regular;
 
-			if (OnlineManager.GetUserSignInState() == UserSignInState.None)
+			if (OnlineManager.GetUserSignInState() == UserSignInState.SignedOut)
 			{
 				OnlineManager.SignInUser();
 			}
@@ -609,9 +609,9 @@ namespace SuperAsqr
 			MyMainMenuLayer.Visible = true;
 
 			MenuManager.Clear();
-			MenuManager.MenuItems.Add(MyPlayButton, new MenuManagerItem(MyPlayButton, null, MySettingsButton, null, null));
-			MenuManager.MenuItems.Add(MySettingsButton, new MenuManagerItem(MySettingsButton, MyPlayButton, null, null, MyStoreButton));
-			MenuManager.MenuItems.Add(MyStoreButton, new MenuManagerItem(MyStoreButton, MyPlayButton, null, MySettingsButton, null));
+			MenuManager.MenuItems.Add(MyPlayButton, new MenuManagerItem(MyPlayButton, MySettingsButton, null, null, null));
+			MenuManager.MenuItems.Add(MySettingsButton, new MenuManagerItem(MySettingsButton, null, MyPlayButton, null, MyStoreButton));
+			MenuManager.MenuItems.Add(MyStoreButton, new MenuManagerItem(MyStoreButton, null, MyPlayButton, MySettingsButton, null));
 			MenuManager.SetCurrentItem(MenuManager.MenuItems[MyPlayButton]);
 
 			MyMainExitBackLabel.Text = "Exit";
@@ -1108,7 +1108,7 @@ namespace SuperAsqr
 
 			if (GameState.PlaySound) CCSimpleAudioEngine.SharedEngine.PlayEffect("MenuClick");
 
-			if (OnlineManager.GetUserSignInState() == UserSignInState.None)
+			if (OnlineManager.GetUserSignInState() == UserSignInState.SignedOut)
 			{
 				OnlineManager.SignInUser();
 				return;
@@ -1353,7 +1353,7 @@ namespace SuperAsqr
 
 				case GameTypes.OnlineMultiPlayer:
 					{
-						var tPlayers = KMultiPlayer.Players;
+						var tPlayers = KMultiPlayer.Players.Values.ToList();
 						for (int i = 0; i < tPlayers.Count; i++)
 						{
 							var tPlayer = tPlayers[i];
@@ -1599,8 +1599,8 @@ namespace SuperAsqr
 			MyStoreSubLayer.Visible = true;
 
 			MenuManager.Clear();
-			MenuManager.MenuItems.Add(MyStoreSubBuySelectButton, new MenuManagerItem(MyStoreSubBuySelectButton, null, MyStoreSubNextItemButton, null, null));
-			MenuManager.MenuItems.Add(MyStoreSubNextItemButton, new MenuManagerItem(MyStoreSubNextItemButton, MyStoreSubPreviousItemButton, null, null, null));
+			MenuManager.MenuItems.Add(MyStoreSubBuySelectButton, new MenuManagerItem(MyStoreSubBuySelectButton, MyStoreSubNextItemButton, null, null, null));
+			MenuManager.MenuItems.Add(MyStoreSubNextItemButton, new MenuManagerItem(MyStoreSubNextItemButton, MyStoreSubPreviousItemButton, MyStoreSubBuySelectButton, null, null));
 			MenuManager.MenuItems.Add(MyStoreSubPreviousItemButton, new MenuManagerItem(MyStoreSubPreviousItemButton, MyStoreSubBackButton, MyStoreSubNextItemButton, null, null));
 			MenuManager.MenuItems.Add(MyStoreSubBackButton, new MenuManagerItem(MyStoreSubBackButton, null, MyStoreSubPreviousItemButton, null, null));
 			MenuManager.BackItem = MenuManager.MenuItems[MyStoreSubBackButton];

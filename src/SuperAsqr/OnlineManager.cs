@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Android.Content;
-using Android.Gms.Games;
 using Android.Views;
 using AndroidX.Core.App;
 using AndroidX.Core.Content;

@@ -1,0 +1,28 @@
+// Stand-in for Android's Android.Content.Context: what the app asks of its environment (package
+// manager, resources, its permissions).
+using Android.Content.PM;
+using Android.Content.Res;
+
+namespace Android.Content
+{
+	public class Context
+	{
+		private readonly PackageManager MyPackageManager = new PackageManager();
+		private readonly Resources MyResources = new Resources();
+
+		public PackageManager PackageManager
+		{
+			get { return MyPackageManager; }
+		}
+
+		public Resources Resources
+		{
+			get { return MyResources; }
+		}
+
+		public Permission CheckSelfPermission(string permission)
+		{
+			return Android.App.Device.IsPermissionGranted(permission) ? Permission.Granted : Permission.Denied;
+		}
+	}
+}

@@ -1,0 +1,61 @@
+// Stand-in for the phone itself: which of the two stand-in devices this run plays (the phone, or the
+// TV box with two game pads and no touch screen), its display, its features, and the permissions the
+// user has granted to the app (none at start).
+using System.Collections.Generic;
+
+namespace Android.App
+{
+	public enum DeviceKind
+	{
+		/// <summary>
+		/// A touch screen (the left mouse button is the finger), no game pad.
+		/// </summary>
+		Phone,
+
+		/// <summary>
+		/// No touch screen; two game pads played from the keyboard.
+		/// </summary>
+		TvBox
+	}
+
+	public static class Device
+	{
+		public const int DisplayWidthPixels = 720;
+		public const int DisplayHeightPixels = 1280;
+
+		private const string FeatureLeanback = "android.software.leanback";
+
+		private static readonly HashSet<string> MyGrantedPermissions = new HashSet<string>();
+
+		public static DeviceKind Kind { get; set; } = DeviceKind.Phone;
+
+		internal static bool HasFeature(string featureName)
+		{
+			switch (featureName)
+			{
+				case Android.Content.PM.PackageManager.FeatureTouchscreen:
+					return Kind == DeviceKind.Phone;
+				case FeatureLeanback:
+					return Kind == DeviceKind.TvBox;
+				default:
+					return false;
+			}
+		}
+
+		internal static bool IsPermissionGranted(string permission)
+		{
+			lock (MyGrantedPermissions)
+			{
+				return MyGrantedPermissions.Contains(permission);
+			}
+		}
+
+		internal static void GrantPermission(string permission)
+		{
+			lock (MyGrantedPermissions)
+			{
+				MyGrantedPermissions.Add(permission);
+			}
+		}
+	}
+}

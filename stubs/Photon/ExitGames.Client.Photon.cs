@@ -1,0 +1,52 @@
+// Stand-in for the Photon client and server: the ExitGames.Client.Photon types the game uses
+// (protocol, payload table, events, operation responses, send options). No network: see PhotonServer.cs.
+using System.Collections.Generic;
+
+namespace ExitGames.Client.Photon
+{
+	public enum ConnectionProtocol : byte
+	{
+		Udp = 0
+	}
+
+	/// <summary>Event payload. A missing key reads as null; values keep their boxed types.</summary>
+	public class Hashtable : System.Collections.Hashtable
+	{
+		public Hashtable()
+		{
+		}
+
+		internal Hashtable(System.Collections.IDictionary source) : base(source)
+		{
+		}
+	}
+
+	public class EventData
+	{
+		public byte Code;
+		public Dictionary<byte, object> Parameters = new Dictionary<byte, object>();
+	}
+
+	public class OperationResponse
+	{
+		public byte OperationCode;
+		public short ReturnCode;
+	}
+
+	public struct SendOptions
+	{
+		public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
+		public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
+
+		/// <summary>Both kinds are delivered in order here; nothing is lost in-process.</summary>
+		public bool Reliability;
+	}
+}
+
+namespace ExitGames.Client.Photon.Lite
+{
+	// Stand-in for the Photon client and server: GameScene.6.cs imports this namespace but uses none of its types.
+	internal static class LiteNamespace
+	{
+	}
+}
