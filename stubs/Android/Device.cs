@@ -25,7 +25,7 @@ namespace Android.App
 
 		private const string FeatureLeanback = "android.software.leanback";
 
-		private static readonly HashSet<string> MyGrantedPermissions = new HashSet<string>();
+		private static HashSet<string> MyGrantedPermissions = new HashSet<string>();
 
 		public static DeviceKind Kind { get; set; } = DeviceKind.Phone;
 

@@ -26,21 +26,57 @@ namespace SuperAsqr.Tests
 		public static App Start(DeviceKind device = DeviceKind.Phone, string settingsFile = null)
 		{
 			App app = new App();
+			NewPhone();
 			Device.Kind = device;
 			app.SettingsFile = settingsFile ?? Path.Combine(Path.GetTempPath(), "SuperAsqr.Tests." + Guid.NewGuid().ToString("N") + ".xml");
 			CCUserDefault.FilePath = app.SettingsFile;
 			CCDirector.SharedDirector.Reset();
-			// A new process: the game's settings start from their defaults again.
-			typeof(GameState).TypeInitializer.Invoke(null, null);
+
+			if (device == DeviceKind.TvBox)
+			{
+				VirtualGamePads.Start();
+			}
 
 			// What MainActivity.OnCreate does, but for Game.Run.
 			new MainActivity();
 			AdManager.Instance.Init();
+			OnlineManager.GooglePlayHelper = new GooglePlay.Services.Helpers.GameHelper(MainActivity.Instance);
 			app.Game = new Game1();
 			app.Delegate = app.Game.Components.OfType<AppDelegate>().Single();
 			app.Delegate.InitInstance();
 			app.Delegate.ApplicationDidFinishLaunching();
 			return app;
+		}
+
+		/// <summary>
+		/// What a new process on a new phone has: no permission granted, and the game's settings at the
+		/// defaults of its static constructors (which run once a process).
+		/// </summary>
+		private static void NewPhone()
+		{
+			typeof(Device).GetField("MyGrantedPermissions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new HashSet<string>());
+			GameState.PlayMusic = true;
+			GameState.PlaySound = true;
+			GameState.CurrentMusicNo = 0;
+			GameState.CurrentLevel = 1;
+			GameState.HighestLevel = 1;
+			GameState.GameType = GameTypes.SinglePlayer;
+			GameState.SinglePlayerType = SinglePlayerTypes.Levels;
+			GameState.MultiPlayerType = MultiPlayerTypes.Race;
+			GameState.PurchasedStoreItemIds.Clear();
+			GameState.PurchasedOrbs = 0;
+			GameState.SpentOrbs = 0;
+			GameState.OfferWallOrbs = 0;
+			GameState.CurrentDecalId = string.Empty;
+			GameState.TouchSensitivity = 5;
+			GameState.Language = Languages.English;
+			GameState.RemoveAds = false;
+			GameState.Challenge = Challenges.None;
+			GameState.ChallengeData = string.Empty;
+			GameState.ChallengeCounter = 0;
+			GameState.CompletedChallenges = 0;
+			GameState.Players.Clear();
+			MenuManager.PrimaryPlayerIndex = Microsoft.Xna.Framework.PlayerIndex.One;
 		}
 
 		/// <summary>
@@ -61,12 +97,49 @@ namespace SuperAsqr.Tests
 		{
 			for (float t = 0; t < seconds; t += Frame)
 			{
-				CCDirector.SharedDirector.MainLoop(Frame);
+				Step();
 			}
 		}
 
 		/// <summary>
-		/// Runs frames until the condition holds; fails after the given time.
+		/// One frame. On the TV box MonoGame's own event loop runs first (it finds and reads the game
+		/// pads), and the pads' keyboard thread gets a few real milliseconds.
+		/// </summary>
+		private void Step()
+		{
+			if (Device.Kind == DeviceKind.TvBox)
+			{
+				System.Threading.Thread.Sleep(4);
+				object platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Game);
+				platform.GetType().GetMethod("SdlRunLoop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(platform, null);
+			}
+			CCDirector.SharedDirector.MainLoop(Frame);
+		}
+
+		[System.Runtime.InteropServices.DllImport("libSDL2-2.0.so.0")]
+		private static extern int SDL_PushEvent(byte[] sdlEvent);
+
+		/// <summary>
+		/// A key of the TV box's keyboard pads goes down and up again, as SDL reports it (SDL scan codes:
+		/// 40 Enter = A, 42 Backspace = B, 79-82 the arrows).
+		/// </summary>
+		public void PressKey(int scanCode)
+		{
+			byte[] sdlEvent = new byte[56];
+			BitConverter.GetBytes(0x300).CopyTo(sdlEvent, 0);
+			BitConverter.GetBytes(scanCode).CopyTo(sdlEvent, 16);
+			sdlEvent[12] = 1;
+			SDL_PushEvent(sdlEvent);
+			Run(0.1f);
+			BitConverter.GetBytes(0x301).CopyTo(sdlEvent, 0);
+			sdlEvent[12] = 0;
+			SDL_PushEvent(sdlEvent);
+			Run(0.5f);
+		}
+
+		/// <summary>
+		/// Runs frames until the condition holds; fails after the given time. Each frame also gives other
+		/// threads (message boxes, billing, downloads) a moment.
 		/// </summary>
 		public void RunUntil(Func<bool> condition, float maxSeconds = 10f)
 		{
@@ -76,7 +149,8 @@ namespace SuperAsqr.Tests
 				{
 					return;
 				}
-				CCDirector.SharedDirector.MainLoop(Frame);
+				Step();
+				System.Threading.Thread.Sleep(1);
 			}
 			Assert.True(condition(), "condition not met within " + maxSeconds + " s");
 		}
@@ -90,34 +164,43 @@ namespace SuperAsqr.Tests
 		}
 
 		/// <summary>
-		/// Taps the middle of the visible menu item whose label reads the text, then lets the menus move.
+		/// Taps the middle of the visible button (or dialog button) whose label reads the text, then lets
+		/// the menus move.
 		/// </summary>
 		public void TapButton(string text, float settleSeconds = 1.5f)
 		{
-			AsqrMenuItem item = FindButton(text);
-			Assert.True(item != null, "no visible button \"" + text + "\"");
+			CCMenuItem item = FindButton(text);
+			Assert.True(item != null, "no visible button \"" + text + "\" among: " + string.Join(", ", VisibleButtons()));
 			Tap(item.ConvertToWorldSpace(new CCPoint(item.ContentSize.Width / 2f, item.ContentSize.Height / 2f)));
 			Run(settleSeconds);
 		}
 
-		public AsqrMenuItem FindButton(string text)
+		public CCMenuItem FindButton(string text)
 		{
-			return Nodes(Scene).OfType<AsqrMenuItem>().FirstOrDefault(item => IsVisible(item) && ButtonText(item) == text);
+			return Nodes(Dialog).Concat(Nodes(Scene)).OfType<CCMenuItem>().FirstOrDefault(item => IsVisible(item) && ButtonText(item) == text);
 		}
 
-		public static string ButtonText(AsqrMenuItem item)
+		/// <summary>
+		/// The message box on top of the scene, if one shows.
+		/// </summary>
+		public CCNode Dialog
 		{
-			return ((CCLabelBMFont)item.GetChildByName("NormalLayer").GetChildByName("NormalLabel")).Text;
+			get { return CCDirector.SharedDirector.NotificationNode; }
+		}
+
+		public static string ButtonText(CCMenuItem item)
+		{
+			return Nodes(item).OfType<CCLabelBMFont>().FirstOrDefault()?.Text;
 		}
 
 		public IEnumerable<string> VisibleButtons()
 		{
-			return Nodes(Scene).OfType<AsqrMenuItem>().Where(IsVisible).Select(ButtonText);
+			return Nodes(Dialog).Concat(Nodes(Scene)).OfType<CCMenuItem>().Where(IsVisible).Select(ButtonText);
 		}
 
 		public IEnumerable<string> VisibleTexts()
 		{
-			return Nodes(Scene).OfType<CCLabelBMFont>().Where(IsVisible).Select(label => label.Text);
+			return Nodes(Dialog).Concat(Nodes(Scene)).OfType<CCLabelBMFont>().Where(IsVisible).Select(label => label.Text);
 		}
 
 		public static IEnumerable<CCNode> Nodes(CCNode root)
@@ -165,6 +248,8 @@ namespace SuperAsqr.Tests
 			CCDirector.SharedDirector.Reset();
 			Game?.Dispose();
 			Game = null;
+			// The pads' thread ends with SDL.
+			System.Threading.Thread.Sleep(50);
 		}
 	}
 }
