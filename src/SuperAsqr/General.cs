@@ -154,8 +154,58 @@ namespace SuperAsqr
 		#endregion
 
 		#region Notifications
-		public static void UpdateLocalNotifications(bool reschedule)
+		private const int ReminderNotificationId = 1;
+		private const int ChallengeNotificationId = 2;
+
+		private static INotificationManager MyNotificationManager;
+
+		/// <summary>
+		/// Schedules a reminder to come back in three days and, unless reminderOnly, a challenge for
+		/// tomorrow. A scheduled notification replaces the one of the same id.
+		/// </summary>
+		public static void UpdateLocalNotifications(bool reminderOnly)
 		{
+			if (MyNotificationManager == null)
+			{
+				MyNotificationManager = new AndroidNotificationManager();
+				MyNotificationManager.Initialize();
+				MyNotificationManager.NotificationReceived += OnNotificationReceived;
+			}
+
+			MyNotificationManager.SendNotification(Translation.Sentences[SentenceDefinitions.GeneralNotificationCaption],
+				Translation.Sentences[SentenceDefinitions.GeneralNotificationDescription], ReminderNotificationId, string.Empty, DateTime.Now.AddDays(3));
+
+			if (reminderOnly)
+			{
+				return;
+			}
+
+			// The data is "challenge;limit;reward": complete any level up to the highest one reached for
+			// a number of orbs, or collect a number of orbs in one level for orbs per collected orb.
+			Challenges challenge = CCRandom.Next(2) == 0 ? Challenges.CompleteLevelX : Challenges.CollectXPowerOrbs;
+			int limit = challenge == Challenges.CompleteLevelX ? GameState.HighestLevel : 3 + CCRandom.Next(5);
+			int reward = challenge == Challenges.CompleteLevelX ? 25 : 2;
+			string description = Translation.Sentences[challenge == Challenges.CompleteLevelX ? SentenceDefinitions.CompleteLevelXNotificationDescription :
+				SentenceDefinitions.CollectXPowerOrbsNotificationDescription];
+			string caption = Translation.Sentences[CCRandom.Next(2) == 0 ? SentenceDefinitions.ChallengeNotificationCaption1 : SentenceDefinitions.ChallengeNotificationCaption2];
+
+			MyNotificationManager.SendNotification(caption, description.Replace("#", limit.ToString()).Replace("$", reward.ToString()), ChallengeNotificationId,
+				challenge + ";" + limit + ";" + reward, DateTime.Now.AddDays(1));
+		}
+
+		/// <summary>
+		/// An opened challenge notification starts its challenge.
+		/// </summary>
+		private static void OnNotificationReceived(object sender, EventArgs e)
+		{
+			string data = ((NotificationEventArgs)e).Data;
+
+			if (Enum.TryParse(data.Split(';')[0], out Challenges challenge) && challenge != Challenges.None)
+			{
+				GameState.Challenge = challenge;
+				GameState.ChallengeData = data;
+				GameState.ChallengeCounter = 0;
+			}
 		}
 		#endregion
 

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using Android.App;
+using Android.Content;
 using Android.Content.PM;
 using Android.OS;
 using SuperAsqr;
@@ -22,10 +25,44 @@ namespace SuperAsqr_Android
 		{
 			base.OnCreate(savedInstanceState);
 
+			CreateGame().Run();
+		}
+
+		/// <summary>
+		/// The start-up work of the app, then its game, which OnCreate runs.
+		/// </summary>
+		internal Game1 CreateGame()
+		{
 			AdManager.Instance.Init();
 
-			Game1 game = new Game1();
-			game.Run();
+			// The news feed's address and this app's id in it come from settings.
+			NewsManager.AppId = Environment.GetEnvironmentVariable("SUPERASQR_APP_ID") ?? "SuperAsqr";
+			NewsManager.AdDataURL = Environment.GetEnvironmentVariable("SUPERASQR_NEWS_URL") ?? new Uri(Path.Combine(AppContext.BaseDirectory, "News", "Ads.xml")).AbsoluteUri;
+			NewsManager.LoadLocalData();
+			NewsManager.Start();
+
+			// Started by a tapped notification: handled once the game runs.
+			Xamarin.Essentials.MainThread.BeginInvokeOnMainThread(() => CreateNotificationFromIntent(Intent));
+
+			return new Game1();
+		}
+
+		protected override void OnNewIntent(Intent intent)
+		{
+			base.OnNewIntent(intent);
+			CreateNotificationFromIntent(intent);
+		}
+
+		/// <summary>
+		/// An intent from a tapped notification carries its title, message, id and data.
+		/// </summary>
+		private void CreateNotificationFromIntent(Intent intent)
+		{
+			if (intent?.GetStringExtra(AndroidNotificationManager.TitleKey) != null)
+			{
+				AndroidNotificationManager.Instance?.ReceiveNotification(intent.GetStringExtra(AndroidNotificationManager.TitleKey), intent.GetStringExtra(AndroidNotificationManager.MessageKey),
+					intent.GetIntExtra(AndroidNotificationManager.IdKey, 0), intent.GetStringExtra(AndroidNotificationManager.DataKey));
+			}
 		}
 
 		/// <summary>

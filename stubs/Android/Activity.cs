@@ -16,6 +16,26 @@ namespace Android.App
 		public Activity()
 		{
 			MyWindow = new Window(this);
+			Running = this;
+		}
+
+		/// <summary>
+		/// The activity on screen, which intents for an activity reach.
+		/// </summary>
+		internal static Activity Running { get; private set; }
+
+		/// <summary>
+		/// The intent that started the activity; null when the launcher started it.
+		/// </summary>
+		public Intent Intent { get; internal set; }
+
+		protected virtual void OnNewIntent(Intent intent)
+		{
+		}
+
+		internal void DeliverNewIntent(Intent intent)
+		{
+			OnNewIntent(intent);
 		}
 
 		public Window Window

@@ -1,5 +1,5 @@
 // Stand-in for Android's Android.Content.Context: what the app asks of its environment (package
-// manager, resources, its permissions).
+// manager, resources, its permissions, the notification and alarm services).
 using Android.Content.PM;
 using Android.Content.Res;
 
@@ -18,6 +18,22 @@ namespace Android.Content
 		public Resources Resources
 		{
 			get { return MyResources; }
+		}
+
+		public const string NotificationService = "notification";
+		public const string AlarmService = "alarm";
+
+		public object GetSystemService(string name)
+		{
+			switch (name)
+			{
+				case NotificationService:
+					return new Android.App.NotificationManager();
+				case AlarmService:
+					return new Android.App.AlarmManager();
+				default:
+					return null;
+			}
 		}
 
 		public Permission CheckSelfPermission(string permission)

@@ -1,6 +1,7 @@
 // Stand-in for the phone itself: which of the two stand-in devices this run plays (the phone, or the
 // TV box with two game pads and no touch screen), its display, its features, and the permissions the
-// user has granted to the app (none at start).
+// user has granted to the app (none at start), and its clock.
+using System;
 using System.Collections.Generic;
 
 namespace Android.App
@@ -28,6 +29,25 @@ namespace Android.App
 		private static HashSet<string> MyGrantedPermissions = new HashSet<string>();
 
 		public static DeviceKind Kind { get; set; } = DeviceKind.Phone;
+
+		private static TimeSpan MyClockOffset;
+
+		/// <summary>
+		/// The device's clock, which alarms follow.
+		/// </summary>
+		internal static DateTimeOffset Now
+		{
+			get { return DateTimeOffset.Now + MyClockOffset; }
+		}
+
+		/// <summary>
+		/// Time passes (for tests): the alarms due by then go off.
+		/// </summary>
+		internal static void AdvanceClock(TimeSpan time)
+		{
+			MyClockOffset += time;
+			AlarmManager.GoOff();
+		}
 
 		internal static bool HasFeature(string featureName)
 		{

@@ -38,10 +38,9 @@ namespace SuperAsqr.Tests
 			}
 
 			// What MainActivity.OnCreate does, but for Game.Run.
-			new MainActivity();
-			AdManager.Instance.Init();
-			OnlineManager.GooglePlayHelper = new GooglePlay.Services.Helpers.GameHelper(MainActivity.Instance);
-			app.Game = new Game1();
+			MainActivity activity = new MainActivity();
+			OnlineManager.GooglePlayHelper = new GooglePlay.Services.Helpers.GameHelper(activity);
+			app.Game = activity.CreateGame();
 			app.Delegate = app.Game.Components.OfType<AppDelegate>().Single();
 			app.Delegate.InitInstance();
 			app.Delegate.ApplicationDidFinishLaunching();
@@ -55,6 +54,8 @@ namespace SuperAsqr.Tests
 		private static void NewPhone()
 		{
 			typeof(Device).GetField("MyGrantedPermissions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, new HashSet<string>());
+			typeof(Device).GetField("MyClockOffset", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, TimeSpan.Zero);
+			NotificationManager.Posted.Clear();
 			GameState.PlayMusic = true;
 			GameState.PlaySound = true;
 			GameState.CurrentMusicNo = 0;
