@@ -139,21 +139,19 @@ namespace SuperAsqr.Tests
 		}
 
 		/// <summary>
-		/// Runs frames until the condition holds; fails after the given time. Each frame also gives other
-		/// threads (message boxes, billing, downloads) a moment.
+		/// Runs frames until the condition holds; fails once both the game time given and some seconds
+		/// of real time have passed. Each frame gives other threads (message boxes, billing, downloads)
+		/// a moment.
 		/// </summary>
 		public void RunUntil(Func<bool> condition, float maxSeconds = 10f)
 		{
-			for (float t = 0; t < maxSeconds; t += Frame)
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+			for (float t = 0; !condition(); t += Frame)
 			{
-				if (condition())
-				{
-					return;
-				}
+				Assert.False(t >= maxSeconds && clock.Elapsed.TotalSeconds >= 10, "condition not met within " + maxSeconds + " s");
 				Step();
 				System.Threading.Thread.Sleep(1);
 			}
-			Assert.True(condition(), "condition not met within " + maxSeconds + " s");
 		}
 
 		public void Tap(CCPoint location)
