@@ -66,15 +66,15 @@ namespace SuperAsqr
         #region methods.
         /// <summary>
         /// Rebuilds world-space points from Points: each is rotated about the local origin by
-        /// Rotation, then offset by Position. Must run after any move or turn, and before Edges,
-        /// Center or collision tests are read.
+        /// Rotation (clockwise, as the sprite is drawn), then offset by Position. Must run after
+        /// any move or turn, and before Edges, Center or collision tests are read.
         /// </summary>
         public void UpdateCollisionData()
         {
             PCalculatedPoints.Clear();
             foreach (CCPoint point in PPoints)
             {
-                CCPoint calculatedPoint = RotatePoint(point, CCPoint.Zero, Rotation % 360);
+                CCPoint calculatedPoint = RotatePoint(point, CCPoint.Zero, -Rotation % 360);
                 PCalculatedPoints.Add(calculatedPoint + Position);
             }
 

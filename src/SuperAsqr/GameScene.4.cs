@@ -367,11 +367,11 @@ namespace SuperAsqr
                 // each time; only the final pass leaves the finished set.
                 for (var i = 0; i < GameState.Players.Count; i++)
                 {
-                    // Every player starts at the centre of the map in map-space coordinates,
-                    // because MyLevelMap.Position was set just above. With a 20x12 map of 32px
-                    // tiles placed at (40, 10), the centre is (40+320, 10+192) = (360, 202).
-                    var pos = new CCPoint(MyLevelMap.PositionX + MyLevelMap.TileWidth * MyLevelMap.Width / 2,
-                        MyLevelMap.PositionY + MyLevelMap.TileHeight * MyLevelMap.Height / 2);
+                    // Every player starts at the centre of the map in map-space coordinates, where
+                    // the heroes live, whatever MyLevelMap.Position is. With a 20x12 map of 32px
+                    // tiles, the centre is (320, 192).
+                    var pos = new CCPoint(MyLevelMap.TileWidth * MyLevelMap.Width / 2,
+                        MyLevelMap.TileHeight * MyLevelMap.Height / 2);
                     var heroSprite = CreatePlayerSprite(i);
                     heroSprite.Position = pos;
                     heroSprite.Score = 0;
