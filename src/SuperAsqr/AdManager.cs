@@ -98,7 +98,7 @@ namespace SuperAsqr
 
 		public void ResetCounter()
 		{
-			this.Counter += 67;
+			this.Counter = 67;
 			this.LevelCounter = 0;
 		}
 

@@ -438,8 +438,8 @@ namespace SuperAsqr
                 CCPoint aCenter = new CCPoint((touch.Location.X - this.MyTouchCenterLocation.X) / (8 + GameState.TouchSensitivity * 8), (touch.Location.Y - this.MyTouchCenterLocation.Y) / (8 + GameState.TouchSensitivity * 8));
                 // The new reading is blended with the stick value stored last time, using
                 // kFilterFactor, one axis at a time.
-                float x = (aCenter.X - this.MyTouchState.ThumbSticks.Left.X) * kFilterFactor + (1f - kFilterFactor) * this.MyTouchState.ThumbSticks.Left.X;
-                float y = (aCenter.Y - this.MyTouchState.ThumbSticks.Left.Y) * kFilterFactor + (1f - kFilterFactor) * this.MyTouchState.ThumbSticks.Left.Y;
+                float x = aCenter.X * kFilterFactor + (1f - kFilterFactor) * this.MyTouchState.ThumbSticks.Left.X;
+                float y = aCenter.Y * kFilterFactor + (1f - kFilterFactor) * this.MyTouchState.ThumbSticks.Left.Y;
                 // Only the left stick carries input. The right stick and triggers are zero, so any
                 // reader of MyTouchState sees steering alone.
                 this.MyTouchState = new GamePadState(new Microsoft.Xna.Framework.Vector2(x, y), Microsoft.Xna.Framework.Vector2.Zero, 0f, 0f, Buttons.BigButton);
