@@ -226,7 +226,7 @@ namespace SuperAsqr
 			}
 		}
 
-		public void OnMultiPlayerOpResponse(OperationResponse e)
+		public void OnMultiPlayerEvent(EventData e)
 		{
 			var MyPlayer = GameState.Players.ContainsKey(KMultiPlayer.LastEventPlayerNo)
 				? GameState.Players[KMultiPlayer.LastEventPlayerNo]
@@ -416,7 +416,7 @@ namespace SuperAsqr
 			}
 		}
 
-		public void OnMultiPlayerEvent(EventData e)
+		public void OnMultiPlayerOpResponse(OperationResponse e)
 		{
 		}
 

@@ -2316,6 +2316,7 @@ namespace SuperAsqr
 
 				MyMultiPlayerCounter = -1f;
 				MyMenuState = MenuStates.Menu_MultiPlayerConnect;
+				KMultiPlayer.UserName = OnlineManager.GetUserName();
 				KMultiPlayer.Connect(null);
 			}
 			else
@@ -2561,6 +2562,7 @@ namespace SuperAsqr
 			{
 				case Photon.Realtime.EventCode.PropertiesChanged:
 				case Photon.Realtime.EventCode.Join:
+				case Photon.Realtime.EventCode.Leave:
 
 					UpdateMultiPlayerUsers();
 
@@ -2575,13 +2577,7 @@ namespace SuperAsqr
 					}
 
 					break;
-			}
-		}
 
-		public void OnMultiPlayerOpResponse(ExitGames.Client.Photon.OperationResponse e)
-		{
-			switch (KMultiPlayer.LastEventCode)
-			{
 				case 1:
 
 					// The host has sent the message to start the game
@@ -2592,6 +2588,10 @@ namespace SuperAsqr
 
 					break;
 			}
+		}
+
+		public void OnMultiPlayerOpResponse(ExitGames.Client.Photon.OperationResponse e)
+		{
 		}
 
 		public void OnMultiPlayerStateChange(Photon.Realtime.ClientState oldState, Photon.Realtime.ClientState newState)

@@ -43,7 +43,7 @@ namespace Photon.Realtime
 		/// <summary>Null outside a room.</summary>
 		public Room CurrentRoom { get; private set; }
 
-		/// <summary>ActorNumber is -1 outside a room. A player without a nick name is called "Player N" by the server.</summary>
+		/// <summary>ActorNumber is -1 outside a room.</summary>
 		public Player LocalPlayer { get; private set; }
 
 		public string NickName

@@ -68,7 +68,7 @@ namespace Photon.Realtime
 		internal static void Enter(LoadBalancingClient client, ServerRoom room, byte operationCode)
 		{
 			int actor = room.NextActorNumber++;
-			string nick = string.IsNullOrEmpty(client.LocalPlayer.NickName) ? "Player " + actor : client.LocalPlayer.NickName;
+			string nick = client.LocalPlayer.NickName;
 			client.ServerRoom = room;
 			client.ServerActorNumber = actor;
 			client.ServerNickName = nick;

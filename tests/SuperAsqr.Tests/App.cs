@@ -23,6 +23,12 @@ namespace SuperAsqr.Tests
 		public AppDelegate Delegate { get; private set; }
 		public string SettingsFile { get; private set; }
 
+		/// <summary>
+		/// Runs before each frame that Run, RunUntil and PressKey drive (a second player's client
+		/// can be serviced here, as another device would be).
+		/// </summary>
+		public event Action EachFrame;
+
 		public static App Start(DeviceKind device = DeviceKind.Phone, string settingsFile = null)
 		{
 			App app = new App();
@@ -108,6 +114,7 @@ namespace SuperAsqr.Tests
 		/// </summary>
 		private void Step()
 		{
+			EachFrame?.Invoke();
 			if (Device.Kind == DeviceKind.TvBox)
 			{
 				System.Threading.Thread.Sleep(4);
@@ -121,17 +128,17 @@ namespace SuperAsqr.Tests
 		private static extern int SDL_PushEvent(byte[] sdlEvent);
 
 		/// <summary>
-		/// A key of the TV box's keyboard pads goes down and up again, as SDL reports it (SDL scan codes:
-		/// 40 Enter = A, 42 Backspace = B, 79-82 the arrows).
+		/// A key of the TV box's keyboard pads goes down and, after the seconds held, up again, as SDL
+		/// reports it (SDL scan codes: 40 Enter = A, 42 Backspace = B, 79-82 the arrows).
 		/// </summary>
-		public void PressKey(int scanCode)
+		public void PressKey(int scanCode, float holdSeconds = 0.1f)
 		{
 			byte[] sdlEvent = new byte[56];
 			BitConverter.GetBytes(0x300).CopyTo(sdlEvent, 0);
 			BitConverter.GetBytes(scanCode).CopyTo(sdlEvent, 16);
 			sdlEvent[12] = 1;
 			SDL_PushEvent(sdlEvent);
-			Run(0.1f);
+			Run(holdSeconds);
 			BitConverter.GetBytes(0x301).CopyTo(sdlEvent, 0);
 			sdlEvent[12] = 0;
 			SDL_PushEvent(sdlEvent);
@@ -244,6 +251,8 @@ namespace SuperAsqr.Tests
 
 		public void Dispose()
 		{
+			// The program's connection to the Photon stand-in's server ends with it.
+			KMultiPlayer.Disconnect();
 			CCDirector.SharedDirector.Reset();
 			Game?.Dispose();
 			Game = null;
