@@ -115,7 +115,7 @@ namespace SuperAsqr
       GamePadState aDevice = GamePad.GetState(MenuManager.PrimaryPlayerIndex);
 
       #region input
-      if (GameState.GameType == GameTypes.SinglePlayer && MyGameState <= GameStates.GameOver && (aDevice.Buttons.A == ButtonState.Pressed || aDevice.Buttons.X == ButtonState.Pressed))
+      if (GameState.GameType == GameTypes.SinglePlayer && MyGameState == GameStates.TapToStart && (aDevice.Buttons.A == ButtonState.Pressed || aDevice.Buttons.X == ButtonState.Pressed))
       {
         StartGame();
       }

@@ -372,7 +372,7 @@ namespace SuperAsqr
                     // tiles, the centre is (320, 192).
                     var pos = new CCPoint(MyLevelMap.TileWidth * MyLevelMap.Width / 2,
                         MyLevelMap.TileHeight * MyLevelMap.Height / 2);
-                    var heroSprite = CreatePlayerSprite(i);
+                    var heroSprite = CreatePlayerSprite(GameState.Players.Keys.ElementAt(i));
                     heroSprite.Position = pos;
                     heroSprite.Score = 0;
 

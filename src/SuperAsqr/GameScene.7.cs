@@ -635,9 +635,10 @@ namespace SuperAsqr
             if (GameState.PlaySound)
                 CCSimpleAudioEngine.SharedEngine.PlayEffect("MenuClick");
 
-            // CurrentLevel was advanced when the results were shown, so it is stepped back to
-            // replay the same level.
-            GameState.CurrentLevel--;
+            // CurrentLevel was advanced when a completed level's results were shown, so it is
+            // stepped back to replay the same level. Survival never advanced it.
+            if (GameState.GameType == GameTypes.SinglePlayer && GameState.SinglePlayerType == SinglePlayerTypes.Levels)
+                GameState.CurrentLevel--;
 
             // Focus and back target are cleared before the menu items are removed.
             MenuManager.SetCurrentItem(null, true);

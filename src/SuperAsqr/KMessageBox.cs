@@ -194,15 +194,13 @@ namespace SuperAsqr
                 this.AddChild(this.MyMenus[i]);
 
                 // Keyboard and pad navigation is only wired up on non-mobile builds. The neighbour
-                // links follow list order, so the previous item is the one drawn above.
-                if (!General.IsMobile)
+                // links follow list order, so the previous item is the one drawn above. The
+                // picker's null placeholder gets no entry (a dictionary key cannot be null).
+                if (!General.IsMobile && this.MyButtons[i] != null)
                 {
                     AsqrMenuItem currItem = this.MyButtons[i];
                     AsqrMenuItem prevItem = (i > 0) ? this.MyButtons[i - 1] : null;
                     AsqrMenuItem nextItem = (i < this.MyButtons.Count - 1) ? this.MyButtons[i + 1] : null;
-                    // The picker's null placeholder becomes a key here. Dictionary.Add throws on a
-                    // null key, so this path fails when a picker row is present on a non-mobile
-                    // build.
                     MenuManagerItem item = new MenuManagerItem(currItem, null, null, prevItem, nextItem);
                     MenuManager.MenuItems.Add(currItem, item);
                     if (i == this.MyCancelIndex)

@@ -1,6 +1,6 @@
 // Stand-in for the phone itself: which of the two stand-in devices this run plays (the phone, or the
-// TV box with two game pads and no touch screen), its display, its features, and the permissions the
-// user has granted to the app (none at start), and its clock.
+// TV box with two game pads, or one, and no touch screen), its display, its features, and the
+// permissions the user has granted to the app (none at start), and its clock.
 using System;
 using System.Collections.Generic;
 
@@ -29,6 +29,11 @@ namespace Android.App
 		private static HashSet<string> MyGrantedPermissions = new HashSet<string>();
 
 		public static DeviceKind Kind { get; set; } = DeviceKind.Phone;
+
+		/// <summary>
+		/// How many of the TV box's two keyboard game pads are connected (1 or 2).
+		/// </summary>
+		public static int GamePadCount { get; set; } = 2;
 
 		private static TimeSpan MyClockOffset;
 

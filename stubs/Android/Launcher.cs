@@ -1,5 +1,6 @@
 // Stand-in for what Android does to start the app: picks the stand-in device (the phone by default,
-// the TV box with `--device tv`), then creates MainActivity and calls its OnCreate, which runs the game.
+// the TV box with `--device tv`, with one game pad instead of two with `--pads 1`), then creates
+// MainActivity and calls its OnCreate, which runs the game.
 using System;
 
 namespace Android.App
@@ -9,26 +10,32 @@ namespace Android.App
 		private static void Main(string[] args)
 		{
 			DeviceKind device = DeviceKind.Phone;
+			int pads = 2;
 			for (int i = 0; i < args.Length; i++)
 			{
-				if (args[i] != "--device")
+				if (args[i] != "--device" && args[i] != "--pads")
 				{
 					continue;
 				}
-				string name = i + 1 < args.Length ? args[i + 1] : string.Empty;
-				if (name == "tv")
+				string value = i + 1 < args.Length ? args[i + 1] : string.Empty;
+				if (args[i] == "--device" && (value == "tv" || value == "phone"))
 				{
-					device = DeviceKind.TvBox;
+					device = value == "tv" ? DeviceKind.TvBox : DeviceKind.Phone;
 				}
-				else if (name != "phone")
+				else if (args[i] == "--pads" && (value == "1" || value == "2"))
 				{
-					Console.Error.WriteLine("usage: SuperAsqr [--device phone|tv]");
+					pads = int.Parse(value);
+				}
+				else
+				{
+					Console.Error.WriteLine("usage: SuperAsqr [--device phone|tv] [--pads 1|2]");
 					Environment.ExitCode = 2;
 					return;
 				}
 			}
 
 			Device.Kind = device;
+			Device.GamePadCount = pads;
 			if (device == DeviceKind.TvBox)
 			{
 				VirtualGamePads.Start();

@@ -2,6 +2,7 @@
 // library that MonoGame loaded, so MonoGame's own GamePad finds it and reads it; the keyboard plays it.
 //   pad 1: arrow keys = D-pad and left stick, Enter = A, Backspace = B, Space = X, P = Start
 //   pad 2: W A S D    = D-pad and left stick, F = A,     G = B,         R = X,     T = Start
+// Device.GamePadCount says how many of them are connected (pad 1 alone when it is 1).
 // A background thread waits until MonoGame has loaded SDL and started its game controller part, then
 // attaches and opens the pads and sets their buttons and stick from the keys every 10 ms. Keys come from
 // an SDL event watch (on the game thread, as SDL pumps its events), so a quick tap still holds its
@@ -110,7 +111,7 @@ namespace Android.App
 			JoystickSetVirtualAxisFunction setAxis = Function<JoystickSetVirtualAxisFunction>(sdl, "SDL_JoystickSetVirtualAxis");
 			GetErrorFunction getError = Function<GetErrorFunction>(sdl, "SDL_GetError");
 
-			IntPtr[] pads = new IntPtr[MyPadKeys.Length];
+			IntPtr[] pads = new IntPtr[Math.Min(Device.GamePadCount, MyPadKeys.Length)];
 			for (int i = 0; i < pads.Length; i++)
 			{
 				int deviceIndex = attachVirtual(SdlJoystickTypeGameController, AxisCount, ButtonCount, 0);

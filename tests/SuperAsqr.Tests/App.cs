@@ -23,11 +23,15 @@ namespace SuperAsqr.Tests
 		public AppDelegate Delegate { get; private set; }
 		public string SettingsFile { get; private set; }
 
-		public static App Start(DeviceKind device = DeviceKind.Phone, string settingsFile = null)
+		/// <summary>
+		/// Starts the program on the device; a TV box has gamePads of its keyboard pads connected.
+		/// </summary>
+		public static App Start(DeviceKind device = DeviceKind.Phone, string settingsFile = null, int gamePads = 2)
 		{
 			App app = new App();
 			NewPhone();
 			Device.Kind = device;
+			Device.GamePadCount = gamePads;
 			app.SettingsFile = settingsFile ?? Path.Combine(Path.GetTempPath(), "SuperAsqr.Tests." + Guid.NewGuid().ToString("N") + ".xml");
 			CCUserDefault.FilePath = app.SettingsFile;
 			CCDirector.SharedDirector.Reset();
@@ -86,7 +90,7 @@ namespace SuperAsqr.Tests
 		public App Restart()
 		{
 			Dispose();
-			return Start(Device.Kind, SettingsFile);
+			return Start(Device.Kind, SettingsFile, Device.GamePadCount);
 		}
 
 		public CCScene Scene
@@ -111,10 +115,15 @@ namespace SuperAsqr.Tests
 			if (Device.Kind == DeviceKind.TvBox)
 			{
 				System.Threading.Thread.Sleep(4);
-				object platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Game);
-				platform.GetType().GetMethod("SdlRunLoop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(platform, null);
+				PumpSdl();
 			}
 			CCDirector.SharedDirector.MainLoop(Frame);
+		}
+
+		private void PumpSdl()
+		{
+			object platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(Game);
+			platform.GetType().GetMethod("SdlRunLoop", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(platform, null);
 		}
 
 		[System.Runtime.InteropServices.DllImport("libSDL2-2.0.so.0")]
@@ -126,16 +135,37 @@ namespace SuperAsqr.Tests
 		/// </summary>
 		public void PressKey(int scanCode)
 		{
-			byte[] sdlEvent = new byte[56];
-			BitConverter.GetBytes(0x300).CopyTo(sdlEvent, 0);
-			BitConverter.GetBytes(scanCode).CopyTo(sdlEvent, 16);
-			sdlEvent[12] = 1;
-			SDL_PushEvent(sdlEvent);
-			Run(0.1f);
-			BitConverter.GetBytes(0x301).CopyTo(sdlEvent, 0);
-			sdlEvent[12] = 0;
-			SDL_PushEvent(sdlEvent);
+			HoldKeys(0.1f, scanCode);
 			Run(0.5f);
+		}
+
+		/// <summary>
+		/// Keys of the TV box's keyboard pads are held down together for the game seconds given, then
+		/// let go.
+		/// </summary>
+		public void HoldKeys(float seconds, params int[] scanCodes)
+		{
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+			PushKeys(0x300, scanCodes);
+			Run(seconds);
+			PushKeys(0x301, scanCodes);
+			// The pads keep a tapped key down for 100 ms of real time, which can be many quick frames
+			// here (long enough for a held direction to repeat). The pads see the key go up, and the
+			// rest of that time passes before the next frame.
+			PumpSdl();
+			System.Threading.Thread.Sleep(Math.Max(0, 130 - (int)clock.ElapsedMilliseconds));
+		}
+
+		private static void PushKeys(int type, int[] scanCodes)
+		{
+			foreach (int scanCode in scanCodes)
+			{
+				byte[] sdlEvent = new byte[56];
+				BitConverter.GetBytes(type).CopyTo(sdlEvent, 0);
+				BitConverter.GetBytes(scanCode).CopyTo(sdlEvent, 16);
+				sdlEvent[12] = (byte)(type == 0x300 ? 1 : 0);
+				SDL_PushEvent(sdlEvent);
+			}
 		}
 
 		/// <summary>
