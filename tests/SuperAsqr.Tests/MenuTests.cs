@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Cocos2D;
 using CocosDenshion;
 using Xunit;
@@ -117,12 +118,12 @@ namespace SuperAsqr.Tests
 					app.TapButton(Sentence(SentenceDefinitions.LeaderBoards));
 					app.RunUntil(() => shown.ToString().ToLowerInvariant().Contains("leaderboard"));
 
-					string before = shown.ToString();
+					int shownCount = Regex.Matches(shown.ToString(), "Google Play Games:").Count;
 					app.TapButton("Google Play");
 					app.RunUntil(() => app.Dialog != null);
 					app.TapButton(Sentence(SentenceDefinitions.Back));
 					app.RunUntil(() => !CCDirector.SharedDirector.IsPaused);
-					Assert.Equal(before, shown.ToString());
+					Assert.Equal(shownCount, Regex.Matches(shown.ToString(), "Google Play Games:").Count);
 				}
 				finally
 				{

@@ -232,7 +232,7 @@ namespace SuperAsqr.Tests
 					KTileSprite powerUp = Tile(app, 12, 32);
 					powerUp.StopAllActions();
 					powerUp.Visible = true;
-					app.PressKey(Right);
+					app.PressKey(Right, 0.5f);
 					Assert.True((float)rival.Received(2).Last()["X"] > 600f);
 					Assert.Equal(me.PowerUp, (PowerUps)rival.Received(5).Single()["P"]);
 
