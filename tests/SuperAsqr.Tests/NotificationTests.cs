@@ -63,6 +63,32 @@ namespace SuperAsqr.Tests
 			}
 		}
 
+		/// <summary>
+		/// Level 1 (3 orbs, all collected on the way to the goal) completed with a running challenge:
+		/// met, it adds its reward to the orbs, shows "Challenge completed", counts it and ends; not
+		/// met, nothing changes.
+		/// </summary>
+		[Theory]
+		[InlineData("CompleteLevelX;1;25", 25)]
+		[InlineData("CollectXPowerOrbs;3;2", 6)]
+		[InlineData("CollectXPowerOrbs;4;2", 0)]
+		public void ACompletedLevelThatMeetsTheChallengeEarnsItsReward(string data, int reward)
+		{
+			using (App app = LevelTests.StartLevel(1))
+			{
+				GameState.Challenge = Enum.Parse<Challenges>(data.Split(';')[0]);
+				GameState.ChallengeData = data;
+				System.Collections.Generic.List<string> texts = new System.Collections.Generic.List<string>();
+				app.EachFrame += () => texts.AddRange(app.VisibleTexts());
+				LevelTests.CompleteLevel1(app);
+
+				Assert.Equal(3 + reward, GameState.GetTotalOrbCount());
+				Assert.Equal(reward > 0 ? 1 : 0, GameState.CompletedChallenges);
+				Assert.Equal(reward > 0, texts.Contains(Translation.Sentences[SentenceDefinitions.ChallengeCompleted]));
+				Assert.Equal(reward > 0 ? Challenges.None : Challenges.CollectXPowerOrbs, GameState.Challenge);
+			}
+		}
+
 		[Fact]
 		public void StartFetchesTheNewsFeedOncePerIntervalAndSurvivesAnUnreachableOne()
 		{
