@@ -88,6 +88,8 @@ namespace Plugin.InAppBilling
 			{
 				if (!MyGrants.Remove(productId))
 				{
+					// What the store's own purchase sheet tells the user.
+					Console.WriteLine("Google Play billing: " + productId + " was not paid.");
 					return Task.FromResult<InAppBillingPurchase>(null);
 				}
 				InAppBillingPurchase purchase = new InAppBillingPurchase
