@@ -41,7 +41,7 @@ namespace SuperAsqr
 		public void AddShapesFromFile(string path)
 		{
 			XDocument document;
-			using (Stream stream = OpenFile(path))
+			using (Stream stream = TitleContainer.OpenStream(path))
 			{
 				document = XDocument.Load(stream);
 			}
@@ -75,16 +75,6 @@ namespace SuperAsqr
 				return polygons;
 			}
 			return MyNoShape;
-		}
-
-		private static Stream OpenFile(string path)
-		{
-			string fullPath = Path.Combine(AppContext.BaseDirectory, path);
-			if (File.Exists(fullPath))
-			{
-				return File.OpenRead(fullPath);
-			}
-			return TitleContainer.OpenStream(path);
 		}
 
 		/// <summary>

@@ -24,20 +24,15 @@ namespace SuperAsqr
 		private Dictionary<string, string> MyProperties = new Dictionary<string, string>();
 		private float MyTileWidth;
 		private float MyTileHeight;
-		private float MyTilesetTileWidth;
-		private float MyTilesetTileHeight;
 		private uint MyFirstGid;
 		private int MyColumns;
-		private float MySpacing;
-		private float MyMargin;
 		#endregion
 
 		/// <summary>
 		/// An empty layer of width x height cells. The tileset is laid out in rows of columns tiles
-		/// of tilesetTileWidth x tilesetTileHeight, starting with firstGid.
+		/// of the tile size, starting with firstGid.
 		/// </summary>
-		public KTMXLayer(string name, int width, int height, float tileWidth, float tileHeight, CCTexture2D texture,
-			uint firstGid, int columns, float tilesetTileWidth, float tilesetTileHeight, float spacing, float margin)
+		public KTMXLayer(string name, int width, int height, float tileWidth, float tileHeight, CCTexture2D texture, uint firstGid, int columns)
 		{
 			Name = name;
 			Width = width;
@@ -46,11 +41,7 @@ namespace SuperAsqr
 			MyTileWidth = tileWidth;
 			MyTileHeight = tileHeight;
 			MyFirstGid = firstGid;
-			MyColumns = columns > 0 ? columns : 10;
-			MyTilesetTileWidth = tilesetTileWidth;
-			MyTilesetTileHeight = tilesetTileHeight;
-			MySpacing = spacing;
-			MyMargin = margin;
+			MyColumns = columns;
 			MyTiles = new KTileSprite[width * height];
 
 			AnchorPoint = CCPoint.Zero;
@@ -165,8 +156,7 @@ namespace SuperAsqr
 			}
 			int column = id % MyColumns;
 			int row = id / MyColumns;
-			return new CCRect(MyMargin + column * (MyTilesetTileWidth + MySpacing), MyMargin + row * (MyTilesetTileHeight + MySpacing),
-				MyTilesetTileWidth, MyTilesetTileHeight);
+			return new CCRect(column * MyTileWidth, row * MyTileHeight, MyTileWidth, MyTileHeight);
 		}
 
 		/// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Xml.Linq;
 
@@ -11,9 +9,9 @@ using Cocos2D;
 namespace SuperAsqr
 {
 	/// <summary>
-	/// An orthogonal Tiled (.tmx) map: its tile layers as KTMXLayers (children at z 0 in file
-	/// order), the map properties and the sizes. The first tileset gives the tile numbering; its
-	/// image is replaced by the one passed to InitWithTMXFile.
+	/// An orthogonal Tiled (.tmx) map with CSV layer data: its tile layers as KTMXLayers (children
+	/// at z 0 in file order), the map properties and the sizes. The first tileset gives the tile
+	/// numbering (firstgid, columns); its image is replaced by the one passed to InitWithTMXFile.
 	/// </summary>
 	public class KTMXMap : CCNode
 	{
@@ -76,26 +74,8 @@ namespace SuperAsqr
 			ReadProperties(map, MyProperties);
 
 			XElement tileset = map.Element("tileset");
-			uint firstGid = 1;
-			int columns = 0;
-			float tilesetTileWidth = TileWidth;
-			float tilesetTileHeight = TileHeight;
-			float spacing = 0;
-			float margin = 0;
-			if (tileset != null)
-			{
-				firstGid = (uint)ReadInt(tileset, "firstgid", 1);
-				tilesetTileWidth = ReadInt(tileset, "tilewidth", (int)TileWidth);
-				tilesetTileHeight = ReadInt(tileset, "tileheight", (int)TileHeight);
-				spacing = ReadInt(tileset, "spacing", 0);
-				margin = ReadInt(tileset, "margin", 0);
-				columns = ReadInt(tileset, "columns", 0);
-				XElement image = tileset.Element("image");
-				if (columns == 0 && image != null && image.Attribute("width") != null)
-				{
-					columns = (int)((ReadInt(image, "width", 0) - 2 * margin + spacing) / (tilesetTileWidth + spacing));
-				}
-			}
+			uint firstGid = (uint)ReadInt(tileset, "firstgid", 1);
+			int columns = ReadInt(tileset, "columns", 10);
 
 			CCTexture2D texture = CCTextureCache.SharedTextureCache.AddImage(tilesetImage);
 
@@ -104,13 +84,12 @@ namespace SuperAsqr
 				string name = (string)layerElement.Attribute("name") ?? string.Empty;
 				int width = ReadInt(layerElement, "width", Width);
 				int height = ReadInt(layerElement, "height", Height);
-				KTMXLayer layer = new KTMXLayer(name, width, height, TileWidth, TileHeight, texture,
-					firstGid, columns, tilesetTileWidth, tilesetTileHeight, spacing, margin);
+				KTMXLayer layer = new KTMXLayer(name, width, height, TileWidth, TileHeight, texture, firstGid, columns);
 				ReadProperties(layerElement, layer.Properties);
 				string visible = (string)layerElement.Attribute("visible");
 				layer.Visible = visible != "0";
 
-				uint[] gids = ReadData(layerElement.Element("data"), width * height);
+				uint[] gids = ReadData(layerElement.Element("data"));
 				for (int i = 0; i < gids.Length && i < width * height; i++)
 				{
 					if (gids[i] != 0)
@@ -155,47 +134,12 @@ namespace SuperAsqr
 		}
 
 		/// <summary>
-		/// The layer's gids row by row: CSV, base64 (plain, gzip or zlib) or &lt;tile gid=""/&gt;
-		/// elements.
+		/// The layer's gids row by row, from CSV data.
 		/// </summary>
-		private static uint[] ReadData(XElement data, int count)
+		private static uint[] ReadData(XElement data)
 		{
-			if (data == null)
-			{
-				return new uint[0];
-			}
-
-			string encoding = (string)data.Attribute("encoding");
-			if (encoding == "csv")
-			{
-				return data.Value.Split(new char[] { ',', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
-					.Select(number => uint.Parse(number, CultureInfo.InvariantCulture)).ToArray();
-			}
-
-			if (encoding == "base64")
-			{
-				byte[] bytes = Convert.FromBase64String(data.Value.Trim());
-				string compression = (string)data.Attribute("compression");
-				if (compression == "gzip" || compression == "zlib")
-				{
-					using (MemoryStream input = new MemoryStream(bytes))
-					using (Stream unpacked = compression == "gzip" ? (Stream)new GZipStream(input, CompressionMode.Decompress) : new ZLibStream(input, CompressionMode.Decompress))
-					using (MemoryStream output = new MemoryStream())
-					{
-						unpacked.CopyTo(output);
-						bytes = output.ToArray();
-					}
-				}
-
-				uint[] gids = new uint[bytes.Length / 4];
-				for (int i = 0; i < gids.Length; i++)
-				{
-					gids[i] = BitConverter.ToUInt32(bytes, i * 4);
-				}
-				return gids;
-			}
-
-			return data.Elements("tile").Select(tile => uint.Parse((string)tile.Attribute("gid") ?? "0", CultureInfo.InvariantCulture)).ToArray();
+			return data.Value.Split(new char[] { ',', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)
+				.Select(number => uint.Parse(number, CultureInfo.InvariantCulture)).ToArray();
 		}
 		#endregion
 	}

@@ -12,11 +12,6 @@ namespace SuperAsqr
 	{
 		private Dictionary<string, object> MyProperties = new Dictionary<string, object>();
 
-		public KTileSprite() : base()
-		{
-			Visibility = true;
-		}
-
 		public KTileSprite(CCTexture2D texture, CCRect rect) : base(texture, rect)
 		{
 			Visibility = true;

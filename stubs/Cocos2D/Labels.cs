@@ -19,8 +19,6 @@ namespace Cocos2D
 		private string[] MyLines = new string[0];
 		private float[] MyLineWidths = new float[0];
 		private CCTextAlignment MyAlignment = CCTextAlignment.Left;
-		private byte MyOpacity = 255;
-		private CCColor3B MyColor = DefaultColor;
 
 		public CCLabelBMFont(string str, string fntFile)
 		{
@@ -57,17 +55,9 @@ namespace Cocos2D
 			set { MyAlignment = value; }
 		}
 
-		public byte Opacity
-		{
-			get { return MyOpacity; }
-			set { MyOpacity = value; }
-		}
+		public byte Opacity { get; set; } = 255;
 
-		public CCColor3B Color
-		{
-			get { return MyColor; }
-			set { MyColor = value; }
-		}
+		public CCColor3B Color { get; set; } = DefaultColor;
 
 		internal override void Draw(CCRenderer renderer, CCAffine worldTransform)
 		{
@@ -83,7 +73,7 @@ namespace Cocos2D
 					x = width - MyLineWidths[i];
 				// Top-left corner of the line in the label's space (y up).
 				CCPoint topLeft = new CCPoint(x, ContentSize.Height - i * CCFont.LineHeight);
-				renderer.DrawText(worldTransform, topLeft, MyLines[i], MyColor, MyOpacity);
+				renderer.DrawText(worldTransform, topLeft, MyLines[i], Color, Opacity);
 			}
 		}
 	}

@@ -75,9 +75,6 @@ namespace Cocos2D
 	/// <summary>A layer drawn as a filled rectangle of its colour and opacity.</summary>
 	public class CCLayerColor : CCLayer, ICCRGBA
 	{
-		private CCColor3B MyColor;
-		private byte MyOpacity;
-
 		public CCLayerColor()
 		{
 		}
@@ -101,27 +98,19 @@ namespace Cocos2D
 
 		public virtual bool InitWithColor(CCColor4B color, float width, float height)
 		{
-			MyColor = new CCColor3B(color.R, color.G, color.B);
-			MyOpacity = color.A;
+			Color = new CCColor3B(color.R, color.G, color.B);
+			Opacity = color.A;
 			ContentSize = new CCSize(width, height);
 			return true;
 		}
 
-		public byte Opacity
-		{
-			get { return MyOpacity; }
-			set { MyOpacity = value; }
-		}
+		public byte Opacity { get; set; }
 
-		public CCColor3B Color
-		{
-			get { return MyColor; }
-			set { MyColor = value; }
-		}
+		public CCColor3B Color { get; set; }
 
 		internal override void Draw(CCRenderer renderer, CCAffine worldTransform)
 		{
-			renderer.FillRect(worldTransform, ContentSize, MyColor, MyOpacity);
+			renderer.FillRect(worldTransform, ContentSize, Color, Opacity);
 		}
 	}
 
