@@ -3,6 +3,7 @@ using Com.Ironsource.Mediationsdk;
 using Cocos2D;
 using Microsoft.AppCenter.Analytics;
 using Xunit;
+using static SuperAsqr.Tests.App;
 using static SuperAsqr.Tests.LevelTests;
 
 namespace SuperAsqr.Tests

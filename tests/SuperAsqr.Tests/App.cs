@@ -19,6 +19,11 @@ namespace SuperAsqr.Tests
 	{
 		public const float Frame = 1f / 60f;
 
+		public static string Sentence(SentenceDefinitions sentence)
+		{
+			return Translation.Sentences[sentence];
+		}
+
 		public Game1 Game { get; private set; }
 		public AppDelegate Delegate { get; private set; }
 		public string SettingsFile { get; private set; }

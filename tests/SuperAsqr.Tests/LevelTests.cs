@@ -2,16 +2,12 @@ using System;
 using System.Linq;
 using Cocos2D;
 using Xunit;
+using static SuperAsqr.Tests.App;
 
 namespace SuperAsqr.Tests
 {
 	public class LevelTests
 	{
-		internal static string Sentence(SentenceDefinitions sentence)
-		{
-			return Translation.Sentences[sentence];
-		}
-
 		internal static HeroSprite Hero
 		{
 			get { return GameState.Players.Values.Single(); }

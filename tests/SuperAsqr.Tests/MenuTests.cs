@@ -3,16 +3,12 @@ using System.Text.RegularExpressions;
 using Cocos2D;
 using CocosDenshion;
 using Xunit;
+using static SuperAsqr.Tests.App;
 
 namespace SuperAsqr.Tests
 {
 	public class MenuTests
 	{
-		private static string Sentence(SentenceDefinitions sentence)
-		{
-			return Translation.Sentences[sentence];
-		}
-
 		[Fact]
 		public void StartShowsSplashThenTitleAndATapOpensTheMainMenu()
 		{

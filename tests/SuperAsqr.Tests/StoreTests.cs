@@ -2,16 +2,12 @@ using System.Linq;
 using Cocos2D;
 using Plugin.InAppBilling;
 using Xunit;
+using static SuperAsqr.Tests.App;
 
 namespace SuperAsqr.Tests
 {
 	public class StoreTests
 	{
-		private static string Sentence(SentenceDefinitions sentence)
-		{
-			return Translation.Sentences[sentence];
-		}
-
 		/// <summary>
 		/// The program with the given orbs bought before, in its store's category.
 		/// </summary>

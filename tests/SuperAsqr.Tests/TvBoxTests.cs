@@ -4,6 +4,7 @@ using System.Linq;
 using Android.App;
 using Cocos2D;
 using Xunit;
+using static SuperAsqr.Tests.App;
 
 namespace SuperAsqr.Tests
 {
@@ -15,11 +16,6 @@ namespace SuperAsqr.Tests
 		// SDL scan codes of the keyboard pads.
 		private const int A = 40, B = 42, X = 44, Start = 19, Right = 79, Left = 80, Down = 81, Up = 82;
 		private const int A2 = 9, X2 = 21, Right2 = 7, Left2 = 4, Down2 = 22, Up2 = 26;
-
-		private static string Sentence(SentenceDefinitions sentence)
-		{
-			return Translation.Sentences[sentence];
-		}
 
 		private static string Focused()
 		{
