@@ -359,16 +359,15 @@ namespace SuperAsqr
 
           if (i == 0)
           {
-            // The >= keeps raising raceLap. zoneIndex is not reset when a later lap is found, so a
-            // hero on a later lap in a lower zone does not lower it.
+            // The >= keeps raising raceLap. A hero on a later lap sets the zone, even a lower one.
             if (aHeroSprite.RaceLap >= raceLap)
             {
-              raceLap = aHeroSprite.RaceLap;
-
-              if (aHeroSprite.ScrollZoneIndex > zoneIndex)
+              if (aHeroSprite.ScrollZoneIndex > zoneIndex || aHeroSprite.RaceLap > raceLap)
               {
                 zoneIndex = aHeroSprite.ScrollZoneIndex;
               }
+
+              raceLap = aHeroSprite.RaceLap;
 
               if (zoneIndex == 0)
               {
@@ -395,8 +394,7 @@ namespace SuperAsqr
       }
 
       // zoneIndex can still be -1 here if every hero reports a scroll zone below 0, and
-      // someMapPositions[0] below then throws. It also throws when no hero matched the chosen lap
-      // and zone in the second pass.
+      // someMapPositions[0] below then throws.
       ScrollZone aZone = MyScrollZones[zoneIndex];
       float aValueX = someMapPositions[0].X;
       float aValueY = someMapPositions[0].Y;

@@ -158,6 +158,7 @@ namespace SuperAsqr
 
 			var MyFade3 = new CCFadeOut(0.5f);
 			MyFadeLayer.RunAction(MyFade3);
+			MyFadeLayer2.Visible = false;
 
 			MyGameCompletedNode.Visible = true;
 		}

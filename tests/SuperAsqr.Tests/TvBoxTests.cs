@@ -25,7 +25,7 @@ namespace SuperAsqr.Tests
 		/// <summary>
 		/// A private field of the running scene (its state, its spawned things).
 		/// </summary>
-		private static T Field<T>(App app, string name)
+		internal static T Field<T>(App app, string name)
 		{
 			return (T)app.Scene.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(app.Scene);
 		}
@@ -212,6 +212,22 @@ namespace SuperAsqr.Tests
 				Assert.Equal("Main Menu", Focused());
 				app.PressKey(A);
 				app.RunUntil(() => app.Scene is MenuScene);
+			}
+		}
+
+		[Fact]
+		public void WhenPadTwoLeadsOverTheLapLineTheRaceGoesOn()
+		{
+			using (App app = StartLocal(false))
+			{
+				HeroSprite one = GameState.Players[0], two = GameState.Players[1];
+				// Both in the last scroll zone (column 3, row 27), then pad 2's hero over the line into zone 0.
+				one.Position = two.Position = new CCPoint(3.5f * 64, (36 - 27.5f) * 64);
+				app.Run(App.Frame * 2);
+				two.Position = new CCPoint(3.5f * 64, (36 - 29.5f) * 64);
+				app.Run(App.Frame * 2);
+				Assert.Equal(new[] { 0, 1 }, new[] { one.RaceLap, two.RaceLap });
+				Assert.Equal(GameStates.InGame, State(app));
 			}
 		}
 
