@@ -1,6 +1,7 @@
 // Stand-in for what Android does to start the app: picks the stand-in device (the phone by default,
 // the TV box with `--device tv`, with one game pad instead of two with `--pads 1`), then creates
-// MainActivity and calls its OnCreate, which runs the game.
+// MainActivity and calls its OnCreate, which runs the game. `--photon-server` runs the Photon server instead
+// (started by the Photon stand-in when no server is found).
 using System;
 
 namespace Android.App
@@ -9,6 +10,11 @@ namespace Android.App
 	{
 		private static void Main(string[] args)
 		{
+			if (args.Length == 1 && args[0] == "--photon-server")
+			{
+				Photon.Realtime.PhotonServer.Run();
+				return;
+			}
 			DeviceKind device = DeviceKind.Phone;
 			int pads = 2;
 			for (int i = 0; i < args.Length; i++)

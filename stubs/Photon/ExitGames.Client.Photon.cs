@@ -1,5 +1,5 @@
 // Stand-in for the Photon client and server: the ExitGames.Client.Photon types the game uses
-// (protocol, payload table, events, operation responses, send options). No network: see PhotonServer.cs.
+// (protocol, payload table, events, operation responses, send options). The wire: see PhotonWire.cs.
 using System.Collections.Generic;
 
 namespace ExitGames.Client.Photon
@@ -38,7 +38,7 @@ namespace ExitGames.Client.Photon
 		public static readonly SendOptions SendReliable = new SendOptions { Reliability = true };
 		public static readonly SendOptions SendUnreliable = new SendOptions { Reliability = false };
 
-		/// <summary>Both kinds are delivered in order here; nothing is lost in-process.</summary>
+		/// <summary>Both kinds are delivered in order here, over one reliable connection.</summary>
 		public bool Reliability;
 	}
 }

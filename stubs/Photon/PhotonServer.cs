@@ -1,9 +1,14 @@
-// Stand-in for the Photon client and server: the in-process server shared by every LoadBalancingClient of
-// the process. It keeps the rooms and their members and queues what each client receives; the clients
-// deliver their queues on their own threads in Service().
+// Stand-in for the Photon client and server: the server, a process of its own (the launcher's --photon-server)
+// that the first program on this machine to find nobody serving the address starts (PhotonWire.cs), reached by
+// every client over a socket. It keeps the rooms and their members and sends each member what it receives; it
+// ends once nobody has been connected for IdleSeconds.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using ExitGames.Client.Photon;
 
 namespace Photon.Realtime
@@ -13,11 +18,13 @@ namespace Photon.Realtime
 		internal const byte OpJoinRandom = 225, OpJoin = 226, OpCreate = 227;
 		internal const short NoRandomMatchFound = 32760, GameDoesNotExist = 32758, GameFull = 32765, GameClosed = 32764, GameIdAlreadyExists = 32766;
 
-		/// <summary>Guards the rooms and every client's server-side fields and queue.</summary>
-		internal static readonly object Lock = new object();
+		/// <summary>Guards the rooms and their members; every request is handled with it held.</summary>
+		private static readonly object Lock = new object();
 		private static readonly List<ServerRoom> MyRooms = new List<ServerRoom>();
+		private const int IdleSeconds = 10;
+		private static int MyPeerCount;
 
-		internal sealed class ServerRoom
+		private sealed class ServerRoom
 		{
 			public string Name;
 			public byte MaxPlayers;
@@ -26,7 +33,7 @@ namespace Photon.Realtime
 			public Hashtable Properties;
 			public int MasterClientId;
 			public int NextActorNumber = 1;
-			public readonly List<LoadBalancingClient> Members = new List<LoadBalancingClient>();
+			public readonly List<Peer> Members = new List<Peer>();
 
 			public bool CanEnter
 			{
@@ -34,84 +41,189 @@ namespace Photon.Realtime
 			}
 		}
 
-		// Everything below runs with Lock held.
+		/// <summary>A connected client.</summary>
+		private sealed class Peer
+		{
+			public Stream Stream;
+			public ServerRoom Room;
+			public int ActorNumber = -1;
+			public string NickName;
 
-		internal static ServerRoom FindRandom(OpJoinRandomRoomParams p)
+			public void Send(params object[] message)
+			{
+				try
+				{
+					PhotonWire.Write(Stream, message);
+				}
+				catch (IOException)
+				{
+					// Gone: its receiving thread takes it out of its room.
+				}
+			}
+		}
+
+		/// <summary>Serves the address until idle; returns at once when it can't be bound (another server has it).</summary>
+		internal static void Run()
+		{
+			TcpListener listener = new TcpListener(Dns.GetHostAddresses(PhotonWire.Host).First(a => a.AddressFamily == AddressFamily.InterNetwork), PhotonWire.Port);
+			try
+			{
+				listener.Start();
+			}
+			catch (SocketException)
+			{
+				return;
+			}
+			new Thread(ExitWhenIdle) { IsBackground = true, Name = "Photon server idle" }.Start();
+			while (true)
+			{
+				TcpClient connection = listener.AcceptTcpClient();
+				connection.NoDelay = true;
+				Peer peer = new Peer { Stream = connection.GetStream() };
+				lock (Lock)
+				{
+					MyPeerCount++;
+				}
+				new Thread(() => Receive(connection, peer)) { IsBackground = true, Name = "Photon server peer" }.Start();
+			}
+		}
+
+		private static void ExitWhenIdle()
+		{
+			for (int idle = 0; idle < IdleSeconds; idle = MyPeerCount == 0 ? idle + 1 : 0)
+			{
+				Thread.Sleep(1000);
+			}
+			Environment.Exit(0);
+		}
+
+		/// <summary>Handles the client's requests in order until it disconnects, then takes it out of its room.</summary>
+		private static void Receive(TcpClient connection, Peer peer)
+		{
+			BinaryReader reader = new BinaryReader(peer.Stream);
+			try
+			{
+				while (true)
+				{
+					object[] request = PhotonWire.Read(reader);
+					lock (Lock)
+					{
+						Handle(peer, request);
+					}
+				}
+			}
+			catch (IOException)
+			{
+			}
+			lock (Lock)
+			{
+				Exit(peer);
+				MyPeerCount--;
+			}
+			connection.Dispose();
+		}
+
+		private static void Handle(Peer peer, object[] request)
+		{
+			string operation = (string)request[0];
+			if (operation == "Leave")
+			{
+				Exit(peer);
+				peer.Send("Left");
+			}
+			else if (operation == "Open" && peer.Room != null)
+			{
+				peer.Room.IsOpen = (bool)request[1];
+			}
+			else if (operation == "Event" && peer.Room != null)
+			{
+				RaiseEvent(peer, (byte)request[1], request[2], (ReceiverGroup)request[3]);
+			}
+			else if (peer.Room == null)
+			{
+				peer.NickName = (string)request[1];
+				if (operation == "JoinRandom")
+				{
+					ServerRoom room = FindRandom((byte)request[2], (Hashtable)request[3]);
+					if (room == null)
+					{
+						peer.Send("Response", OpJoinRandom, (int)NoRandomMatchFound);
+					}
+					else
+					{
+						Enter(peer, room, OpJoinRandom);
+					}
+				}
+				else if (operation == "Join")
+				{
+					ServerRoom room = MyRooms.FirstOrDefault(r => r.Name == (string)request[2]);
+					short error = room == null ? GameDoesNotExist : !room.IsOpen ? GameClosed : !room.CanEnter ? GameFull : (short)0;
+					if (error != 0)
+					{
+						peer.Send("Response", OpJoin, (int)error);
+					}
+					else
+					{
+						Enter(peer, room, OpJoin);
+					}
+				}
+				else if (operation == "Create")
+				{
+					string name = (string)request[2];
+					if (name != null && MyRooms.Any(r => r.Name == name))
+					{
+						peer.Send("Response", OpCreate, (int)GameIdAlreadyExists);
+					}
+					else
+					{
+						ServerRoom room = new ServerRoom { Name = name ?? Guid.NewGuid().ToString(), MaxPlayers = (byte)request[3], IsVisible = (bool)request[4], Properties = (Hashtable)request[5] };
+						MyRooms.Add(room);
+						Enter(peer, room, OpCreate);
+					}
+				}
+			}
+		}
+
+		private static ServerRoom FindRandom(byte expectedMaxPlayers, Hashtable expectedProperties)
 		{
 			return MyRooms.FirstOrDefault(r => r.IsVisible && r.CanEnter
-				&& (p == null || p.ExpectedMaxPlayers == 0 || p.ExpectedMaxPlayers == r.MaxPlayers)
-				&& (p == null || p.ExpectedCustomRoomProperties == null || p.ExpectedCustomRoomProperties.Keys.Cast<object>()
-					.All(k => r.Properties != null && Equals(r.Properties[k], p.ExpectedCustomRoomProperties[k]))));
+				&& (expectedMaxPlayers == 0 || expectedMaxPlayers == r.MaxPlayers)
+				&& (expectedProperties == null || expectedProperties.Keys.Cast<object>()
+					.All(k => r.Properties != null && Equals(r.Properties[k], expectedProperties[k]))));
 		}
 
-		internal static ServerRoom Find(string name)
-		{
-			return MyRooms.FirstOrDefault(r => r.Name == name);
-		}
-
-		internal static ServerRoom Create(string name, RoomOptions options)
-		{
-			options = options ?? new RoomOptions();
-			var room = new ServerRoom
-			{
-				Name = name ?? Guid.NewGuid().ToString(),
-				MaxPlayers = options.MaxPlayers,
-				IsVisible = options.IsVisible,
-				Properties = options.CustomRoomProperties == null ? null : new Hashtable(options.CustomRoomProperties)
-			};
-			MyRooms.Add(room);
-			return room;
-		}
-
-		/// <summary>Adds the client as the next actor; the joiner gets Joining, Joined, the response and its own
-		/// Join event, the others a Join event after their room view has the newcomer.</summary>
-		internal static void Enter(LoadBalancingClient client, ServerRoom room, byte operationCode)
+		/// <summary>Adds the client as the next actor: it gets the room, the response and its own Join, the others a Join.</summary>
+		private static void Enter(Peer peer, ServerRoom room, byte operationCode)
 		{
 			int actor = room.NextActorNumber++;
-			string nick = client.LocalPlayer.NickName;
-			client.ServerRoom = room;
-			client.ServerActorNumber = actor;
-			client.ServerNickName = nick;
-			room.Members.Add(client);
+			peer.Room = room;
+			peer.ActorNumber = actor;
+			room.Members.Add(peer);
 			if (room.Members.Count == 1)
 			{
 				room.MasterClientId = actor;
 			}
-
-			var players = room.Members.Select(m => new KeyValuePair<int, string>(m.ServerActorNumber, m.ServerNickName)).ToArray();
-			string name = room.Name;
-			byte maxPlayers = room.MaxPlayers;
-			bool isOpen = room.IsOpen;
-			int master = room.MasterClientId;
-			client.Post(() => client.SetState(ClientState.Joining));
-			client.Post(() => client.ShowRoom(room, name, maxPlayers, isOpen, master, players, actor));
-			client.Post(() => client.Respond(operationCode, 0));
-			foreach (var member in room.Members)
+			peer.Send("Room", room.Name, room.MaxPlayers, room.IsOpen, room.MasterClientId,
+				room.Members.Select(m => (object)m.ActorNumber).ToArray(), room.Members.Select(m => (object)m.NickName).ToArray(), actor);
+			peer.Send("Response", operationCode, 0);
+			foreach (Peer member in room.Members)
 			{
-				var receiver = member;
-				receiver.Post(() =>
-				{
-					if (receiver != client)
-					{
-						receiver.AddRemotePlayer(actor, nick);
-					}
-					receiver.Deliver(NewEvent(EventCode.Join, actor, null));
-				});
+				member.Send("Join", actor, peer.NickName);
 			}
 		}
 
-		/// <summary>Removes the client from its room; the others drop it from their view, then get a Leave event.</summary>
-		internal static void Exit(LoadBalancingClient client)
+		/// <summary>Removes the client from its room; the others get a Leave with the master client after it.</summary>
+		private static void Exit(Peer peer)
 		{
-			var room = client.ServerRoom;
+			ServerRoom room = peer.Room;
 			if (room == null)
 			{
 				return;
 			}
-			int actor = client.ServerActorNumber;
-			room.Members.Remove(client);
-			client.ServerRoom = null;
-			client.ServerActorNumber = -1;
+			int actor = peer.ActorNumber;
+			room.Members.Remove(peer);
+			peer.Room = null;
+			peer.ActorNumber = -1;
 			if (room.Members.Count == 0)
 			{
 				MyRooms.Remove(room);
@@ -119,48 +231,25 @@ namespace Photon.Realtime
 			}
 			if (room.MasterClientId == actor)
 			{
-				room.MasterClientId = room.Members.Min(m => m.ServerActorNumber);
+				room.MasterClientId = room.Members.Min(m => m.ActorNumber);
 			}
-			int master = room.MasterClientId;
-			foreach (var member in room.Members)
+			foreach (Peer member in room.Members)
 			{
-				var receiver = member;
-				receiver.Post(() =>
-				{
-					receiver.RemovePlayer(actor, master);
-					receiver.Deliver(NewEvent(EventCode.Leave, actor, null));
-				});
+				member.Send("Leave", actor, room.MasterClientId);
 			}
 		}
 
-		internal static void RaiseEvent(LoadBalancingClient sender, byte code, object content, ReceiverGroup receivers)
+		private static void RaiseEvent(Peer sender, byte code, object content, ReceiverGroup receivers)
 		{
-			var room = sender.ServerRoom;
-			foreach (var member in room.Members)
+			foreach (Peer member in sender.Room.Members)
 			{
-				bool send = receivers == ReceiverGroup.All
+				if (receivers == ReceiverGroup.All
 					|| (receivers == ReceiverGroup.Others && member != sender)
-					|| (receivers == ReceiverGroup.MasterClient && member.ServerActorNumber == room.MasterClientId);
-				if (send)
+					|| (receivers == ReceiverGroup.MasterClient && member.ActorNumber == sender.Room.MasterClientId))
 				{
-					var receiver = member;
-					// Each receiver gets its own shallow copy, taken now, so later changes by the sender do not reach it.
-					object payload = content is System.Collections.Hashtable table ? new Hashtable(table) : content;
-					var data = NewEvent(code, sender.ServerActorNumber, payload);
-					receiver.Post(() => receiver.Deliver(data));
+					member.Send("Event", code, sender.ActorNumber, content);
 				}
 			}
-		}
-
-		private static EventData NewEvent(byte code, int actorNumber, object content)
-		{
-			var data = new EventData { Code = code };
-			data.Parameters[254] = actorNumber;
-			if (content != null)
-			{
-				data.Parameters[245] = content;
-			}
-			return data;
 		}
 	}
 }

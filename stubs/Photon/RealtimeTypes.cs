@@ -107,7 +107,7 @@ namespace Photon.Realtime
 	/// <summary>A client's own view of the room it is in; changed only on that client's thread, in Service().</summary>
 	public class Room : RoomInfo
 	{
-		internal PhotonServer.ServerRoom MyServerRoom;
+		internal LoadBalancingClient MyClient;
 		private bool MyIsOpen = true;
 
 		public string Name { get; internal set; }
@@ -131,10 +131,7 @@ namespace Photon.Realtime
 			set
 			{
 				MyIsOpen = value;
-				lock (PhotonServer.Lock)
-				{
-					MyServerRoom.IsOpen = value;
-				}
+				MyClient.Send("Open", value);
 			}
 		}
 

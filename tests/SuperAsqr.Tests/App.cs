@@ -24,6 +24,15 @@ namespace SuperAsqr.Tests
 			return Translation.Sentences[sentence];
 		}
 
+		static App()
+		{
+			// The tests' own Photon server, on a free port, apart from any copy of the program running here.
+			System.Net.Sockets.TcpListener probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			probe.Start();
+			Environment.SetEnvironmentVariable("SUPERASQR_PHOTON_SERVER", "localhost:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port);
+			probe.Stop();
+		}
+
 		public Game1 Game { get; private set; }
 		public AppDelegate Delegate { get; private set; }
 		public string SettingsFile { get; private set; }
