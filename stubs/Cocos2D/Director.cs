@@ -132,8 +132,9 @@ namespace Cocos2D
 		}
 
 		/// <summary>
-		/// One frame: applies a pending scene change, runs work queued from other threads, then (unless paused)
-		/// the actions and the scheduler with dt seconds.
+		/// One frame: applies a pending scene change, runs work queued from other threads, updates the notification node
+		/// (paused or not: the dialog stand-in reads the game pads there), then (unless paused) the actions and the
+		/// scheduler with dt seconds.
 		/// </summary>
 		public void MainLoop(float dt)
 		{
@@ -155,6 +156,8 @@ namespace Cocos2D
 			foreach (Action work in queued)
 				work();
 			Xamarin.Essentials.MainThread.ProcessPending();
+			if (MyNotificationNode != null)
+				MyNotificationNode.Update(dt);
 
 			CocosDenshion.CCSimpleAudioEngine.SharedEngine.Tick(dt);
 

@@ -1,6 +1,7 @@
 // Stand-in for MonoGame's Microsoft.Xna.Framework.Input.MessageBox, whose DesktopGL version throws
 // NotImplementedException. This type of the same full name (compiled from source, it wins over the package's with
 // warning CS0436) shows the dialog inside the game window as engine nodes: title, text and one button per entry.
+// On a device without a touch screen the game pads answer it, as they do Android TV's dialog.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Cocos2D;
@@ -21,7 +22,8 @@ namespace Microsoft.Xna.Framework.Input
 		private static Request MyShown;
 
 		/// <summary>
-		/// Shows the dialog (after any dialog already open) and completes with the index of the tapped button.
+		/// Shows the dialog (after any dialog already open) and completes with the index of the chosen button, or null when
+		/// it is closed with no choice.
 		/// May be called from any thread; the dialog is built on the game thread and works while the director is paused.
 		/// </summary>
 		public static Task<int?> Show(string title, string description, IEnumerable<string> buttons)
@@ -49,7 +51,7 @@ namespace Microsoft.Xna.Framework.Input
 			CCDirector.SharedDirector.NotificationNode = BuildDialog(MyShown);
 		}
 
-		private static void Close(CCNode dialog, int index)
+		private static void Close(CCNode dialog, int? index)
 		{
 			Request request = MyShown;
 			if (request == null || CCDirector.SharedDirector.NotificationNode != dialog)
@@ -67,9 +69,7 @@ namespace Microsoft.Xna.Framework.Input
 			float gap = win.Width / 40;
 			float boxWidth = win.Width * 0.85f;
 
-			// The dimmed full-screen layer claims every touch the buttons do not take, so the game below gets none.
-			CCLayerColor shade = new CCLayerColor(new CCColor4B(0, 0, 0, 150));
-			shade.TouchEnabled = true;
+			DialogLayer shade = new DialogLayer();
 
 			CCLabelBMFont titleLabel = new CCLabelBMFont(request.Title, "Font.fnt") { Scale = 0.75f, AnchorPoint = new CCPoint(0.5f, 1) };
 			const float textScale = 0.5f;
@@ -99,6 +99,7 @@ namespace Microsoft.Xna.Framework.Input
 				CCMenuItem item = new DialogButton(request.Buttons[i], new CCSize(boxWidth - gap * 2, buttonHeight), sender => Close(shade, index));
 				item.Position = new CCPoint(boxWidth / 2, gap + buttonHeight / 2 + (count - 1 - i) * (buttonHeight + gap));
 				menu.AddChild(item);
+				shade.Items.Add(item);
 			}
 			box.AddChild(menu);
 			return shade;
@@ -129,7 +130,100 @@ namespace Microsoft.Xna.Framework.Input
 			return result.ToString();
 		}
 
-		/// <summary>A button: a coloured rectangle with a centred caption, darker while pressed.</summary>
+		/// <summary>
+		/// The dimmed full-screen layer under the dialog: it claims every touch the buttons do not take, so the game below
+		/// gets none. On a device without a touch screen any connected pad answers the dialog as on Android TV: the D-pad
+		/// (or left stick) moves the focus between the buttons, A chooses the focused one, B closes the dialog with no
+		/// choice; A and B act when let go after a press made while the dialog shows. As the system dialog takes the pads
+		/// from the game, the game is held (the director paused) meanwhile. The director updates it even while paused.
+		/// </summary>
+		private sealed class DialogLayer : CCLayerColor
+		{
+			private const float StickThreshold = 0.5f;
+
+			private readonly bool MyUsesPads = !Android.App.Device.HasFeature(Android.Content.PM.PackageManager.FeatureTouchscreen);
+			private readonly GamePadState[] MyLastPads = new GamePadState[4];
+			private int MyFocus;
+			private Buttons MyPressed;
+			private bool MyPausedDirector;
+
+			public DialogLayer() : base(new CCColor4B(0, 0, 0, 150))
+			{
+				TouchEnabled = true;
+			}
+
+			public List<CCMenuItem> Items { get; } = new List<CCMenuItem>();
+
+			public override void OnEnter()
+			{
+				base.OnEnter();
+				if (!MyUsesPads)
+					return;
+				for (int i = 0; i < MyLastPads.Length; i++)
+					MyLastPads[i] = GamePad.GetState((PlayerIndex)i);
+				if (Items.Count > 0)
+					Items[0].Selected();
+				MyPausedDirector = !CCDirector.SharedDirector.IsPaused;
+				if (MyPausedDirector)
+					CCDirector.SharedDirector.Pause();
+			}
+
+			public override void OnExit()
+			{
+				base.OnExit();
+				if (MyPausedDirector)
+					CCDirector.SharedDirector.Resume();
+				MyPausedDirector = false;
+			}
+
+			public override void Update(float dt)
+			{
+				if (!MyUsesPads)
+					return;
+				for (int i = 0; i < MyLastPads.Length; i++)
+				{
+					GamePadState pad = GamePad.GetState((PlayerIndex)i);
+					GamePadState last = MyLastPads[i];
+					MyLastPads[i] = pad;
+
+					int move = Vertical(pad);
+					if (move != 0 && move != Vertical(last) && Items.Count > 0)
+					{
+						Items[MyFocus].Unselected();
+						MyFocus = System.Math.Clamp(MyFocus + move, 0, Items.Count - 1);
+						Items[MyFocus].Selected();
+					}
+
+					if (WentDown(pad, last, Buttons.A))
+						MyPressed = Buttons.A;
+					else if (WentDown(pad, last, Buttons.B))
+						MyPressed = Buttons.B;
+					else if (MyPressed != 0 && last.IsButtonDown(MyPressed) && pad.IsButtonUp(MyPressed))
+					{
+						if (MyPressed == Buttons.A && Items.Count > 0)
+							Items[MyFocus].Activate();
+						else
+							Close(this, null);
+						return;
+					}
+				}
+			}
+
+			/// <summary>-1 for up, 1 for down, 0 for neither.</summary>
+			private static int Vertical(GamePadState pad)
+			{
+				if (pad.DPad.Up == ButtonState.Pressed || pad.ThumbSticks.Left.Y > StickThreshold)
+					return -1;
+				return pad.DPad.Down == ButtonState.Pressed || pad.ThumbSticks.Left.Y < -StickThreshold ? 1 : 0;
+			}
+
+			private static bool WentDown(GamePadState pad, GamePadState last, Buttons button)
+			{
+				return pad.IsButtonDown(button) && last.IsButtonUp(button);
+			}
+		}
+
+		/// <summary>A button: a coloured rectangle with a centred caption, darker while pressed or focused.</summary>
 		private sealed class DialogButton : CCMenuItem
 		{
 			private readonly CCLayerColor MyBackground;

@@ -298,6 +298,43 @@ namespace SuperAsqr.Tests
 		}
 
 		[Fact]
+		public void ThePadsAnswerTheGooglePlayDialogAndBClosesItWithoutGoingBack()
+		{
+			using (App app = StartAtMainMenu())
+			{
+				Choose(app, A, Left);
+				Choose(app, A, Right);
+				app.RunUntil(() => app.Dialog != null);
+				Assert.True(app.FindButton(Sentence(SentenceDefinitions.Achievements)).IsSelected);
+				app.PressKey(Down);
+				Assert.True(app.FindButton(Sentence(SentenceDefinitions.LeaderBoards)).IsSelected);
+				app.PressKey(Up);
+
+				System.IO.StringWriter shown = new System.IO.StringWriter();
+				System.IO.TextWriter console = Console.Out;
+				Console.SetOut(shown);
+				try
+				{
+					app.PressKey(A);
+					app.RunUntil(() => shown.ToString().Contains("Google Play Games: achievements"));
+				}
+				finally
+				{
+					Console.SetOut(console);
+				}
+				Assert.Null(app.Dialog);
+
+				app.PressKey(A);
+				app.RunUntil(() => app.Dialog != null);
+				app.PressKey(B);
+				Assert.Null(app.Dialog);
+				Assert.Equal("Google Play", Focused());
+				app.PressKey(Down);
+				Assert.Equal("Credits", Focused());
+			}
+		}
+
+		[Fact]
 		public void PadTwoCanStartSinglePlayerSurvivalAndSteersItsOwnHero()
 		{
 			using (App app = StartAtMainMenu(2, A2))
