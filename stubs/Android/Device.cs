@@ -24,6 +24,11 @@ namespace Android.App
 		public const int DisplayWidthPixels = 720;
 		public const int DisplayHeightPixels = 1280;
 
+		/// <summary>
+		/// Pixels per dp: xhdpi (320 dpi), as on a 720 x 1280 phone.
+		/// </summary>
+		public const float DisplayDensity = 2;
+
 		private const string FeatureLeanback = "android.software.leanback";
 
 		private static HashSet<string> MyGrantedPermissions = new HashSet<string>();

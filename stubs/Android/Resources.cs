@@ -1,5 +1,5 @@
 // Stand-in for Android's Android.Content.Res.Resources and Android.Util.DisplayMetrics: the size of
-// the device's display in pixels (from the stand-in Device).
+// the device's display in pixels and its density (from the stand-in Device).
 namespace Android.Content.Res
 {
 	public class Resources
@@ -10,7 +10,7 @@ namespace Android.Content.Res
 
 		public Android.Util.DisplayMetrics DisplayMetrics
 		{
-			get { return new Android.Util.DisplayMetrics(Android.App.Device.DisplayWidthPixels, Android.App.Device.DisplayHeightPixels); }
+			get { return new Android.Util.DisplayMetrics(Android.App.Device.DisplayWidthPixels, Android.App.Device.DisplayHeightPixels, Android.App.Device.DisplayDensity); }
 		}
 	}
 }
@@ -19,14 +19,20 @@ namespace Android.Util
 {
 	public class DisplayMetrics
 	{
-		internal DisplayMetrics(int widthPixels, int heightPixels)
+		internal DisplayMetrics(int widthPixels, int heightPixels, float density)
 		{
 			WidthPixels = widthPixels;
 			HeightPixels = heightPixels;
+			Density = density;
 		}
 
 		public int WidthPixels { get; }
 
 		public int HeightPixels { get; }
+
+		/// <summary>
+		/// Pixels per dp.
+		/// </summary>
+		public float Density { get; }
 	}
 }

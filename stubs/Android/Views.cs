@@ -1,6 +1,6 @@
 // Stand-in for Android's Android.Views: the activity's window and its view tree (visibility, parent,
-// z-order, insets), and the gravity and visibility values. Nothing is drawn: the tree only keeps the
-// state, so that IsShown tells whether a view (the ad banner) would be on screen.
+// z-order, insets), and the gravity and visibility values. Nothing is drawn here: the tree only keeps the
+// state, so that IsShown tells whether a view (the ad banner, drawn by the IronSource stand-in) is on screen.
 using System;
 using System.Collections.Generic;
 using Android.Content;

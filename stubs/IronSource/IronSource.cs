@@ -2,9 +2,12 @@
 // IronSourceBannerLayout). After Init an interstitial and a rewarded video are ready. Showing one
 // plays a blank ad through the registered listener, one step a frame on the game thread: opened, then
 // (the video) rewarded, then closed. The offer wall has no offers: it reports itself unavailable. A
-// banner keeps its state (loaded, destroyed, shown through its view tree) and draws nothing.
+// banner keeps its state (loaded, destroyed, shown through its view tree) and, while shown, is drawn over
+// the game as a blank strip of its size.
 using System;
 using Android.App;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Com.Ironsource.Mediationsdk.Logger;
 using Com.Ironsource.Mediationsdk.Model;
 using Com.Ironsource.Mediationsdk.Sdk;
@@ -131,6 +134,7 @@ namespace Com.Ironsource.Mediationsdk
 		public static IronSourceBannerLayout CreateBanner(Activity activity, ISBannerSize size)
 		{
 			CurrentBanner = new IronSourceBannerLayout(activity, size);
+			Cocos2D.CCApplication.s_pSharedApplication?.Game.Components.Add(new BannerPlaceholder(Cocos2D.CCApplication.s_pSharedApplication.Game, CurrentBanner));
 			return CurrentBanner;
 		}
 
@@ -217,6 +221,46 @@ namespace Com.Ironsource.Mediationsdk
 		public override bool IsShown
 		{
 			get { return IsLoaded && !IsDestroyed && base.IsShown; }
+		}
+	}
+
+	/// <summary>
+	/// Draws the banner over the game while it is shown: a blank strip of the banner's size (dp at the display's density,
+	/// display pixels scaled to the window) where the game's layout puts it. The banner hangs full width in a layout
+	/// that fills the window, with no rule or gravity, so at the top; the ad is centred in its width.
+	/// </summary>
+	internal sealed class BannerPlaceholder : DrawableGameComponent
+	{
+		private readonly IronSourceBannerLayout MyBanner;
+		private SpriteBatch MyBatch;
+		private Texture2D MyPixel;
+
+		public BannerPlaceholder(Game game, IronSourceBannerLayout banner) : base(game)
+		{
+			MyBanner = banner;
+			DrawOrder = 1;
+		}
+
+		protected override void LoadContent()
+		{
+			MyBatch = new SpriteBatch(GraphicsDevice);
+			MyPixel = new Texture2D(GraphicsDevice, 1, 1);
+			MyPixel.SetData(new[] { Color.White });
+		}
+
+		public override void Draw(GameTime gameTime)
+		{
+			if (!MyBanner.IsShown)
+			{
+				return;
+			}
+			Android.Util.DisplayMetrics metrics = MyBanner.Context.Resources.DisplayMetrics;
+			int windowWidth = GraphicsDevice.PresentationParameters.BackBufferWidth;
+			float scale = metrics.Density * windowWidth / metrics.WidthPixels;
+			int width = (int)(MyBanner.Size.Width * scale), height = (int)(MyBanner.Size.Height * scale);
+			MyBatch.Begin();
+			MyBatch.Draw(MyPixel, new Rectangle((windowWidth - width) / 2, 0, width, height), Color.DimGray);
+			MyBatch.End();
 		}
 	}
 }
