@@ -51,7 +51,7 @@ namespace Android.App
 		}
 
 		/// <summary>
-		/// Time passes (for tests): the alarms due by then go off.
+		/// Time passes (the user's F5, or a test): the alarms due by then go off.
 		/// </summary>
 		internal static void AdvanceClock(TimeSpan time)
 		{

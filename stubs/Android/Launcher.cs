@@ -1,6 +1,6 @@
 // Stand-in for what Android does to start the app: picks the stand-in device (the phone by default,
-// the TV box with `--device tv`, with one game pad instead of two with `--pads 1`), then creates
-// MainActivity and calls its OnCreate, which runs the game.
+// the TV box with `--device tv`, with one game pad instead of two with `--pads 1`), starts the user's two
+// device keys (DeviceKeys), then creates MainActivity and calls its OnCreate, which runs the game.
 using System;
 
 namespace Android.App
@@ -40,6 +40,7 @@ namespace Android.App
 			{
 				VirtualGamePads.Start();
 			}
+			DeviceKeys.Start();
 
 			new SuperAsqr_Android.MainActivity().PerformCreate(null);
 		}

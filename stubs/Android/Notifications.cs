@@ -1,7 +1,7 @@
 // Stand-in for Android's local notifications: the notification and alarm services (NotificationManager,
 // AlarmManager), intents, pending intents and broadcast receivers, and AndroidX's NotificationCompat.Builder.
 // An alarm goes off on the game thread once the device's clock passes its time; a posted notification is
-// printed and stays in the device's notification shade until the user taps it, which sends its intent:
+// printed and stays in the device's notification shade until the user taps it (DeviceKeys), which sends its intent:
 // a broadcast reaches a new receiver, an activity intent the running activity's OnNewIntent.
 using System;
 using System.Collections.Generic;
@@ -179,6 +179,7 @@ namespace Android.App
 		internal string Text { get; set; }
 		internal PendingIntent ContentIntent { get; set; }
 		internal bool AutoCancel { get; set; }
+		internal int PostNumber { get; set; }
 	}
 
 	public class NotificationManager
@@ -188,6 +189,8 @@ namespace Android.App
 		/// </summary>
 		internal static readonly Dictionary<int, Notification> Posted = new Dictionary<int, Notification>();
 
+		private static int MyPostCount;
+
 		public void CreateNotificationChannel(NotificationChannel channel)
 		{
 		}
@@ -196,6 +199,7 @@ namespace Android.App
 		{
 			lock (Posted)
 			{
+				notification.PostNumber = ++MyPostCount;
 				Posted[id] = notification;
 			}
 			Console.WriteLine("Android: notification " + id + ": " + notification.Title + " - " + notification.Text);
@@ -224,6 +228,25 @@ namespace Android.App
 				}
 			}
 			notification.ContentIntent?.Send();
+		}
+
+		/// <summary>
+		/// The user taps the newest notification in the shade, if there is one.
+		/// </summary>
+		internal static void TapNewest()
+		{
+			KeyValuePair<int, Notification> newest;
+			lock (Posted)
+			{
+				newest = Posted.OrderBy(posted => posted.Value.PostNumber).LastOrDefault();
+			}
+			if (newest.Value == null)
+			{
+				Console.WriteLine("Android: no notification to tap");
+				return;
+			}
+			Console.WriteLine("Android: notification " + newest.Key + " tapped: " + newest.Value.Title);
+			Tap(newest.Key);
 		}
 	}
 }

@@ -51,6 +51,7 @@ namespace SuperAsqr.Tests
 			{
 				VirtualGamePads.Start();
 			}
+			DeviceKeys.Start();
 
 			// What MainActivity.OnCreate does, but for Game.Run.
 			MainActivity activity = new MainActivity();
@@ -143,8 +144,8 @@ namespace SuperAsqr.Tests
 		private static extern int SDL_PushEvent(byte[] sdlEvent);
 
 		/// <summary>
-		/// A key of the TV box's keyboard pads goes down and, after the seconds held, up again, as SDL
-		/// reports it (SDL scan codes: 40 Enter = A, 42 Backspace = B, 79-82 the arrows).
+		/// A key goes down and, after the seconds held, up again, as SDL reports it (SDL scan codes: 40
+		/// Enter = A, 42 Backspace = B, 79-82 the arrows of the TV box's pads; 62 F5, 63 F6 of the device).
 		/// </summary>
 		public void PressKey(int scanCode, float holdSeconds = 0.1f)
 		{

@@ -10,6 +10,7 @@ namespace SuperAsqr.Tests
 	{
 		private const int ReminderId = 1;
 		private const int ChallengeId = 2;
+		private const int F5 = 62, F6 = 63;
 
 		private static Notification Shown(int id)
 		{
@@ -40,18 +41,21 @@ namespace SuperAsqr.Tests
 			}
 		}
 
+		/// <summary>
+		/// The user lets a day pass (F5) and taps the newest notification (F6).
+		/// </summary>
 		[Fact]
 		public void OpeningTheChallengeNotificationStartsItsChallenge()
 		{
 			using (App app = App.Start())
 			{
 				app.Run(0.5f);
-				Device.AdvanceClock(TimeSpan.FromDays(1.01));
+				app.PressKey(F5);
 				app.RunUntil(() => Shown(ChallengeId) != null);
 				Notification notification = Shown(ChallengeId);
 				Assert.Equal(Challenges.None, GameState.Challenge);
 
-				NotificationManager.Tap(ChallengeId);
+				app.PressKey(F6);
 				Assert.Null(Shown(ChallengeId));
 				Assert.NotEqual(Challenges.None, GameState.Challenge);
 
