@@ -1,7 +1,7 @@
 // Stand-in for what Android does to start the app: picks the stand-in device (the phone by default,
-// the TV box with `--device tv`, with one game pad instead of two with `--pads 1`), then creates
-// MainActivity and calls its OnCreate, which runs the game. `--photon-server` runs the Photon server instead
-// (started by the Photon stand-in when no server is found).
+// the TV box with `--device tv`, with one game pad instead of two with `--pads 1`), starts the user's two
+// device keys (DeviceKeys), then creates MainActivity and calls its OnCreate, which runs the game.
+// `--photon-server` runs the Photon server instead (started by the Photon stand-in when no server is found).
 using System;
 
 namespace Android.App
@@ -46,6 +46,7 @@ namespace Android.App
 			{
 				VirtualGamePads.Start();
 			}
+			DeviceKeys.Start();
 
 			new SuperAsqr_Android.MainActivity().PerformCreate(null);
 		}
