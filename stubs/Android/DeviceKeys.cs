@@ -4,41 +4,29 @@
 // runs on the game thread in the next frame.
 using System;
 using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework;
 using Xamarin.Essentials;
 
 namespace Android.App
 {
 	internal static class DeviceKeys
 	{
-		private const string SdlLibrary = "libSDL2-2.0.so.0";
 		private const int SdlKeyDown = 0x300;
-		private const int DlopenLazy = 0x1;
-		private const int DlopenNoLoad = 0x4;
 
 		// SDL scan codes.
 		private const int KeyF5 = 62, KeyF6 = 63;
 
-		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate int EventFilter(IntPtr userData, IntPtr sdlEvent);
-		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate void EventWatchFunction(EventFilter filter, IntPtr userData);
-
-		[DllImport("libdl.so.2")]
-		private static extern IntPtr dlopen(string fileName, int flags);
-
 		// Kept in a field so the collector leaves the callback that SDL holds.
-		private static readonly EventFilter MyKeyWatch = OnSdlEvent;
+		private static readonly MonoGameSdl.EventFilter MyKeyWatch = OnSdlEvent;
 
 		public static void Start()
 		{
 			MainThread.BeginInvokeOnMainThread(() =>
 			{
-				// RTLD_NOLOAD finds the SDL that MonoGame loaded; a watch left from an earlier game goes first.
-				IntPtr sdl = dlopen(SdlLibrary, DlopenLazy | DlopenNoLoad);
+				IntPtr sdl = MonoGameSdl.Library;
 				if (sdl != IntPtr.Zero)
 				{
-					Marshal.GetDelegateForFunctionPointer<EventWatchFunction>(NativeLibrary.GetExport(sdl, "SDL_DelEventWatch"))(MyKeyWatch, IntPtr.Zero);
-					Marshal.GetDelegateForFunctionPointer<EventWatchFunction>(NativeLibrary.GetExport(sdl, "SDL_AddEventWatch"))(MyKeyWatch, IntPtr.Zero);
+					MonoGameSdl.Watch(sdl, MyKeyWatch);
 				}
 			});
 		}

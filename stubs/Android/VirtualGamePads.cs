@@ -10,18 +10,16 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Microsoft.Xna.Framework;
 
 namespace Android.App
 {
 	internal static class VirtualGamePads
 	{
-		private const string SdlLibrary = "libSDL2-2.0.so.0";
 		private const uint SdlInitGameController = 0x2000;
 		private const int SdlJoystickTypeGameController = 1;
 		private const int SdlKeyDown = 0x300;
 		private const int SdlKeyUp = 0x301;
-		private const int DlopenLazy = 0x1;
-		private const int DlopenNoLoad = 0x4;
 
 		private const int ButtonA = 0, ButtonB = 1, ButtonX = 2, ButtonStart = 6;
 		private const int ButtonDPadUp = 11, ButtonDPadDown = 12, ButtonDPadLeft = 13, ButtonDPadRight = 14;
@@ -64,17 +62,10 @@ namespace Android.App
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 		private delegate int JoystickSetVirtualAxisFunction(IntPtr joystick, int axis, short value);
 		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate int EventFilter(IntPtr userData, IntPtr sdlEvent);
-		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate void AddEventWatchFunction(EventFilter filter, IntPtr userData);
-		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 		private delegate IntPtr GetErrorFunction();
 
-		[DllImport("libdl.so.2")]
-		private static extern IntPtr dlopen(string fileName, int flags);
-
 		// Kept in a field so the collector leaves the callback that SDL holds.
-		private static readonly EventFilter MyKeyWatch = OnSdlEvent;
+		private static readonly MonoGameSdl.EventFilter MyKeyWatch = OnSdlEvent;
 
 		public static void Start()
 		{
@@ -91,25 +82,23 @@ namespace Android.App
 
 		private static void Run()
 		{
-			// Without RTLD_NOLOAD dlopen would load SDL itself; with it, it finds the copy MonoGame loaded
-			// (by its soname, whichever file that came from).
 			IntPtr sdl;
-			while ((sdl = dlopen(SdlLibrary, DlopenLazy | DlopenNoLoad)) == IntPtr.Zero)
+			while ((sdl = MonoGameSdl.Library) == IntPtr.Zero)
 			{
 				Thread.Sleep(UpdateMilliseconds);
 			}
 
-			WasInitFunction wasInit = Function<WasInitFunction>(sdl, "SDL_WasInit");
+			WasInitFunction wasInit = MonoGameSdl.Function<WasInitFunction>(sdl, "SDL_WasInit");
 			while (wasInit(SdlInitGameController) == 0)
 			{
 				Thread.Sleep(UpdateMilliseconds);
 			}
 
-			JoystickAttachVirtualFunction attachVirtual = Function<JoystickAttachVirtualFunction>(sdl, "SDL_JoystickAttachVirtual");
-			JoystickOpenFunction open = Function<JoystickOpenFunction>(sdl, "SDL_JoystickOpen");
-			JoystickSetVirtualButtonFunction setButton = Function<JoystickSetVirtualButtonFunction>(sdl, "SDL_JoystickSetVirtualButton");
-			JoystickSetVirtualAxisFunction setAxis = Function<JoystickSetVirtualAxisFunction>(sdl, "SDL_JoystickSetVirtualAxis");
-			GetErrorFunction getError = Function<GetErrorFunction>(sdl, "SDL_GetError");
+			JoystickAttachVirtualFunction attachVirtual = MonoGameSdl.Function<JoystickAttachVirtualFunction>(sdl, "SDL_JoystickAttachVirtual");
+			JoystickOpenFunction open = MonoGameSdl.Function<JoystickOpenFunction>(sdl, "SDL_JoystickOpen");
+			JoystickSetVirtualButtonFunction setButton = MonoGameSdl.Function<JoystickSetVirtualButtonFunction>(sdl, "SDL_JoystickSetVirtualButton");
+			JoystickSetVirtualAxisFunction setAxis = MonoGameSdl.Function<JoystickSetVirtualAxisFunction>(sdl, "SDL_JoystickSetVirtualAxis");
+			GetErrorFunction getError = MonoGameSdl.Function<GetErrorFunction>(sdl, "SDL_GetError");
 
 			IntPtr[] pads = new IntPtr[Math.Min(Device.GamePadCount, MyPadKeys.Length)];
 			for (int i = 0; i < pads.Length; i++)
@@ -123,7 +112,7 @@ namespace Android.App
 				}
 			}
 
-			Function<AddEventWatchFunction>(sdl, "SDL_AddEventWatch")(MyKeyWatch, IntPtr.Zero);
+			MonoGameSdl.Watch(sdl, MyKeyWatch);
 
 			byte[,] lastButtons = new byte[pads.Length, ButtonCount];
 			short[,] lastAxes = new short[pads.Length, AxisCount];
@@ -162,11 +151,6 @@ namespace Android.App
 				}
 				Thread.Sleep(UpdateMilliseconds);
 			}
-		}
-
-		private static T Function<T>(IntPtr library, string name) where T : Delegate
-		{
-			return Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(library, name));
 		}
 
 		private static bool IsKeyPressed(int scanCode)

@@ -124,24 +124,14 @@ namespace Cocos2D
 	internal static class CCSdlMouse
 	{
 		public const int Motion = 0x400, Down = 0x401, Up = 0x402;
-		private const string SdlLibrary = "libSDL2-2.0.so.0";
-		private const int DlopenLazy = 1, DlopenNoLoad = 4;
 
 		public struct MouseEvent
 		{
 			public int Kind, X, Y;
 		}
 
-		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate int EventFilter(IntPtr userData, IntPtr sdlEvent);
-		[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-		private delegate void AddEventWatchFunction(EventFilter filter, IntPtr userData);
-
-		[DllImport("libdl.so.2")]
-		private static extern IntPtr dlopen(string fileName, int flags);
-
 		// Kept in a field so the collector leaves the callback that SDL holds.
-		private static readonly EventFilter MyWatch = OnEvent;
+		private static readonly MonoGameSdl.EventFilter MyWatch = OnEvent;
 
 		public static readonly ConcurrentQueue<MouseEvent> Events = new ConcurrentQueue<MouseEvent>();
 
@@ -153,11 +143,10 @@ namespace Cocos2D
 				return;
 			try
 			{
-				// RTLD_NOLOAD finds the SDL that MonoGame already loaded instead of loading another copy.
-				IntPtr sdl = dlopen(SdlLibrary, DlopenLazy | DlopenNoLoad);
+				IntPtr sdl = MonoGameSdl.Library;
 				if (sdl == IntPtr.Zero)
 					return;
-				Marshal.GetDelegateForFunctionPointer<AddEventWatchFunction>(NativeLibrary.GetExport(sdl, "SDL_AddEventWatch"))(MyWatch, IntPtr.Zero);
+				MonoGameSdl.Watch(sdl, MyWatch);
 				IsInstalled = true;
 			}
 			catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
