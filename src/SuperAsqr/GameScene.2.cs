@@ -359,11 +359,13 @@ namespace SuperAsqr
 
           if (i == 0)
           {
-            // The >= keeps raising raceLap. A hero on a later lap sets the zone, even a lower one.
+            // The >= keeps raising raceLap. A hero on a later lap sets the zone, even a lower one,
+            // and a zone 0 found on an earlier lap no longer counts.
             if (aHeroSprite.RaceLap >= raceLap)
             {
               if (aHeroSprite.ScrollZoneIndex > zoneIndex || aHeroSprite.RaceLap > raceLap)
               {
+                zoneZeroFound &= aHeroSprite.RaceLap == raceLap;
                 zoneIndex = aHeroSprite.ScrollZoneIndex;
               }
 

@@ -325,6 +325,7 @@ namespace SuperAsqr
                 var aCompletedAction =new CCEaseSineOut( new CCMoveBy(0.5f, new CCPoint(-MyScreenSize.Width, 0f)));
                
                 MyResultsLogo.RunAction(aCompletedAction);
+                sortedPlayerNos = CalculatePlayerRanks();
 
                 MyRetryMenu.Visible = true;
                 MyHomeMenu.Visible = true;
@@ -623,6 +624,9 @@ namespace SuperAsqr
             if (GameState.PlaySound)
                 CCSimpleAudioEngine.SharedEngine.PlayEffect("MenuClick");
 
+            // Online survival stays in its room for Retry, so it is left here.
+            if (KMultiPlayer.State == Photon.Realtime.ClientState.Joined)
+                KMultiPlayer.LeaveRoom();
             MenuManager.Clear();
             StartMoveToMenu();
         }

@@ -391,6 +391,21 @@ namespace SuperAsqr.Tests
 					rival.Send(3, false, "D", true);
 					app.RunUntil(() => !other.IsPlaying);
 					Assert.True(me.IsPlaying);
+
+					// The local hero runs into an enemy: the results follow.
+					app.RunUntil(() =>
+					{
+						List<KTileSprite> enemies = TvBoxTests.Field<List<KTileSprite>>(app, "MyEnemies");
+						me.Position = enemies.Count > 0 ? enemies[0].Position : me.Position;
+						return !me.IsPlaying;
+					}, 30f);
+					app.RunUntil(() => app.VisibleButtons().Count() == 2, 5f);
+					Assert.Equal(new[] { "Main Menu", "Retry" }, app.VisibleButtons().OrderBy(text => text));
+
+					// Main Menu leaves the room: going online again finds a lobby.
+					app.PressKey(Backspace);
+					OpenOnline(app, "Survival");
+					app.RunUntil(() => app.VisibleTexts().Contains("Waiting for Players.."));
 				}
 			}
 		}

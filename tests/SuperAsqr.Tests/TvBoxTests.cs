@@ -228,6 +228,24 @@ namespace SuperAsqr.Tests
 				app.Run(App.Frame * 2);
 				Assert.Equal(new[] { 0, 1 }, new[] { one.RaceLap, two.RaceLap });
 				Assert.Equal(GameStates.InGame, State(app));
+
+				// Pad 2's hero back up and over the line again (lap 2, last zone), then pad 1's over it (lap 1, zone 0).
+				foreach (float row in new[] { 27.5f, 29.5f, 27.5f })
+				{
+					two.Position = new CCPoint(3.5f * 64, (36 - row) * 64);
+					app.Run(App.Frame * 2);
+				}
+				one.Position = new CCPoint(3.5f * 64, (36 - 29.5f) * 64);
+				app.Run(App.Frame * 2);
+				Assert.Equal(new[] { 1, 2 }, new[] { one.RaceLap, two.RaceLap });
+				// The camera follows pad 2's hero in the column, and pad 1's goes off the screen along the bottom.
+				for (float column = 3.5f; one.IsRacing && column < 30; column += 0.25f)
+				{
+					one.Position = new CCPoint(column * 64, (36 - 29.5f) * 64);
+					app.Run(App.Frame * 2);
+				}
+				Assert.Equal(new[] { false, true }, new[] { one.IsRacing, two.IsRacing });
+				app.RunUntil(() => two.Score == 1);
 			}
 		}
 
