@@ -61,14 +61,17 @@ namespace SuperAsqr.Tests
 			app.Run(1.5f);
 		}
 
-		private static App StartSurvival()
+		/// <summary>
+		/// From the title to a running single-player survival game, all on the pad whose A and left keys are given.
+		/// </summary>
+		private static App StartSurvival(int a = A, int left = Left)
 		{
-			App app = StartAtMainMenu();
-			Choose(app, A);
-			Choose(app, A);
-			Choose(app, A, Left);
+			App app = StartAtMainMenu(2, a);
+			Choose(app, a);
+			Choose(app, a);
+			Choose(app, a, left);
 			app.RunUntil(() => app.Scene is GameScene && State(app) == GameStates.TapToStart);
-			app.PressKey(A);
+			app.PressKey(a);
 			app.RunUntil(() => State(app) == GameStates.InGame);
 			return app;
 		}
@@ -371,15 +374,8 @@ namespace SuperAsqr.Tests
 		[Fact]
 		public void PadTwoCanStartSinglePlayerSurvivalAndSteersItsOwnHero()
 		{
-			using (App app = StartAtMainMenu(2, A2))
+			using (App app = StartSurvival(A2, Left2))
 			{
-				Choose(app, A2);
-				Choose(app, A2);
-				Choose(app, A2, Left2);
-				app.RunUntil(() => app.Scene is GameScene && State(app) == GameStates.TapToStart);
-				app.PressKey(A2);
-				app.RunUntil(() => State(app) == GameStates.InGame);
-
 				HeroSprite hero = GameState.Players[1];
 				CCPoint at = hero.Position;
 				app.HoldKeys(0.2f, Right);
