@@ -25,7 +25,7 @@ namespace SuperAsqr
 			if( MyBatchNode != null )
 			{
 				MyBatchNode.RemoveAllChildrenWithCleanup( true );
-				MyBatchNode.Cleanup();
+				MyBatchNode.RemoveFromParentAndCleanup( true );
 				MyBatchNode = null;
 			}
 

@@ -61,6 +61,9 @@ namespace SuperAsqr {
 			if( pZone != null ) {
 				CCPlaySound copy = (CCPlaySound)pZone;
 				base.Copy( pZone );
+				copy.SoundName = this.SoundName;
+				copy.PlaySound = this.PlaySound;
+				copy.Volume = this.Volume;
 				return copy;
 			}
 			else

@@ -290,9 +290,9 @@ namespace SuperAsqr
               KMultiPlayer.SendData(true, anEvent, 4, true);
             }
           }
-          else
+          else if (aHeroSprite.IsRacing)
           {
-            // Racers counted here include remote heroes, even ones already knocked out.
+            // Racers counted here include remote heroes still racing.
             activeCountRacers++;
           }
         }
@@ -568,7 +568,19 @@ namespace SuperAsqr
         }
       }
 
-      // This throws if no hero is still racing.
+      // When the last racers leave the race area together, none is left: the round is a draw and
+      // starts again with no score. A knock-out told after the round has ended changes nothing.
+      if (winningHeroSprite == null)
+      {
+        if (MyGameState == GameStates.InGame)
+        {
+          MyGameState = GameStates.MultiPlayerRaceSessionEnd;
+          MoveTextBackground(true);
+          RaceSessionResultsFinished(null, GetLocalPlayer());
+        }
+        return;
+      }
+
       winningHeroSprite.ResetHero();
       winningHeroSprite.Visible = false;
       winningHeroSprite.Score++;

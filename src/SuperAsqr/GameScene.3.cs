@@ -594,7 +594,7 @@ namespace SuperAsqr
 							// only along X. Other flip combinations do not move the hero.
 							if (triangleSprite.FlipX && triangleSprite.FlipY)
 							{
-								if (heroSprite.PositionX < triangleSprite.PositionX - MyLevelMap.TileWidth / 2 &&
+								if (heroSprite.PositionX < triangleSprite.PositionX - MyLevelMap.TileWidth / 2 ||
 									heroSprite.PositionY < triangleSprite.PositionY - MyLevelMap.TileHeight / 2)
 								{
 									CCPoint p1 = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y));

@@ -391,8 +391,8 @@ namespace SuperAsqr
                         // Stars are spaced one play-button width apart, starting left of the left
                         // quarter point.
                         float posX = MyScreenSize.Width / 4 - (MyEarnedStars - 1) * MyPlayButton.ContentSize.Width * 0.5f;
-                        // The loop uses <=, so it creates MyEarnedStars + 1 sprites.
-                        for (int j = 0; j <= MyEarnedStars; j++)
+                        // One sprite per earned star, centred on the left quarter point.
+                        for (int j = 0; j < MyEarnedStars; j++)
                         {
                             CCSprite aSprite = new CCSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("Star_Big.png"));
                             aSprite.Position = new CCPoint(MyScreenSize.Width / 2, MyScreenSize.Height / 2);
@@ -423,8 +423,8 @@ namespace SuperAsqr
 
                         string aText = GameState.Players[sortedPlayerNos[i]].PlayerName;
                         aRank++;
-                        // The rank number follows the name directly in the same label.
-                        aText = aText + aRank.ToString() + " ";
+                        // The rank number comes before the name in the same label.
+                        aText = aRank.ToString() + " " + aText;
 
                         CCLabelBMFont aNameLabel = CreateLabel(aText);
                         aNameLabel.Scale = 0.5f;

@@ -325,6 +325,8 @@ namespace SuperAsqr
 				case (byte)MultiPlayerDatas.PlayerExplosion:
 					// In a race a hit only slows and blinks the victim. In other modes the hero
 					// explodes.
+					if (MyPlayer == null) break;
+
 					if (GameState.MultiPlayerType == MultiPlayerTypes.Race)
 					{
 						var MyVictim = GameState.Players[KMultiPlayer.LastEventPlayerNo];
@@ -340,6 +342,8 @@ namespace SuperAsqr
 					break;
 
 				case (byte)MultiPlayerDatas.PlayerRaceElimination:
+					if (MyPlayer == null) break;
+
 					// The finisher's own hero is not exploded by this event.
 					if (!IsLocalPlayer(MyPlayer))
 					{
@@ -367,12 +371,16 @@ namespace SuperAsqr
 					break;
 
 				case (byte)MultiPlayerDatas.PlayerPowerUp:
+					if (MyPlayer == null) break;
+
 					var MyPowerUp = (PowerUps)KMultiPlayer.LastEventData["P"];
 
 					CreatePowerUp(MyPlayer, MyPowerUp);
 					break;
 
 				case (byte)MultiPlayerDatas.PlayerMineOn:
+					if (MyPlayer == null) break;
+
 					MyData = KMultiPlayer.LastEventData;
 					
 					var MyX = (int)MyData["X"];
@@ -394,6 +402,8 @@ namespace SuperAsqr
 
 				case (byte)MultiPlayerDatas.PlayerShotLaser:
 				case (byte)MultiPlayerDatas.PlayerShotBomb:
+					if (MyPlayer == null) break;
+
 					MyData = KMultiPlayer.LastEventData;
 					
 					var MyPX = (float)MyData["X"];
@@ -830,7 +840,7 @@ namespace SuperAsqr
 				}
 				else
 				{
-					if (MyRotationDifference > 0)
+					if (MyRotationDifference != 0)
 					{
 						MyLaser.Rotation = MyRotation;
 					}

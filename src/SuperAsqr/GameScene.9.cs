@@ -160,9 +160,8 @@ namespace SuperAsqr
                 CCSprite childByTag = (CCSprite)heroSprite.GetChildByTag(2);
                 int num = 5;
                 // Gauge height scales with LaserCount out of 5. For example, with 3 lasers left
-                // the height is 3/5 of the current height. The current height is already shrunk,
-                // so the shrinking compounds from shot to shot.
-                CCSize ccSize = new CCSize(childByTag.ContentSize.Width, childByTag.ContentSize.Height * heroSprite.LaserCount / num);
+                // the height is 3/5 of the full height of its frame.
+                CCSize ccSize = new CCSize(childByTag.ContentSize.Width, childByTag.TextureRect.Size.Height * heroSprite.LaserCount / num);
                 childByTag.ContentSize = ccSize;
             }
             if (GameState.GameType != GameTypes.OnlineMultiPlayer || !IsLocalPlayer(heroSprite))

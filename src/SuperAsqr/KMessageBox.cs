@@ -146,7 +146,7 @@ namespace SuperAsqr
             this.MyRangeLabel = new CCLabelBMFont(this.MyRangeLabelFormat.Replace("#", KMessageBox.RangeValue.ToString()), "Font.fnt");
             this.MyRangeLabel.Scale = 0.35f;
             this.MyRangeLabel.HorizontalAlignment = CCTextAlignment.Center;
-            this.MyRangeLabel.Position = new CCPoint(this.MyScreenSize.Width / 2f, this.MyScreenSize.Height / 16f);
+            this.MyRangeLabel.Position = new CCPoint(this.ContentSize.Width / 2f, this.MyScreenSize.Height / 16f);
             menu.AddChild(this.MyRangeLabel);
             this.MyMenus.Add(menu);
             // A null placeholder keeps MyButtons and MyMenus index-aligned, so the picker row

@@ -14,6 +14,7 @@ namespace SuperAsqr
         private static System.Collections.Generic.Dictionary<int, Photon.Realtime.Player> PPlayers;
         private static Photon.Realtime.LoadBalancingClient MyClient;
         private static int MyShoudlUpdateClient;
+        private static int MyShouldSendOutgoingCommands;
         public static string AppId
         {
             get;
@@ -163,8 +164,8 @@ namespace SuperAsqr
         }
 
         /// <summary>
-        /// Services the client only on every second call. The counter is shared with
-        /// UpdateOutgoingCommands, so calling both alternately changes which call does the work.
+        /// Services the client only on every second call. UpdateOutgoingCommands counts its own
+        /// calls, so calling both each frame still services the client.
         /// </summary>
         public static void Update()
         {
@@ -179,8 +180,8 @@ namespace SuperAsqr
 
         public static void UpdateOutgoingCommands()
         {
-            KMultiPlayer.MyShoudlUpdateClient++;
-            if (KMultiPlayer.MyShoudlUpdateClient < 2)
+            KMultiPlayer.MyShouldSendOutgoingCommands++;
+            if (KMultiPlayer.MyShouldSendOutgoingCommands < 2)
             {
                 return;
             }
@@ -188,7 +189,7 @@ namespace SuperAsqr
             {
                 KMultiPlayer.MyClient.LoadBalancingPeer.SendOutgoingCommands();
             }
-            KMultiPlayer.MyShoudlUpdateClient = 0;
+            KMultiPlayer.MyShouldSendOutgoingCommands = 0;
         }
 
         public static void JoinRandomRoom()

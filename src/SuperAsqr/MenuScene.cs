@@ -1258,6 +1258,8 @@ namespace SuperAsqr
 
 		private void DecreaseTapped(CCMenuItem sender)
 		{
+			if (MyCurrentMenu <= GameMenus.GameMenu_Changing) return;
+
 			if (GameState.PlaySound) CCSimpleAudioEngine.SharedEngine.PlayEffect("MenuClick");
 			GameState.CurrentLevel--;
 

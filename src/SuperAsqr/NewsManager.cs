@@ -37,7 +37,7 @@ namespace SuperAsqr
 		public static string AdDataURL { get; set; }
 		public static string AppId { get; set; }
 
-		private static NewsDownloadState DownloadState = NewsDownloadState.None;
+		private static volatile NewsDownloadState DownloadState = NewsDownloadState.None;
 
 		public static bool IsUpdating { get; set; }
 
@@ -48,6 +48,7 @@ namespace SuperAsqr
 		{
 			News = new List<NewsItem>();
 			HasNewNews = false;
+			MyAdCount = 0;
 
 			IsolatedStorageFile MyIsolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication();
 
@@ -144,6 +145,7 @@ namespace SuperAsqr
 				if (e.Error != null)
 				{
 					NewsManager.IsUpdating = false;
+					MyIsolatedStorageFile.Dispose();
 					return;
 				}
 
@@ -191,6 +193,7 @@ namespace SuperAsqr
 								if (DownloadState == NewsDownloadState.DownloadError)
 								{
 									NewsManager.IsUpdating = false;
+									MyIsolatedStorageFile.Dispose();
 									return;
 								}
 
@@ -232,6 +235,7 @@ namespace SuperAsqr
 								if (DownloadState == NewsDownloadState.DownloadError)
 								{
 									NewsManager.IsUpdating = false;
+									MyIsolatedStorageFile.Dispose();
 									return;
 								}
 

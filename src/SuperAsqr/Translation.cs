@@ -75,8 +75,9 @@ namespace SuperAsqr
 			// Load Credits
 			string creditsName = languageName + "Credits";
 			fileContent = General.ReadAllFileText("Content/Translation/" + creditsName + ".lan");
-			// Empty entries are kept here, so blank lines in the credits file stay as spacing.
-			PCreditsText = fileContent.Split(Environment.NewLine.ToCharArray());		
+			// Empty entries are kept here, so blank lines in the credits file stay as spacing. Carriage
+			// returns are dropped first, as for the sentences.
+			PCreditsText = fileContent.Replace("\r", string.Empty).Split(Environment.NewLine.ToCharArray());		
 		}
 
 

@@ -161,6 +161,14 @@ namespace SuperAsqr.Tests
 				SteerThrough(app, 12, 4, 4);
 				Assert.Contains("2/3", app.VisibleTexts());
 				Assert.Equal(new byte[] { 255, 255, 64 }, TopBarStars(app));
+
+				// A slope flipped both ways (solid above its long side) pushes a hero coming up from below it to the left.
+				KTMXLayer fore = TvBoxTests.Field<KTMXLayer>(app, "MyLevelForeLayer");
+				fore.SetTileAt(new CCPoint(6, 3), 0xC0000000 | Tiles.Border_Gray_Half);
+				fore.GetTileSpriteAt(new CCPoint(6, 3)).PhysicsEditorName = "Triangle-XY";
+				Hero.Position = new CCPoint(6 * 64 + 48, 6 * 64 + 32);
+				Drag(app, 0, 200, 1f);
+				Assert.True(Hero.PositionX < 6 * 64 + 48);
 			}
 		}
 

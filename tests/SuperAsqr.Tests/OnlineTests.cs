@@ -270,6 +270,11 @@ namespace SuperAsqr.Tests
 					Assert.Equal(new CCPoint(2272f, 992f), other.Position);
 					Assert.Single(rival.Received(4));
 
+					// The other's knock-out told after the round has ended changes nothing.
+					rival.Send(4, true, "D", true);
+					app.Run(App.Frame * 4);
+					Assert.Equal(GameStates.MultiPlayerRaceSessionEnd, StateOf(app));
+
 					// Next round the other is knocked out, and the round is this player's.
 					RunUntilRacing(app);
 					rival.Send(4, true, "D", true);
@@ -298,7 +303,7 @@ namespace SuperAsqr.Tests
 					Assert.Empty(rival.Received(4));
 
 					// The results rank this player first, the other second; the game leaves the room.
-					app.RunUntil(() => app.VisibleTexts().Contains(OnlineManager.GetUserName()) && app.VisibleTexts().Contains("Rival2 "));
+					app.RunUntil(() => app.VisibleTexts().Contains(OnlineManager.GetUserName()) && app.VisibleTexts().Contains("2 Rival"));
 					Assert.Contains("1", app.VisibleTexts());
 					app.RunUntil(() => rival.Received(EventCode.Leave).Any());
 					Assert.False(rival.Client.CurrentRoom.Players.ContainsKey(KMultiPlayer.PlayerNo));

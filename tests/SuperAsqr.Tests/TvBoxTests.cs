@@ -192,6 +192,14 @@ namespace SuperAsqr.Tests
 				Assert.True(two.PositionY > twoAt.Y);
 				Assert.Equal(oneAt, one.Position);
 
+				// Both leave the race area in one frame: the round is a draw, no one scores, and it starts again.
+				one.Position = two.Position = new CCPoint(30.5f * 64, (36 - 29.5f) * 64);
+				app.Run(App.Frame * 2);
+				Assert.Equal(GameStates.MultiPlayerRaceSessionEnd, State(app));
+				app.RunUntil(() => State(app) == GameStates.InGame);
+				Assert.Equal(new[] { 0f, 0f }, new[] { one.Score, two.Score });
+				Assert.True(one.IsRacing && two.IsRacing);
+
 				// Pad 2 stays behind: each round ends when it drops out of view.
 				HashSet<string> texts = new HashSet<string>();
 				for (int i = 0; i < 500 && State(app) != GameStates.MultiPlayerCompleted; i++)
@@ -211,7 +219,7 @@ namespace SuperAsqr.Tests
 				Assert.Equal(0, (int)two.Score);
 				app.Run(2f);
 				Assert.Contains("Player 1", app.VisibleTexts());
-				Assert.Contains(app.VisibleTexts(), text => text.StartsWith("Player 2"));
+				Assert.Contains("2 Player 2", app.VisibleTexts());
 				Assert.Equal("Main Menu", Focused());
 				app.PressKey(A);
 				app.RunUntil(() => app.Scene is MenuScene);
