@@ -323,10 +323,10 @@ namespace SuperAsqr
 					break;
 
 				case (byte)MultiPlayerDatas.PlayerExplosion:
-					// In a race a hit only slows and blinks the victim. In other modes the hero
-					// explodes.
 					if (MyPlayer == null) break;
 
+					// In a race a hit only slows and blinks the victim. In other modes the hero
+					// explodes.
 					if (GameState.MultiPlayerType == MultiPlayerTypes.Race)
 					{
 						var MyVictim = GameState.Players[KMultiPlayer.LastEventPlayerNo];
