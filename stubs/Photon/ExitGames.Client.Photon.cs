@@ -42,11 +42,3 @@ namespace ExitGames.Client.Photon
 		public bool Reliability;
 	}
 }
-
-namespace ExitGames.Client.Photon.Lite
-{
-	// Stand-in for the Photon client and server: GameScene.6.cs imports this namespace but uses none of its types.
-	internal static class LiteNamespace
-	{
-	}
-}
