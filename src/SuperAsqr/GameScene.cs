@@ -233,7 +233,7 @@ namespace SuperAsqr
                 }
             }
             this.MyFadeLayer = new CCLayerColor(new CCColor4B(246, 246, 246, 255));
-            this.AddChild(this.MyFadeLayer, Music_Duration);
+            this.AddChild(this.MyFadeLayer, 90);
             this.MyFadeLayer2 = new CCLayerColor(new CCColor4B(246, 246, 246, 255));
             this.MyFadeLayer2.Visible = false;
             this.AddChild(this.MyFadeLayer2, 1000000);
@@ -404,9 +404,9 @@ namespace SuperAsqr
                     // Tag 99 marks the finger hint's fade. Stopping the running one first keeps a
                     // fade-in and a fade-out from fighting when touches come quickly.
                     this.MyFingerSprite.StopActionByTag(99);
-                    CCFadeTo aFaceTo = new CCFadeTo(.25f, 0);
-                    aFaceTo.Tag = 99;
-                    this.MyFingerSprite.RunAction(aFaceTo);
+                    CCFadeTo aFadeTo = new CCFadeTo(.25f, 0);
+                    aFadeTo.Tag = 99;
+                    this.MyFingerSprite.RunAction(aFadeTo);
                 }
             }
             return base.TouchBegan(touch);
@@ -428,18 +428,18 @@ namespace SuperAsqr
                 // farther, the centre is dragged after it along the same line. A finger 40 away
                 // moves the centre 8 toward it, so the offset stays 32 and the stick stays at full
                 // deflection without the finger having to come back.
-                if (aLength > (8 + GameState.TouchSensitivity * 8) * 2 * 1f)
+                if (aLength > (8 + GameState.TouchSensitivity * 8) * 2)
                 {
-                    this.MyTouchCenterLocation += (aDirection / aLength) * (aLength - (8 + GameState.TouchSensitivity * 8) * 2 * 1f);
+                    this.MyTouchCenterLocation += (aDirection / aLength) * (aLength - (8 + GameState.TouchSensitivity * 8) * 2);
                 }
                 // Dividing by the unit maps the offset into stick units. Because of the clamp
                 // above, the vector is at most 2 long, e.g. an offset of (32, 0) at sensitivity 1
                 // gives (2, 0).
-                CCPoint aCenter = new CCPoint((touch.Location.X - this.MyTouchCenterLocation.X) / (8 + GameState.TouchSensitivity * 8), (touch.Location.Y - this.MyTouchCenterLocation.Y) / (8 + GameState.TouchSensitivity * 8));
+                CCPoint aStick = new CCPoint((touch.Location.X - this.MyTouchCenterLocation.X) / (8 + GameState.TouchSensitivity * 8), (touch.Location.Y - this.MyTouchCenterLocation.Y) / (8 + GameState.TouchSensitivity * 8));
                 // The new reading is blended with the stick value stored last time, using
                 // kFilterFactor, one axis at a time.
-                float x = aCenter.X * kFilterFactor + (1f - kFilterFactor) * this.MyTouchState.ThumbSticks.Left.X;
-                float y = aCenter.Y * kFilterFactor + (1f - kFilterFactor) * this.MyTouchState.ThumbSticks.Left.Y;
+                float x = aStick.X * kFilterFactor + (1f - kFilterFactor) * this.MyTouchState.ThumbSticks.Left.X;
+                float y = aStick.Y * kFilterFactor + (1f - kFilterFactor) * this.MyTouchState.ThumbSticks.Left.Y;
                 // Only the left stick carries input. The right stick and triggers are zero, so any
                 // reader of MyTouchState sees steering alone.
                 this.MyTouchState = new GamePadState(new Microsoft.Xna.Framework.Vector2(x, y), Microsoft.Xna.Framework.Vector2.Zero, 0f, 0f, Buttons.BigButton);
@@ -470,9 +470,9 @@ namespace SuperAsqr
                     this.MyFingerSprite.StopActionByTag(99);
                     // The finger hint fades back in over a quarter second while no finger is down,
                     // the reverse of the fade-out in TouchBegan.
-                    CCFadeTo aFaceTo = new CCFadeTo(.25f, 255);
-                    aFaceTo.Tag = 99;
-                    this.MyFingerSprite.RunAction(aFaceTo);
+                    CCFadeTo aFadeTo = new CCFadeTo(.25f, 255);
+                    aFadeTo.Tag = 99;
+                    this.MyFingerSprite.RunAction(aFadeTo);
                 }
             }
             base.TouchEnded(touch);
