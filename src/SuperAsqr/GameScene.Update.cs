@@ -86,9 +86,9 @@ namespace SuperAsqr
       KTileSprite tileSprite = (KTileSprite)data;
       KTMXLayer parentLayer = (KTMXLayer)tileSprite.Parent;
 
-      // Tile number 8 marks an enemy. Its tile is written back into the layer, and the sprite is
-      // dropped from MyEnemies and the scene.
-      if (tileSprite.TileNo == 8)//enemy is there
+      // An enemy tile is written back into the layer, and the sprite is dropped from MyEnemies and
+      // the scene.
+      if (tileSprite.TileNo == Tiles.Enemy)
       {
         parentLayer.SetTileAt(tileSprite.TileLocation, tileSprite.TileNo);
 
@@ -277,7 +277,7 @@ namespace SuperAsqr
         {
           HeroSprite aHeroSprite = aKeyValue.Value;
           // A racer caught outside the shrinking border is knocked out. Online, the other players
-          // are told with event code 4.
+          // are told with PlayerRaceElimination.
           if (IsLocalPlayer(aHeroSprite) && aHeroSprite.IsRacing && raceRect.ContainsPoint(aHeroSprite.Position) == false)
           {
             aHeroSprite.IsRacing = false;
@@ -287,7 +287,7 @@ namespace SuperAsqr
             {
               Hashtable anEvent = new Hashtable();
               anEvent.Add("D", true);
-              KMultiPlayer.SendData(true, anEvent, 4, true);
+              KMultiPlayer.SendData(true, anEvent, MultiPlayerDatas.PlayerRaceElimination, true);
             }
           }
           else if (aHeroSprite.IsRacing)
@@ -869,7 +869,7 @@ namespace SuperAsqr
             anEvent.Add("Q", changeInX / MyDataScaleRatio);
             anEvent.Add("W", changeInY / MyDataScaleRatio);
 
-            KMultiPlayer.SendData(false, anEvent, 2, false);
+            KMultiPlayer.SendData(false, anEvent, MultiPlayerDatas.PlayerMove, false);
 
             MyDataSendCounter = 0;
           }
