@@ -70,7 +70,7 @@ namespace SuperAsqr
         if (tileSprite != null)
         {
           CCFadeTo fade = new CCFadeTo(1.0f, 0);
-          CCCallFuncND resetTile = new CCCallFuncND(ResetTile, (object)tileSprite);
+          CCCallFuncND resetTile = new CCCallFuncND(ResetTile, tileSprite);
 
           tileSprite.RunAction(new CCSequence(fade, resetTile));
         }
@@ -180,8 +180,8 @@ namespace SuperAsqr
             // at 90 s they are half way in, and after 120 s they stay fully in.
             float percentage = MyBorderCounter > 120 ? 1 : (MyBorderCounter - 60) / 60;
             MyBorders[0].Position = new CCPoint(-MyBorders[0].ContentSize.Width * (1 - percentage), 0);
-            MyBorders[1].Position = new CCPoint(0, MyScreenSize.Height - (MyBorders[1].ContentSize.Height * (float)percentage));
-            MyBorders[2].Position = new CCPoint(MyScreenSize.Width - (MyBorders[2].ContentSize.Width * (float)percentage), 0);
+            MyBorders[1].Position = new CCPoint(0, MyScreenSize.Height - (MyBorders[1].ContentSize.Height * percentage));
+            MyBorders[2].Position = new CCPoint(MyScreenSize.Width - (MyBorders[2].ContentSize.Width * percentage), 0);
             MyBorders[3].Position = new CCPoint(0, -MyBorders[3].ContentSize.Height * (1 - percentage));
           }
         }
@@ -792,7 +792,7 @@ namespace SuperAsqr
       {
         // Heading in degrees, where 0 means moving up and the value grows clockwise, matching
         // Cocos rotation. It is truncated to whole degrees.
-        rotation = (int)((-1) * CCMathHelper.ToDegrees((float)Math.Atan2((double)(aHeroSprite.LastPosition.Y - aHeroSprite.Position.Y), (double)(aHeroSprite.LastPosition.X - aHeroSprite.Position.X))) - 90);
+        rotation = (int)((-1) * CCMathHelper.ToDegrees((float)Math.Atan2(aHeroSprite.LastPosition.Y - aHeroSprite.Position.Y, aHeroSprite.LastPosition.X - aHeroSprite.Position.X)) - 90);
 
         // DirectionAngle, which aims the power-ups, is only updated on diagonal movement.
         if (changeInX != 0 && changeInY != 0)
