@@ -499,20 +499,20 @@ namespace SuperAsqr
       {
         if (CCPoint.Distance(heroSprite.Position, heroSprite.LastShadowPosition) > 48 * heroSprite.Scale)
         {
-          CCSprite playerSprite = new CCSprite(heroSprite.Texture, heroSprite.TextureRect);
-          playerSprite.Position = heroSprite.Position;
-          playerSprite.Rotation = heroSprite.Rotation;
-          playerSprite.Scale = heroSprite.Scale;
-          playerSprite.Color = heroSprite.Color;
-          playerSprite.Opacity = 64;
+          CCSprite shadowSprite = new CCSprite(heroSprite.Texture, heroSprite.TextureRect);
+          shadowSprite.Position = heroSprite.Position;
+          shadowSprite.Rotation = heroSprite.Rotation;
+          shadowSprite.Scale = heroSprite.Scale;
+          shadowSprite.Color = heroSprite.Color;
+          shadowSprite.Opacity = 64;
 
-          MyPlayerNode.AddChild(playerSprite, 9999);
+          MyPlayerNode.AddChild(shadowSprite, 9999);
 
           CCFadeTo fade = new CCFadeTo(0.5f, 0);
           CCScaleTo scale = new CCScaleTo(0.5f, heroSprite.Scale * 0.5f);
           CCCallFuncN cleanup = new CCCallFuncN(RemoveShadow);
 
-          playerSprite.RunAction(new CCSequence(new CCSpawn(fade, scale), cleanup));
+          shadowSprite.RunAction(new CCSequence(new CCSpawn(fade, scale), cleanup));
 
           heroSprite.LastShadowPosition = heroSprite.Position;
         }
@@ -525,20 +525,20 @@ namespace SuperAsqr
     {
       if (CCPoint.Distance(enemySprite.Position, enemySprite.LastShadowPosition) > distance)
       {
-        CCSprite playerSprite = new CCSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName(spriteFrameName));
-        playerSprite.Position = enemySprite.Position;
-        playerSprite.Rotation = enemySprite.Rotation;
-        playerSprite.Scale = enemySprite.Scale;
-        playerSprite.Color = enemySprite.Color;
-        playerSprite.Opacity = 64;
+        CCSprite shadowSprite = new CCSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName(spriteFrameName));
+        shadowSprite.Position = enemySprite.Position;
+        shadowSprite.Rotation = enemySprite.Rotation;
+        shadowSprite.Scale = enemySprite.Scale;
+        shadowSprite.Color = enemySprite.Color;
+        shadowSprite.Opacity = 64;
 
-        MyPlayerNode.AddChild(playerSprite, 10000);
+        MyPlayerNode.AddChild(shadowSprite, 10000);
 
         CCFadeTo fade = new CCFadeTo(0.5f, 0);
         CCScaleTo scale = new CCScaleTo(0.5f, enemySprite.Scale * 0.5f);
         CCCallFuncN cleanup = new CCCallFuncN(RemoveShadow);
 
-        playerSprite.RunAction(new CCSequence(new CCSpawn(fade, scale), cleanup));
+        shadowSprite.RunAction(new CCSequence(new CCSpawn(fade, scale), cleanup));
 
         enemySprite.LastShadowPosition = enemySprite.Position;
       }
@@ -585,8 +585,7 @@ namespace SuperAsqr
       winningHeroSprite.Visible = false;
       winningHeroSprite.Score++;
 
-      CCLabelBMFont scoreLabel = MyScoreLabels[winningHeroSprite.PlayerNo];
-      scoreLabel.Text = ((int)winningHeroSprite.Score).ToString();
+      MyScoreLabels[winningHeroSprite.PlayerNo].Text = ((int)winningHeroSprite.Score).ToString();
 
       // The first hero to win 5 rounds wins the whole session.
       if (winningHeroSprite.Score == 5)
@@ -608,24 +607,23 @@ namespace SuperAsqr
         MyRaceWinnerSprite.Visible = true;
 
         #region actions
-        CCEaseSineOut moveBy = new CCEaseSineOut(new CCMoveBy(0.5f, new CCPoint(-MyScreenSize.Width / 2, 0)));
-        CCDelayTime timeDelay = new CCDelayTime(2);
-        CCEaseSineIn moveBy1 = new CCEaseSineIn(new CCMoveBy(0.5f, new CCPoint(MyScreenSize.Width / 2, 0)));
-        CCHide hide = new CCHide();
+        CCEaseSineOut labelMoveIn = new CCEaseSineOut(new CCMoveBy(0.5f, new CCPoint(-MyScreenSize.Width / 2, 0)));
+        CCDelayTime labelDelay = new CCDelayTime(2);
+        CCEaseSineIn labelMoveOut = new CCEaseSineIn(new CCMoveBy(0.5f, new CCPoint(MyScreenSize.Width / 2, 0)));
+        CCHide labelHide = new CCHide();
 
-        MyRaceWinnerLabel.RunAction(new CCSequence(moveBy, timeDelay, moveBy1, hide));
+        MyRaceWinnerLabel.RunAction(new CCSequence(labelMoveIn, labelDelay, labelMoveOut, labelHide));
 
-        CCEaseSineOut moveBy2 = new CCEaseSineOut(new CCMoveTo(0.5f, new CCPoint(MyScreenSize.Width / 4, MyScreenSize.Height / 2)));
-        CCEaseSineOut scaleBy = new CCEaseSineOut(new CCScaleTo(0.5f, 10));
-        CCDelayTime timeDelay1 = new CCDelayTime(2);
-        CCEaseSineIn moveBy3 = new CCEaseSineIn(new CCMoveBy(0.5f, new CCPoint(-MyScreenSize.Width / 2, 0)));
-        CCHide hide1 = new CCHide();
+        CCEaseSineOut spriteMoveIn = new CCEaseSineOut(new CCMoveTo(0.5f, new CCPoint(MyScreenSize.Width / 4, MyScreenSize.Height / 2)));
+        CCEaseSineOut spriteScaleUp = new CCEaseSineOut(new CCScaleTo(0.5f, 10));
+        CCDelayTime spriteDelay = new CCDelayTime(2);
+        CCEaseSineIn spriteMoveOut = new CCEaseSineIn(new CCMoveBy(0.5f, new CCPoint(-MyScreenSize.Width / 2, 0)));
+        CCHide spriteHide = new CCHide();
         CCCallFuncND sessionResultsFinished = new CCCallFuncND(RaceSessionResultsFinished, winningHeroSprite);
 
-        MyRaceWinnerSprite.RunAction(new CCSequence(new CCSpawn(moveBy2, scaleBy), timeDelay1, moveBy3, hide1, sessionResultsFinished));
+        MyRaceWinnerSprite.RunAction(new CCSequence(new CCSpawn(spriteMoveIn, spriteScaleUp), spriteDelay, spriteMoveOut, spriteHide, sessionResultsFinished));
 
-        CCRotateBy rotate = new CCRotateBy(3, 360f * 3);
-        MyRaceWinnerSprite.RunAction(rotate);
+        MyRaceWinnerSprite.RunAction(new CCRotateBy(3, 360f * 3));
 
         MyLogoNode.Visible = true;
 
@@ -662,8 +660,7 @@ namespace SuperAsqr
       CCPoint heroPosition = GetLocalPlayer().Position;
       // Centres the map on the local hero for the next round.
       CCPoint mapPosition = new CCPoint(-heroPosition.X + MyScreenSize.Width / 2, -heroPosition.Y + MyScreenSize.Height / 2);
-      CCEaseSineOut moveMap = new CCEaseSineOut(new CCMoveTo(0.5f, mapPosition));
-      MyLevelMap.RunAction(moveMap);
+      MyLevelMap.RunAction(new CCEaseSineOut(new CCMoveTo(0.5f, mapPosition)));
 
       StartGameCountDown();
     }
@@ -839,12 +836,12 @@ namespace SuperAsqr
           case PowerUps.BombPowerUp:
             // The bomb is aimed 180 degrees away from DirectionAngle, behind the hero, while the
             // laser is aimed along it. Both give a unit direction offset from the hero's position.
-            CCPoint aPosition1 = CCPoint.RotateByAngle(aHeroSprite.Position + new CCPoint(0, 1), aHeroSprite.Position, -1 * (CCMathHelper.ToRadians(aHeroSprite.DirectionAngle - 180))) - aHeroSprite.Position;
-            ShootPlayerBomb(aHeroSprite, aHeroSprite.Position, aPosition1);
+            CCPoint aBombDirection = CCPoint.RotateByAngle(aHeroSprite.Position + new CCPoint(0, 1), aHeroSprite.Position, -1 * (CCMathHelper.ToRadians(aHeroSprite.DirectionAngle - 180))) - aHeroSprite.Position;
+            ShootPlayerBomb(aHeroSprite, aHeroSprite.Position, aBombDirection);
             break;
           case PowerUps.LaserPowerUp:
-            CCPoint aPosition = CCPoint.RotateByAngle(aHeroSprite.Position + new CCPoint(0, 1), aHeroSprite.Position, -1 * (CCMathHelper.ToRadians(aHeroSprite.DirectionAngle))) - aHeroSprite.Position;
-            ShootPlayerLaser(aHeroSprite, aHeroSprite.Position, aPosition);
+            CCPoint aLaserDirection = CCPoint.RotateByAngle(aHeroSprite.Position + new CCPoint(0, 1), aHeroSprite.Position, -1 * (CCMathHelper.ToRadians(aHeroSprite.DirectionAngle))) - aHeroSprite.Position;
+            ShootPlayerLaser(aHeroSprite, aHeroSprite.Position, aLaserDirection);
             break;
         }
       }
