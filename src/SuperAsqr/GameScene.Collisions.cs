@@ -153,22 +153,22 @@ namespace SuperAsqr
 
 						switch (foreLayerSprite.TileNo)
 						{
-							case (uint)Tiles.Border_Gray:
-							case (uint)Tiles.Border_Red:
-							case (uint)Tiles.Border_Green:
-							case (uint)Tiles.Border_Gray_Half:
-							case (uint)Tiles.Border_Red_Half:
-							case (uint)Tiles.Border_Green_Half:
-							case (uint)Tiles.Border_Gray_Electric:
-							case (uint)Tiles.Border_Red_Electric:
-							case (uint)Tiles.Door_Block_Black:
+							case Tiles.Border_Gray:
+							case Tiles.Border_Red:
+							case Tiles.Border_Green:
+							case Tiles.Border_Gray_Half:
+							case Tiles.Border_Red_Half:
+							case Tiles.Border_Green_Half:
+							case Tiles.Border_Gray_Electric:
+							case Tiles.Border_Red_Electric:
+							case Tiles.Door_Block_Black:
 								{
 									float oldHeroRotation = heroSprite.Rotation;
 
 									// Triangle tile numbers are at or above RightTriangle. The
 									// hero is turned 45 degrees so its box matches the slope for
 									// this one test, and its old rotation is restored afterwards.
-									if (foreLayerSprite.TileNo >= (uint)Tiles.Border_Gray_Half)
+									if (foreLayerSprite.TileNo >= Tiles.Border_Gray_Half)
 									{
 										heroSprite.Rotation = 45;
 									}
@@ -181,9 +181,9 @@ namespace SuperAsqr
 										// is pushed out below.
 										if (IsLocalPlayer(heroSprite) && heroSprite.PowerUp <= PowerUps.ShieldPowerUp)
 										{
-											if (foreLayerSprite.TileNo == (uint)Tiles.Border_Red ||
-												foreLayerSprite.TileNo == (uint)Tiles.Border_Red_Half ||
-												foreLayerSprite.TileNo == (uint)Tiles.Border_Red_Electric)
+											if (foreLayerSprite.TileNo == Tiles.Border_Red ||
+												foreLayerSprite.TileNo == Tiles.Border_Red_Half ||
+												foreLayerSprite.TileNo == Tiles.Border_Red_Electric)
 											{
 												//kill hero
 												EndGame(heroSprite);
@@ -216,13 +216,13 @@ namespace SuperAsqr
 										foreLayerSprite.RemoveFromParent();
 									}
 
-									if (foreLayerSprite.TileNo >= (uint)Tiles.Border_Gray_Half)
+									if (foreLayerSprite.TileNo >= Tiles.Border_Gray_Half)
 									{
 										heroSprite.Rotation = oldHeroRotation;
 									}
 									break;
 								}
-							case (uint)Tiles.Mine_Off:
+							case Tiles.Mine_Off:
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									EnableMine(heroSprite, foreLayerSprite);
@@ -235,11 +235,11 @@ namespace SuperAsqr
 										hashtable.Add("X", i);
 										hashtable.Add("Y", j);
 
-										KMultiPlayer.SendData(true, hashtable, (int)MultiPlayerDatas.PlayerMineOn);
+										KMultiPlayer.SendData(true, hashtable, MultiPlayerDatas.PlayerMineOn);
 									}
 								}
 								break;
-							case (uint)Tiles.Mine_On:
+							case Tiles.Mine_On:
 								// The hero who armed this mine can pass through it until the mine
 								// is dropped from EnabledMines for distance.
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite) && !heroSprite.EnabledMines.Contains(foreLayerSprite))
@@ -250,7 +250,7 @@ namespace SuperAsqr
 									endGame = true;
 								}
 								break;
-							case (uint)Tiles.Speed_Up:
+							case Tiles.Speed_Up:
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									//Logic 1
@@ -370,7 +370,7 @@ namespace SuperAsqr
 									}
 								}
 								break;
-							case (uint)Tiles.DoorSwitch_Off:
+							case Tiles.DoorSwitch_Off:
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									EnableDoorSwitch(foreLayerSprite);
@@ -383,11 +383,11 @@ namespace SuperAsqr
 										hashtable.Add("X", i);
 										hashtable.Add("Y", j);
 
-										KMultiPlayer.SendData(true, hashtable, (int)MultiPlayerDatas.PlayerDoorSwitchOn);
+										KMultiPlayer.SendData(true, hashtable, MultiPlayerDatas.PlayerDoorSwitchOn);
 									}
 								}
 								break;
-							case (uint)Tiles.PowerUp:
+							case Tiles.PowerUp:
 								if (foreLayerSprite.Visible && IsLocalPlayer(heroSprite) && heroSprite.PowerUp == PowerUps.NoPowerUp)
 								{
 									// Next(3) + 1 gives 1 to 3, which map to a bomb, laser or
@@ -411,11 +411,11 @@ namespace SuperAsqr
 
 										hashtable.Add("P", powerUp);
 
-										KMultiPlayer.SendData(true, hashtable, (int)MultiPlayerDatas.PlayerPowerUp);
+										KMultiPlayer.SendData(true, hashtable, MultiPlayerDatas.PlayerPowerUp);
 									}
 								}
 								break;
-							case (uint)Tiles.SpeedTrap:
+							case Tiles.SpeedTrap:
 								if (IsLocalPlayer(heroSprite))
 								{
 									// Sand lowers the slow-down multiplier by twice the frame
@@ -424,7 +424,7 @@ namespace SuperAsqr
 									cancelHeroSlowDown = true;
 								}
 								break;
-							case (uint)Tiles.Energy_Orb:
+							case Tiles.Energy_Orb:
 								if (IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									MyCurrentEnergy++;
@@ -476,8 +476,8 @@ namespace SuperAsqr
 									MyLevelForeLayer.SetTileAt(PlayerGridPoint, 0);
 								}
 								break;
-							case (uint)Tiles.Door_Electric_Start:
-							case (uint)Tiles.Door_Electric_End:
+							case Tiles.Door_Electric_Start:
+							case Tiles.Door_Electric_End:
 								if (foreLayerSprite.Opacity >= 255 && IsLocalPlayer(heroSprite) && heroSprite.CheckCollision(foreLayerSprite))
 								{
 									EndGame(heroSprite);
@@ -555,13 +555,13 @@ namespace SuperAsqr
 
 					switch (tileNo)
 					{
-						case (uint)Tiles.Border_Gray:
-						case (uint)Tiles.Border_Red:
-						case (uint)Tiles.Border_Green:
-						case (uint)Tiles.Door_Block_Red:
-						case (uint)Tiles.Border_Gray_Electric:
-						case (uint)Tiles.Border_Red_Electric:
-						case (uint)Tiles.Door_Block_Black:
+						case Tiles.Border_Gray:
+						case Tiles.Border_Red:
+						case Tiles.Border_Green:
+						case Tiles.Door_Block_Red:
+						case Tiles.Border_Gray_Electric:
+						case Tiles.Border_Red_Electric:
+						case Tiles.Door_Block_Black:
 							if (collisionPoint.X < x && collisionPoint.Y == y)
 							{
 								heroNewPositionX = MyLevelMap.TileWidth * (collisionPoint.X + 1) + heroSprite.ContentSize.Width / 2;
@@ -584,9 +584,9 @@ namespace SuperAsqr
 								heroNewPositionY = MyLevelMap.Height * MyLevelMap.TileHeight - MyLevelMap.TileHeight * (collisionPoint.Y) + heroSprite.ContentSize.Width / 2;
 							}
 							break;
-						case (uint)Tiles.Border_Gray_Half:
-						case (uint)Tiles.Border_Red_Half:
-						case (uint)Tiles.Border_Green_Half:
+						case Tiles.Border_Gray_Half:
+						case Tiles.Border_Red_Half:
+						case Tiles.Border_Green_Half:
 							KTileSprite triangleSprite = MyLevelForeLayer.GetTileSpriteAt(collisionPoint);
 
 							// Only two triangle orientations push the hero back. Both measure the
@@ -879,7 +879,7 @@ namespace SuperAsqr
 		/// </summary>
 		void EnableDoorSwitch(KTileSprite doorSwitch)
 		{
-			if (MyLevelForeLayer.GetTileAt(doorSwitch.TileLocation) != (uint)Tiles.DoorSwitch_Off)
+			if (MyLevelForeLayer.GetTileAt(doorSwitch.TileLocation) != Tiles.DoorSwitch_Off)
 				return;
 
 			string[] doorData = doorSwitch.Properties["DoorData"].ToString().Split(";".ToArray());
@@ -986,7 +986,7 @@ namespace SuperAsqr
 				}
 			}
 
-			MyLevelForeLayer.SetTileAt(doorSwitch.TileLocation, (uint)Tiles.DoorSwitch_On);
+			MyLevelForeLayer.SetTileAt(doorSwitch.TileLocation, Tiles.DoorSwitch_On);
 
 			CCRotateBy switchTurn = new CCRotateBy(0.25f, -90);
 
@@ -1018,7 +1018,7 @@ namespace SuperAsqr
 
 				// Once this tile is an ActiveMine, the collision pass kills any local hero who
 				// touches it, unless the mine is in that hero's EnabledMines.
-				MyLevelForeLayer.SetTileAt(mine.TileLocation, (uint)Tiles.Mine_On);
+				MyLevelForeLayer.SetTileAt(mine.TileLocation, Tiles.Mine_On);
 
 				mine.Properties.Clear();
 
