@@ -41,7 +41,7 @@ namespace SuperAsqr
 			// finish the game here.
 			if (
 				(IsLocalPlayer(heroSprite)) && 
-				(MyLevelBackLayer.GetTileAt(new CCPoint(x, y)) == 4))
+				(MyLevelBackLayer.GetTileAt(new CCPoint(x, y)) == Tiles.Background_Green))
 			{
 				CompleteGame();
 
@@ -473,7 +473,7 @@ namespace SuperAsqr
 
 									// The orb tile is cleared last, after its texture has been
 									// copied into the fading sprite.
-									MyLevelForeLayer.SetTileAt(PlayerGridPoint, 0);
+									MyLevelForeLayer.SetTileAt(PlayerGridPoint, Tiles.NoTile);
 								}
 								break;
 							case Tiles.Door_Electric_Start:
@@ -928,7 +928,7 @@ namespace SuperAsqr
 						// The cell stops counting as a deadly red door block once it is cleared.
 						MyRedDoorBlocks.Remove(doorSprite);
 
-						MyLevelForeLayer.SetTileAt(new CCPoint(i, j), 0);
+						MyLevelForeLayer.SetTileAt(new CCPoint(i, j), Tiles.NoTile);
 					}
 				}
 			}
@@ -1087,7 +1087,7 @@ namespace SuperAsqr
 
 		void CreateLaserPowerUp(HeroSprite heroSprite)
 		{
-			heroSprite.LaserCount = 5;
+			heroSprite.LaserCount = Max_LaserCount;
 			
 			if (GameState.PlaySound)
 			{
@@ -1107,7 +1107,7 @@ namespace SuperAsqr
 
 		void CreateBombPowerUp(HeroSprite heroSprite)
 		{
-			heroSprite.BombCount = 3;
+			heroSprite.BombCount = Max_BombCount;
 
 			if (GameState.PlaySound)
 			{
