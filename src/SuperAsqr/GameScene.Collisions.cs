@@ -97,7 +97,7 @@ namespace SuperAsqr
 			{
 				for (int j = jStart; j <= jEnd; j++)
 				{
-					CCPoint PlayerGridPoint = new CCPoint(i, j);
+					CCPoint playerGridPoint = new CCPoint(i, j);
 
 					#region Check CheckPoints
 
@@ -108,7 +108,7 @@ namespace SuperAsqr
 					{
 						CCRect checkpoint = MyCheckPoints[heroSprite.CheckPointIndex];
 
-						if (checkpoint.ContainsPoint(PlayerGridPoint))
+						if (checkpoint.ContainsPoint(playerGridPoint))
 						{
 							// Checkpoint rects are in grid cells, so their centre is converted to
 							// pixel coordinates with a flipped Y. For example, a checkpoint at
@@ -132,7 +132,7 @@ namespace SuperAsqr
 
 					#region Check Foreground layer tiles
 
-					KTileSprite foreLayerSprite = MyLevelForeLayer.GetTileSpriteAt(PlayerGridPoint);
+					KTileSprite foreLayerSprite = MyLevelForeLayer.GetTileSpriteAt(playerGridPoint);
 
 					if (foreLayerSprite != null)
 					{
@@ -165,7 +165,7 @@ namespace SuperAsqr
 								{
 									float oldHeroRotation = heroSprite.Rotation;
 
-									// Triangle tile numbers are at or above RightTriangle. The
+									// Triangle tile numbers are at or above Border_Gray_Half. The
 									// hero is turned 45 degrees so its box matches the slope for
 									// this one test, and its old rotation is restored afterwards.
 									if (foreLayerSprite.TileNo >= Tiles.Border_Gray_Half)
@@ -230,12 +230,12 @@ namespace SuperAsqr
 									//let mp know mine switch is on
 									if (GameState.GameType == GameTypes.OnlineMultiPlayer)
 									{
-										Hashtable hashtable = new Hashtable();
+										Hashtable anEvent = new Hashtable();
 
-										hashtable.Add("X", i);
-										hashtable.Add("Y", j);
+										anEvent.Add("X", i);
+										anEvent.Add("Y", j);
 
-										KMultiPlayer.SendData(true, hashtable, MultiPlayerDatas.PlayerMineOn);
+										KMultiPlayer.SendData(true, anEvent, MultiPlayerDatas.PlayerMineOn);
 									}
 								}
 								break;
@@ -378,12 +378,12 @@ namespace SuperAsqr
 									//let mp know door switch is on
 									if (GameState.GameType == GameTypes.OnlineMultiPlayer)
 									{
-										Hashtable hashtable = new Hashtable();
+										Hashtable anEvent = new Hashtable();
 
-										hashtable.Add("X", i);
-										hashtable.Add("Y", j);
+										anEvent.Add("X", i);
+										anEvent.Add("Y", j);
 
-										KMultiPlayer.SendData(true, hashtable, MultiPlayerDatas.PlayerDoorSwitchOn);
+										KMultiPlayer.SendData(true, anEvent, MultiPlayerDatas.PlayerDoorSwitchOn);
 									}
 								}
 								break;
@@ -407,11 +407,11 @@ namespace SuperAsqr
 									//let mp know power up icon is on
 									if (GameState.GameType == GameTypes.OnlineMultiPlayer)
 									{
-										Hashtable hashtable = new Hashtable();
+										Hashtable anEvent = new Hashtable();
 
-										hashtable.Add("P", powerUp);
+										anEvent.Add("P", powerUp);
 
-										KMultiPlayer.SendData(true, hashtable, MultiPlayerDatas.PlayerPowerUp);
+										KMultiPlayer.SendData(true, anEvent, MultiPlayerDatas.PlayerPowerUp);
 									}
 								}
 								break;
@@ -473,7 +473,7 @@ namespace SuperAsqr
 
 									// The orb tile is cleared last, after its texture has been
 									// copied into the fading sprite.
-									MyLevelForeLayer.SetTileAt(PlayerGridPoint, Tiles.NoTile);
+									MyLevelForeLayer.SetTileAt(playerGridPoint, Tiles.NoTile);
 								}
 								break;
 							case Tiles.Door_Electric_Start:
@@ -597,19 +597,19 @@ namespace SuperAsqr
 								if (heroSprite.PositionX < triangleSprite.PositionX - MyLevelMap.TileWidth / 2 ||
 									heroSprite.PositionY < triangleSprite.PositionY - MyLevelMap.TileHeight / 2)
 								{
-									CCPoint p1 = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y));
+									CCPoint slopeStart = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y));
 
-									CCPoint p2 = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X + 1), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y - 1));
+									CCPoint slopeEnd = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X + 1), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y - 1));
 
-									CCPoint p3 = heroSprite.Position;
+									CCPoint heroPosition = heroSprite.Position;
 
 									// offsetDistance is a cross product divided by the hypotenuse
 									// length, which gives the perpendicular distance of the hero
 									// from the slope. The move is that distance past half a tile,
 									// scaled by cos 45.
-									double length = Hypotenuse(p2.X - p1.X, p2.Y - p1.Y);
+									double length = Hypotenuse(slopeEnd.X - slopeStart.X, slopeEnd.Y - slopeStart.Y);
 
-									double offsetDistance = ((p3.X - p1.X) * (p2.Y - p1.Y) - (p3.Y - p1.Y) * (p2.X - p1.X)) / length;
+									double offsetDistance = ((heroPosition.X - slopeStart.X) * (slopeEnd.Y - slopeStart.Y) - (heroPosition.Y - slopeStart.Y) * (slopeEnd.X - slopeStart.X)) / length;
 
 									double moveAmount = (MyLevelMap.TileWidth / 2 - offsetDistance) * Math.Cos(CCMathHelper.ToRadians(45));
 
@@ -621,15 +621,15 @@ namespace SuperAsqr
 								if (heroSprite.PositionX > triangleSprite.PositionX + MyLevelMap.TileWidth / 2 ||
 									heroSprite.PositionY > triangleSprite.PositionY + MyLevelMap.TileHeight / 2)
 								{
-									CCPoint p1 = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y));
+									CCPoint slopeStart = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y));
 
-									CCPoint p2 = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X + 1), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y - 1));
+									CCPoint slopeEnd = new CCPoint(MyLevelMap.TileWidth * (collisionPoint.X + 1), MyLevelMap.TileHeight * (MyLevelForeLayer.Height - collisionPoint.Y - 1));
 
-									CCPoint p3 = heroSprite.Position;
+									CCPoint heroPosition = heroSprite.Position;
 
-									double length = Hypotenuse(p2.X - p1.X, p2.Y - p1.Y);
+									double length = Hypotenuse(slopeEnd.X - slopeStart.X, slopeEnd.Y - slopeStart.Y);
 
-									double offsetDistance = ((p3.X - p1.X) * (p2.Y - p1.Y) - (p3.Y - p1.Y) * (p2.X - p1.X)) / length;
+									double offsetDistance = ((heroPosition.X - slopeStart.X) * (slopeEnd.Y - slopeStart.Y) - (heroPosition.Y - slopeStart.Y) * (slopeEnd.X - slopeStart.X)) / length;
 
 									double moveAmount = (MyLevelMap.TileWidth / 2 + offsetDistance) * Math.Cos(CCMathHelper.ToRadians(45));
 
@@ -988,9 +988,7 @@ namespace SuperAsqr
 
 			MyLevelForeLayer.SetTileAt(doorSwitch.TileLocation, Tiles.DoorSwitch_On);
 
-			CCRotateBy switchTurn = new CCRotateBy(0.25f, -90);
-
-			doorSwitch.RunAction(switchTurn);
+			doorSwitch.RunAction(new CCRotateBy(0.25f, -90));
 
 			// A door that swings back resets its switch after it has turned both ways and held in
 			// between. For example, a rotation time of 0.5 and a hold of 2 give 3 seconds.
@@ -1016,7 +1014,7 @@ namespace SuperAsqr
 				//Save mine properties before switching tile no
 				float mineDuration = (float)mine.Properties["MineDuration"];
 
-				// Once this tile is an ActiveMine, the collision pass kills any local hero who
+				// Once this tile is Mine_On, the collision pass kills any local hero who
 				// touches it, unless the mine is in that hero's EnabledMines.
 				MyLevelForeLayer.SetTileAt(mine.TileLocation, Tiles.Mine_On);
 
@@ -1024,9 +1022,7 @@ namespace SuperAsqr
 
 				mine.Properties.Add("MineDuration", mineDuration);
 
-				CCRotateTo action = new CCRotateTo(0.5f, 90);
-
-				mine.RunAction(action);
+				mine.RunAction(new CCRotateTo(0.5f, 90));
 
 				if (mineDuration > 0)
 				{
@@ -1036,9 +1032,7 @@ namespace SuperAsqr
 
 					// Arming the mine more than once is harmless: EnabledMines never holds the
 					// same mine twice.
-					CCSequence seq = new CCSequence(delay, disableMine);
-
-					mine.RunAction(seq);
+					mine.RunAction(new CCSequence(delay, disableMine));
 				}
 
 				if (!heroSprite.EnabledMines.Contains(mine))
