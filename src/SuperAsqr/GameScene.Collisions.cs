@@ -946,20 +946,20 @@ namespace SuperAsqr
 
 				if (doorStartX > doorEndX)
 				{
-					float temp = doorStartX;
+					int temp = doorStartX;
 
 					doorStartX = doorEndX;
 
-					doorEndX = (int) temp;
+					doorEndX = temp;
 				}
 
 				if (doorStartY > doorEndY)
 				{
-					float temp = doorStartY;
+					int temp = doorStartY;
 
 					doorStartY = doorEndY;
 
-					doorEndY = (int)temp;
+					doorEndY = temp;
 				}
 
 				for (int i = doorStartX; i <= doorEndX; i++)
