@@ -75,8 +75,8 @@ namespace SuperAsqr
         private void TurnOffSwitch(CCNode sender)
         {
             var tileSprite = (KTileSprite)sender;
-            // The switch tile is replaced with gid 13 in the Fore layer.
-            MyLevelForeLayer.SetTileAt(tileSprite.TileLocation, (uint)13);
+            // The switch tile is replaced with DoorSwitch_Off in the Fore layer.
+            MyLevelForeLayer.SetTileAt(tileSprite.TileLocation, Tiles.DoorSwitch_Off);
         }
 
         private void RemoveShadow(CCNode sender)
@@ -422,7 +422,7 @@ namespace SuperAsqr
                 CreatePlayerScoreLabels();
 
                 // Three power-up tiles are revealed at race start, drawn from the hidden tiles
-                // that ProcessLayer collected for gid 16.
+                // that ProcessLayer collected for Tiles.PowerUp.
                 for (var i = 0; i < 3; i++)
                 {
                     ShowPowerUpTile();
@@ -508,7 +508,7 @@ namespace SuperAsqr
                 var dic = new Hashtable();
                 dic.Add("D", true);
 
-                KMultiPlayer.SendData(true, dic, 98, false);
+                KMultiPlayer.SendData(true, dic, MultiPlayerDatas.ReadySignal, false);
             }
         }
 
@@ -527,7 +527,7 @@ namespace SuperAsqr
 
                     switch (gidValue)
                     {
-                        case 1:
+                        case Tiles.Hero:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
 
@@ -542,22 +542,22 @@ namespace SuperAsqr
                                     heroSprite.StartPosition = tileSprite.Position;
                                 }
 
-                                layer.SetTileAt(new CCPoint(x, y), 0);
+                                layer.SetTileAt(new CCPoint(x, y), Tiles.NoTile);
                             }
                             break;
 
-                        case 5:
-                        case 6:
-                        case 7:
-                        case 30:
-                        case 31:
+                        case Tiles.Border_Gray:
+                        case Tiles.Border_Red:
+                        case Tiles.Border_Green:
+                        case Tiles.Door_Block_Black:
+                        case Tiles.Border_Gray_Electric:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
                                 tileSprite.PhysicsEditorName = "Box";
                             }
                             break;
 
-                        case 16:
+                        case Tiles.PowerUp:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
 
@@ -575,9 +575,9 @@ namespace SuperAsqr
                             }
                             break;
 
-                        case 23:
-                        case 24:
-                        case 25:
+                        case Tiles.Border_Gray_Half:
+                        case Tiles.Border_Red_Half:
+                        case Tiles.Border_Green_Half:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
 
@@ -602,7 +602,7 @@ namespace SuperAsqr
                             }
                             break;
 
-                        case 12:
+                        case Tiles.Speed_Up:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
                                 tileSprite.PhysicsEditorName = "SmallBox";
@@ -621,43 +621,42 @@ namespace SuperAsqr
                             }
                             break;
 
-                        case 10:
-                        case 11:
-                        case 13:
-                        case 14:
+                        case Tiles.Mine_Off:
+                        case Tiles.Mine_On:
+                        case Tiles.DoorSwitch_Off:
+                        case Tiles.DoorSwitch_On:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
                                 tileSprite.PhysicsEditorName = "Mine";
 
-                                // Only gids 10 and 11 get a MineDuration entry, starting at 0;
-                                // mines with gids 13 and 14 have none. Properties.Add on a key
-                                // that already exists would throw, so each tile must be processed
-                                // once.
-                                if (gidValue <= 11)
+                                // Only Mine_Off and Mine_On get a MineDuration entry, starting at
+                                // 0; the door switches have none. Properties.Add on a key that
+                                // already exists would throw, so each tile must be processed once.
+                                if (gidValue <= Tiles.Mine_On)
                                 {
                                     tileSprite.Properties.Add("MineDuration", 0f);
                                 }
                             }
                             break;
 
-                        case 15:
-                        case 32:
+                        case Tiles.Door_Block_Red:
+                        case Tiles.Border_Red_Electric:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
                                 tileSprite.PhysicsEditorName = "Box";
                                 // Door blocks are lifted above the other tiles in draw order. Only
-                                // gid 15 is tracked as a red door block; gid 32 is only a solid
-                                // box.
+                                // Door_Block_Red is tracked as a red door block;
+                                // Border_Red_Electric is only a solid box.
                                 tileSprite.ZOrder = 100000;
 
-                                if (gidValue == 15)
+                                if (gidValue == Tiles.Door_Block_Red)
                                 {
                                     MyRedDoorBlocks.Add(tileSprite);
                                 }
                             }
                             break;
 
-                        case 9:
+                        case Tiles.Energy_Orb:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
                                 tileSprite.PhysicsEditorName = "Energy";
@@ -666,7 +665,7 @@ namespace SuperAsqr
                             }
                             break;
 
-                        case 18:
+                        case Tiles.Laser_Gun:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
                                 tileSprite.PhysicsEditorName = "LaserGun";
@@ -688,8 +687,8 @@ namespace SuperAsqr
                             }
                             break;
 
-                        case 33:
-                        case 34:
+                        case Tiles.Door_Electric_Start:
+                        case Tiles.Door_Electric_End:
                             {
                                 var tileSprite = layer.GetTileSpriteAt(position);
                                 // Electric tiles start fully transparent.
