@@ -31,16 +31,15 @@ namespace SuperAsqr
             // it pulses five times, 2 seconds each, and is removed after 10 seconds.
             if (General.IsMobile)
             {
-                var repeatForever = new CCRepeatForever(new CCSequence(fadeIn, fadeOut));
-                shieldSprite.RunAction(repeatForever);
+                shieldSprite.RunAction(new CCRepeatForever(new CCSequence(fadeIn, fadeOut)));
                 return;
             }
             else
             {
                 var repeater = new CCRepeat(new CCSequence(fadeIn, fadeOut), 5);
 
-                var callNode = new CCCallFuncND(RemoveShield, heroSprite);
-                shieldSprite.RunAction(new CCSequence(repeater, callNode));
+                var removeShield = new CCCallFuncND(RemoveShield, heroSprite);
+                shieldSprite.RunAction(new CCSequence(repeater, removeShield));
             }
 
             if (GameState.PlaySound)
@@ -81,8 +80,7 @@ namespace SuperAsqr
 
         private void RemoveShadow(CCNode sender)
         {
-            var sprite = (CCSprite)sender;
-            sprite.Parent.RemoveChild(sender);
+            sender.Parent.RemoveChild(sender);
         }
 
         private void RemoveMusicNameLayer(CCNode sender)
@@ -103,8 +101,8 @@ namespace SuperAsqr
                 var label = new CCLabelBMFont("0", "Font.fnt");
                 label.Scale = .5f;
 
-                var playerFish = new CCSprite(GameState.Players[playerID].Texture, GameState.Players[playerID].TextureRect);
-                playerFish.Scale = 2f;
+                var playerIcon = new CCSprite(GameState.Players[playerID].Texture, GameState.Players[playerID].TextureRect);
+                playerIcon.Scale = 2f;
 
                 // The first player is pinned to the left edge and the last to the right edge. With
                 // four players the middle two sit at one quarter and three quarters of the width;
@@ -113,45 +111,45 @@ namespace SuperAsqr
                 if (counter == 0)
                 {
                     label.AnchorPoint = new CCPoint(0, .5f);
-                    playerFish.AnchorPoint = new CCPoint(0, .5f);
-                    playerFish.Position = new CCPoint(5, MyItemsLayer.ContentSize.Height / 2);
-                    label.Position = new CCPoint(playerFish.PositionX + playerFish.ContentSize.Width * playerFish.Scale + 4, MyItemsLayer.ContentSize.Height / 2);
+                    playerIcon.AnchorPoint = new CCPoint(0, .5f);
+                    playerIcon.Position = new CCPoint(5, MyItemsLayer.ContentSize.Height / 2);
+                    label.Position = new CCPoint(playerIcon.PositionX + playerIcon.ContentSize.Width * playerIcon.Scale + 4, MyItemsLayer.ContentSize.Height / 2);
                 }
                 else if (counter == GameState.Players.Count - 1)
                 {
                     label.AnchorPoint = new CCPoint(1, .5f);
-                    playerFish.AnchorPoint = new CCPoint(1, .5f);
+                    playerIcon.AnchorPoint = new CCPoint(1, .5f);
                     label.Position = new CCPoint(MyScreenSize.Width - 5, MyItemsLayer.ContentSize.Height / 2);
                     // The right-edge icon is placed from the label's scaled width, which is
                     // measured while the label text is "0".
-                    playerFish.Position = new CCPoint(label.PositionX - label.ContentSize.Width * label.Scale - 4, MyItemsLayer.ContentSize.Height / 2);
+                    playerIcon.Position = new CCPoint(label.PositionX - label.ContentSize.Width * label.Scale - 4, MyItemsLayer.ContentSize.Height / 2);
                 }
                 else
                 {
                     label.AnchorPoint = new CCPoint(0f, .5f);
-                    playerFish.AnchorPoint = new CCPoint(1f, .5f);
+                    playerIcon.AnchorPoint = new CCPoint(1f, .5f);
 
                     if (GameState.Players.Count == 4)
                     {
                         if (counter == 1)
                         {
                             label.Position = new CCPoint(MyScreenSize.Width / 4 + 2, MyItemsLayer.ContentSize.Height / 2);
-                            playerFish.Position = new CCPoint(MyScreenSize.Width / 4 - 2, MyItemsLayer.ContentSize.Height / 2);
+                            playerIcon.Position = new CCPoint(MyScreenSize.Width / 4 - 2, MyItemsLayer.ContentSize.Height / 2);
                         }
                         else
                         {
                             label.Position = new CCPoint(MyScreenSize.Width * 3 / 4 + 2, MyItemsLayer.ContentSize.Height / 2);
-                            playerFish.Position = new CCPoint(MyScreenSize.Width * 3 / 4 - 2, MyItemsLayer.ContentSize.Height / 2);
+                            playerIcon.Position = new CCPoint(MyScreenSize.Width * 3 / 4 - 2, MyItemsLayer.ContentSize.Height / 2);
                         }
                     }
                     else
                     {
                         label.Position = new CCPoint(MyScreenSize.Width / 2 + 2, MyItemsLayer.ContentSize.Height / 2);
-                        playerFish.Position = new CCPoint(MyScreenSize.Width / 2 - 2, MyItemsLayer.ContentSize.Height / 2);
+                        playerIcon.Position = new CCPoint(MyScreenSize.Width / 2 - 2, MyItemsLayer.ContentSize.Height / 2);
                     }
                 }
 
-                MyItemsLayer.AddChild(playerFish);
+                MyItemsLayer.AddChild(playerIcon);
                 MyItemsLayer.AddChild(label);
                 MyScoreLabels.Add(playerID, label);
 
@@ -211,9 +209,9 @@ namespace SuperAsqr
             MySurvivalGemLayers.Clear();
             MySurvivalLaserGunLayers.Clear();
 
-            foreach (var k in GameState.Players)
+            foreach (var pair in GameState.Players)
             {
-                var heroSprite = k.Value;
+                var heroSprite = pair.Value;
                 // Heroes are detached without cleanup so the same sprites can be reattached to the
                 // new map.
                 heroSprite.RemoveFromParentAndCleanup(false);
@@ -342,15 +340,15 @@ namespace SuperAsqr
                 MyLevelMap.Position = new CCPoint((MyScreenSize.Width - MyLevelMap.TileWidth * MyLevelMap.Width) / 2,
                     (MyScreenSize.Height - MyItemsLayer.ContentSize.Height - MyLevelMap.TileHeight * MyLevelMap.Height) / 2);
 
-                foreach (var sLayer in MyLevelMap.Layers)
+                foreach (var layerEntry in MyLevelMap.Layers)
                 {
-                    var name = sLayer.Key;
+                    var name = layerEntry.Key;
                     // Every layer other than Fore and Back is a spawn template for survival. It is
                     // hidden here and sorted by name prefix, and a name that matches no prefix is
                     // only hidden.
                     if (name != "Fore" && name != "Back")
                     {
-                        var layer = sLayer.Value;
+                        var layer = layerEntry.Value;
                         if (name.StartsWith("Enemy"))
                             MySurvivalEnemyLayers.Add(layer);
                         else if (name.StartsWith("Gem"))
@@ -446,7 +444,7 @@ namespace SuperAsqr
             // In single-player Levels and in Race, GetLocalPlayer must already have a sprite with
             // a position by this point, so the level must have placed that player before the map
             // can be positioned.
-            var playerHero = GetLocalPlayer().Position;
+            var heroPosition = GetLocalPlayer().Position;
 
             if (GameState.GameType == GameTypes.SinglePlayer)
             {
@@ -468,8 +466,7 @@ namespace SuperAsqr
                 {
                     // The map is shifted so the local hero lands at the screen centre. A hero at
                     // (500, 300) on an 800x480 screen gives a map position of (-100, -60).
-                    var position = new CCPoint(-playerHero.X + MyScreenSize.Width / 2, -playerHero.Y + MyScreenSize.Height / 2);
-                    MyLevelMap.Position = position;
+                    MyLevelMap.Position = new CCPoint(-heroPosition.X + MyScreenSize.Width / 2, -heroPosition.Y + MyScreenSize.Height / 2);
                 }
             }
 
@@ -505,10 +502,10 @@ namespace SuperAsqr
             else if (!KMultiPlayer.IsHost)
             {
                 //Start Online Game
-                var dic = new Hashtable();
-                dic.Add("D", true);
+                var anEvent = new Hashtable();
+                anEvent.Add("D", true);
 
-                KMultiPlayer.SendData(true, dic, MultiPlayerDatas.ReadySignal, false);
+                KMultiPlayer.SendData(true, anEvent, MultiPlayerDatas.ReadySignal, false);
             }
         }
 
