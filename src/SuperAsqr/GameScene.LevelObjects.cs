@@ -45,8 +45,8 @@ namespace SuperAsqr
                             case "A":
                                 tutorialSprite = new CCSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("Tutorial_Arrow.png"));
 
-                                var moveBy = new CCJumpBy(2f, CCPoint.Zero, MyLevelMap.TileHeight / 2, 1);
-                                tutorialSprite.RunAction(new CCRepeatForever(moveBy));
+                                var jump = new CCJumpBy(2f, CCPoint.Zero, MyLevelMap.TileHeight / 2, 1);
+                                tutorialSprite.RunAction(new CCRepeatForever(jump));
                                 break;
                             case "T":
                                 tutorialSprite = new CCSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("Tutorial_Target.png"));
@@ -61,12 +61,12 @@ namespace SuperAsqr
                             case "D":
                                 tutorialSprite = new CCSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("Tutorial_Danger.png"));
 
-                                // Despite the names, this fades to 0 first and then back to 32.
-                                // That keeps the danger hint pulsing at the same faint opacity
-                                // that is set below.
-                                var fadeIn = new CCFadeTo(1f, 0);
-                                var fadeOut = new CCFadeTo(1f, 32);
-                                tutorialSprite.RunAction(new CCRepeatForever(new CCSequence(fadeIn, fadeOut)));
+                                // This fades to 0 first and then back to 32. That keeps the
+                                // danger hint pulsing at the same faint opacity that is set
+                                // below.
+                                var fadeOut = new CCFadeTo(1f, 0);
+                                var fadeIn = new CCFadeTo(1f, 32);
+                                tutorialSprite.RunAction(new CCRepeatForever(new CCSequence(fadeOut, fadeIn)));
                                 break;
                         }
 
@@ -170,8 +170,7 @@ namespace SuperAsqr
                             {
                                 continue;
                             }
-                            var fadeTo2 = new CCFadeTo(1f, 255);
-                            enemySprite.RunAction(fadeTo2);
+                            enemySprite.RunAction(new CCFadeTo(1f, 255));
                             break;
                         case 10: //Mine
                             var mineDuration = splitted.Count() > 2 ? Convert.ToSingle(splitted[2], CultureInfo.InvariantCulture) : 0f;
@@ -223,11 +222,11 @@ namespace SuperAsqr
                                 {
                                     var area = areaText.Split(";".ToArray());
 
-                                    var x12 = Convert.ToInt32(area[0]);
-                                    var y12 = Convert.ToInt32(area[1]);
-                                    var x2 = Convert.ToInt32(area[2]);
-                                    var y2 = Convert.ToInt32(area[3]);
-                                    areaRects.Add(new CCRect(x12, y12, x2 - x12, y2 - y12));
+                                    var areaX1 = Convert.ToInt32(area[0]);
+                                    var areaY1 = Convert.ToInt32(area[1]);
+                                    var areaX2 = Convert.ToInt32(area[2]);
+                                    var areaY2 = Convert.ToInt32(area[3]);
+                                    areaRects.Add(new CCRect(areaX1, areaY1, areaX2 - areaX1, areaY2 - areaY1));
                                 }
                                 // The guns are keyed by tile location, so a second property for
                                 // the same gun tile throws on the duplicate key.
@@ -240,11 +239,11 @@ namespace SuperAsqr
                                 // value holds the move steps, separated by '#'.
                                 var detectorSprite = CreateDetectorEnemy(tileSprite);
 
-                                var x2 = Convert.ToInt32(splitted[2]);
-                                var y2 = Convert.ToInt32(splitted[3]);
-                                var x3 = Convert.ToInt32(splitted[4]);
-                                var y3 = Convert.ToInt32(splitted[5]);
-                                MyDetectorEnemyAreas.Add(tileSprite.TileLocation, new CCRect(x2, y2, x3 - x2, y3 - y2));
+                                var areaX1 = Convert.ToInt32(splitted[2]);
+                                var areaY1 = Convert.ToInt32(splitted[3]);
+                                var areaX2 = Convert.ToInt32(splitted[4]);
+                                var areaY2 = Convert.ToInt32(splitted[5]);
+                                MyDetectorEnemyAreas.Add(tileSprite.TileLocation, new CCRect(areaX1, areaY1, areaX2 - areaX1, areaY2 - areaY1));
 
                                 var moves = pairValue.Split("#".ToArray());
                                 var movesList = new List<string>();
@@ -303,41 +302,41 @@ namespace SuperAsqr
                                             actions.Add(new CCFadeTo(0f, 255));
 
                                             //Start Animation
-                                            var animation = new CCAnimation();
-                                            animation.DelayPerUnit = 0.1f;
-                                            for (int k2 = 0; k2 < 3; k2++)
+                                            var startAnimation = new CCAnimation();
+                                            startAnimation.DelayPerUnit = 0.1f;
+                                            for (int frame = 0; frame < 3; frame++)
                                             {
                                                 // The tileset is laid out so that the start frames
                                                 // are at tileNo+17, +19 and +21, which is every
                                                 // second tile.
-                                                animation.AddSpriteFrameWithTexture(layer.Texture, layer.GetRectForTileNo((uint)(tileNo + 17 + (k2 * 2))));
+                                                startAnimation.AddSpriteFrameWithTexture(layer.Texture, layer.GetRectForTileNo((uint)(tileNo + 17 + (frame * 2))));
                                             }
 
-                                            actions.Add(new CCAnimate(animation));
+                                            actions.Add(new CCAnimate(startAnimation));
 
                                             //Keep Animating
                                             var endTime = duration - 0.6f;
-                                            var k3 = 0;
-                                            var animation2 = new CCAnimation();
-                                            animation2.DelayPerUnit = 0.1f;
+                                            var loopFrame = 0;
+                                            var loopAnimation = new CCAnimation();
+                                            loopAnimation.DelayPerUnit = 0.1f;
                                             while (endTime > 0)
                                             {
-                                                animation2.AddSpriteFrameWithTexture(layer.Texture, layer.GetRectForTileNo((uint)(tileNo + 23 + (k3 * 2))));
-                                                k3++;
-                                                k3 %= 6;
+                                                loopAnimation.AddSpriteFrameWithTexture(layer.Texture, layer.GetRectForTileNo((uint)(tileNo + 23 + (loopFrame * 2))));
+                                                loopFrame++;
+                                                loopFrame %= 6;
                                                 endTime -= 0.1f;
                                             }
 
-                                            actions.Add(new CCAnimate(animation2));
+                                            actions.Add(new CCAnimate(loopAnimation));
 
                                             //End Animation
-                                            var animation3 = new CCAnimation();
-                                            animation3.DelayPerUnit = 0.1f;
-                                            for (int k4 = 2; k4 >= 0; k4--)
+                                            var endAnimation = new CCAnimation();
+                                            endAnimation.DelayPerUnit = 0.1f;
+                                            for (int frame = 2; frame >= 0; frame--)
                                             {
-                                                animation3.AddSpriteFrameWithTexture(layer.Texture, layer.GetRectForTileNo((uint)(tileNo + 17 + (k4 * 2))));
+                                                endAnimation.AddSpriteFrameWithTexture(layer.Texture, layer.GetRectForTileNo((uint)(tileNo + 17 + (frame * 2))));
                                             }
-                                            actions.Add(new CCAnimate(animation3));
+                                            actions.Add(new CCAnimate(endAnimation));
 
                                             if (i == x1 && j == y1)
                                             {
@@ -476,39 +475,39 @@ namespace SuperAsqr
             }
 
             //Set Array Positions
-            var keys = GameState.Players.Keys.ToList();
-            var converted = new List<int>();
+            var playerNos = GameState.Players.Keys.ToList();
+            var sortedPlayerNos = new List<int>();
             // This is an insertion sort of the player keys into descending order. The highest key
             // takes the first slot.
             for (int i = 0; i < GameState.Players.Count; i++)
             {
-                var arrayPosition = keys[i];
-                if (converted.Count == 0)
+                var playerNo = playerNos[i];
+                if (sortedPlayerNos.Count == 0)
                 {
-                    converted.Add(arrayPosition);
+                    sortedPlayerNos.Add(playerNo);
                 }
                 else
                 {
                     bool isInserted = false;
-                    for (int j = 0; j < converted.Count; j++)
+                    for (int j = 0; j < sortedPlayerNos.Count; j++)
                     {
-                        if (arrayPosition > converted[j])
+                        if (playerNo > sortedPlayerNos[j])
                         {
-                            converted.Insert(j, arrayPosition);
+                            sortedPlayerNos.Insert(j, playerNo);
                             isInserted = true;
                             break;
                         }
                     }
                     if (!isInserted)
                     {
-                        converted.Add(arrayPosition);
+                        sortedPlayerNos.Add(playerNo);
                     }
                 }
             }
 
-            for (int i = 0; i < converted.Count; i++)
+            for (int i = 0; i < sortedPlayerNos.Count; i++)
             {
-                var heroSprite = GameState.Players[converted[i]];
+                var heroSprite = GameState.Players[sortedPlayerNos[i]];
                 heroSprite.CheckPointIndex = checkPointIndex;
                 heroSprite.Position = positions[i];
                 heroSprite.LastShadowPosition = heroSprite.Position;
@@ -518,19 +517,19 @@ namespace SuperAsqr
 
         private HeroSprite CreatePlayerSprite(int playerNo)
         {
-            // The number is the player's index in the dictionary's key order. Index 0 uses
+            // The index is the player's position in the dictionary's key order. Index 0 uses
             // "Hero.png" and index n uses "Hero{n+1}.png".
-            var number = 0;
+            var playerIndex = 0;
             foreach (var key in GameState.Players.Keys.ToArray())
             {
                 if (key == playerNo)
                 {
                     break;
                 }
-                number++;
+                playerIndex++;
             }
 
-            var spriteName = "Hero" + (number == 0 ? "" : (number + 1).ToString()) + ".png";
+            var spriteName = "Hero" + (playerIndex == 0 ? "" : (playerIndex + 1).ToString()) + ".png";
             var spriteFrame = CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName(spriteName);
 
             var playerSprite = GameState.Players[playerNo];
@@ -561,9 +560,9 @@ namespace SuperAsqr
 
             if (enemySprite.TileNo == 20)
             {
-                // The name says fade out, but this fades in to full opacity over the delay.
-                var fadeOut = new CCFadeTo(delay, 255);
-                actions.Add(fadeOut);
+                // This fades in to full opacity over the delay.
+                var fadeIn = new CCFadeTo(delay, 255);
+                actions.Add(fadeIn);
             }
 
             foreach (var movement in movements)
