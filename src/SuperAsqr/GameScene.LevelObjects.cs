@@ -150,7 +150,7 @@ namespace SuperAsqr
 
                         // A rock tile is not faded in, because CreateEnemy clears the rock tile
                         // and shows a moving copy instead.
-                        if (tileSprite.TileNo != 8) //8 is a rock so do not show a moving rock temporarily
+                        if (tileSprite.TileNo != Tiles.Enemy) //A rock, so do not show a moving rock temporarily
                         {
                             var fadeTo = new CCFadeTo(1f, 255);
                             tileSprite.RunAction(fadeTo);
@@ -159,7 +159,7 @@ namespace SuperAsqr
 
                     switch (tileSprite.TileNo)
                     {
-                        case 8: //Rock 
+                        case Tiles.Enemy: //Rock 
                             //Create a moving rock
                             var wait = splitted.Count() > 2 ? Convert.ToSingle(splitted[2], CultureInfo.InvariantCulture) : 0f;
                             var enemySprite = CreateEnemy(tileSprite, pairValue, wait);
@@ -172,17 +172,17 @@ namespace SuperAsqr
                             }
                             enemySprite.RunAction(new CCFadeTo(1f, 255));
                             break;
-                        case 10: //Mine
+                        case Tiles.Mine_Off: //Mine
                             var mineDuration = splitted.Count() > 2 ? Convert.ToSingle(splitted[2], CultureInfo.InvariantCulture) : 0f;
                             // The old entry is removed first, so that the Add that follows does
                             // not throw when this tile already has a MineDuration.
                             tileSprite.Properties.Remove("MineDuration");
                             tileSprite.Properties.Add("MineDuration", mineDuration);
                             break;
-                        case 13: //Doors
+                        case Tiles.DoorSwitch_Off: //Doors
                             tileSprite.Properties.Add("DoorData", pairValue);
                             break;
-                        case 20: //Hidden enemy
+                        case Tiles.Enemy_Hidden: //Hidden enemy
                             // A key with more than three fields describes a range-triggered hidden
                             // enemy and needs fields up to index 6. Shorter keys keep the raw
                             // value on the tile instead.
@@ -201,7 +201,7 @@ namespace SuperAsqr
                                 tileSprite.UserData = pairValue;
                             }
                             break;
-                        case 18: //Laser Gun
+                        case Tiles.Laser_Gun: //Laser Gun
                             {
                                 if (splitted.Count() > 2)
                                 {
@@ -233,7 +233,7 @@ namespace SuperAsqr
                                 MyLaserGunAreas.Add(tileSprite.TileLocation, areaRects);
                                 break;
                             }
-                        case 28: //Detector Enemy
+                        case Tiles.Enemy_Detector: //Detector Enemy
                             {
                                 // The key must carry the detection rectangle in fields 2 to 5. The
                                 // value holds the move steps, separated by '#'.
@@ -262,8 +262,8 @@ namespace SuperAsqr
                         // rectangle from (x1,y1) to (x2,y2). The value lists "showTime;duration"
                         // cycles separated by '#', and the optional fifth key field delays the
                         // start.
-                        case 33:
-                        case 34:
+                        case Tiles.Door_Electric_Start:
+                        case Tiles.Door_Electric_End:
                             {
                                 var x2 = Convert.ToInt32(splitted[2]);
                                 var y2 = Convert.ToInt32(splitted[3]);
@@ -374,7 +374,7 @@ namespace SuperAsqr
                     var tileNoForeLayer = MyLevelForeLayer.GetTileAt(layerSprite.TileLocation);
                     // Cells that the fore layer already uses are left alone, so the survival tiles
                     // never overwrite level tiles.
-                    if (tileNoForeLayer == 0)
+                    if (tileNoForeLayer == Tiles.NoTile)
                     {
                         //If the fore layer is empty then add the tile to the fore layer
                         MyLevelForeLayer.SetTileAt(layerSprite.TileLocation, layerSprite.TileNo);
@@ -384,7 +384,7 @@ namespace SuperAsqr
                         tileSprite.Opacity = 0;
                         switch (layerSprite.TileNo)
                         {
-                            case 9:
+                            case Tiles.Energy_Orb:
                                 //Energy
                                 tileSprite.PhysicsEditorName = "Energy";
                                 // A random 0 to 0.39s stagger keeps the energy tiles from all
@@ -393,7 +393,7 @@ namespace SuperAsqr
                                 var fadeTo = new CCFadeTo(0.8f, 255);
                                 tileSprite.RunAction(new CCSequence(delay, fadeTo));
                                 break;
-                            case 18:
+                            case Tiles.Laser_Gun:
                                 //Laser Guns
                                 tileSprite.PhysicsEditorName = "LaserGun";
                                 // Flipping both X and Y is swapped for a 180° rotation, so that
@@ -558,7 +558,7 @@ namespace SuperAsqr
 
             var movements = move.Split("#".ToArray());
 
-            if (enemySprite.TileNo == 20)
+            if (enemySprite.TileNo == Tiles.Enemy_Hidden)
             {
                 // This fades in to full opacity over the delay.
                 var fadeIn = new CCFadeTo(delay, 255);
@@ -570,7 +570,7 @@ namespace SuperAsqr
                 actions.Add(new CCSequence(CreateMovementAction(movement).ToArray()));
             }
             
-            if (enemySprite.TileNo == 8)
+            if (enemySprite.TileNo == Tiles.Enemy)
             {
                 if (delay > 0)
                 {
@@ -596,7 +596,7 @@ namespace SuperAsqr
 
             // The box always uses the rock graphic (tile 8) whatever the source tile is, while
             // TileNo keeps the source number.
-            var box = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(8));
+            var box = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(Tiles.Enemy));
             box.TileLocation = enemySprite.TileLocation;
             box.TileNo = enemySprite.TileNo;
             box.Position = enemySprite.Position;
@@ -607,9 +607,9 @@ namespace SuperAsqr
 
             // Only the rock's map tile is cleared, so that the moving copy replaces it. Other
             // boxes start invisible and wait for their fade-in.
-            if (enemySprite.TileNo == 8)
+            if (enemySprite.TileNo == Tiles.Enemy)
             {
-                ((KTMXLayer)enemySprite.Parent).SetTileAt(new CCPoint((int)enemySprite.TileLocation.X, (int)enemySprite.TileLocation.Y), 0);
+                ((KTMXLayer)enemySprite.Parent).SetTileAt(new CCPoint((int)enemySprite.TileLocation.X, (int)enemySprite.TileLocation.Y), Tiles.NoTile);
             }
             else
             {
@@ -624,7 +624,7 @@ namespace SuperAsqr
 
         private KTileSprite CreateDetectorEnemy(KTileSprite enemySprite)
         {
-            var box = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(28));
+            var box = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(Tiles.Enemy_Detector));
             box.TileLocation = enemySprite.TileLocation;
             box.Position = enemySprite.Position;
             box.LastShadowPosition = enemySprite.Position;
@@ -633,7 +633,7 @@ namespace SuperAsqr
             box.PhysicsEditorName = "Box";
 
             // The map tile is cleared so that only the movable copy remains.
-            MyLevelForeLayer.SetTileAt(new CCPoint((int)enemySprite.TileLocation.X, (int)enemySprite.TileLocation.Y), 0);
+            MyLevelForeLayer.SetTileAt(new CCPoint((int)enemySprite.TileLocation.X, (int)enemySprite.TileLocation.Y), Tiles.NoTile);
 
             MyDetectorEnemies.Add(box);
 
@@ -697,7 +697,7 @@ namespace SuperAsqr
         {
             var mine = (KTileSprite)sender;
             // Writes tile 10 back into the mine's map cell and turns the sprite back to 0°.
-            MyLevelForeLayer.SetTileAt(mine.TileLocation, 10);
+            MyLevelForeLayer.SetTileAt(mine.TileLocation, Tiles.Mine_Off);
             var rotate = new CCRotateTo(.5f, 0);
             mine.RunAction(rotate);
         }
