@@ -21,35 +21,35 @@ namespace SuperAsqr
         {
             // Player keys are copied once so the loop below indexes players by position; this
             // assumes Players is not changed while it runs.
-            int[] numArray = GameState.Players.Keys.ToArray();
+            int[] playerNos = GameState.Players.Keys.ToArray();
             for (int i = 0; i < MyDetectorEnemies.Count; i++)
             {
-                KTileSprite ktileSprite = MyDetectorEnemies[i];
+                KTileSprite detectorEnemy = MyDetectorEnemies[i];
                 // An enemy that is still running its previous move is skipped, so moves never
                 // overlap.
-                if (ktileSprite.NumberOfRunningActions() == 0)
+                if (detectorEnemy.NumberOfRunningActions() == 0)
                 {
                     for (int j = 0; j < GameState.Players.Count; j++)
                     {
-                        HeroSprite player = GameState.Players[numArray[j]];
-                        int num1 = (int)(player.Position.X / MyLevelMap.TileWidth);
+                        HeroSprite player = GameState.Players[playerNos[j]];
+                        int tileX = (int)(player.Position.X / MyLevelMap.TileWidth);
                         // Converts to tile coordinates with Y counted from the top of the map.
                         // Note this subtracts Y/TileHeight from Height as written, so Height must
                         // be in tiles for the result to be a tile row.
-                        int num2 = (int)(MyLevelMap.Height - player.Position.Y / MyLevelMap.TileHeight);
-                        if (MyDetectorEnemyAreas[ktileSprite.TileLocation].ContainsPoint(new CCPoint(num1, num2)))
+                        int tileY = (int)(MyLevelMap.Height - player.Position.Y / MyLevelMap.TileHeight);
+                        if (MyDetectorEnemyAreas[detectorEnemy.TileLocation].ContainsPoint(new CCPoint(tileX, tileY)))
                         {
-                            List<string> stringList = (List<string>)ktileSprite.Properties["MovementData"];
-                            int index = (int)ktileSprite.Properties["MovementIndex"];
+                            List<string> movementData = (List<string>)detectorEnemy.Properties["MovementData"];
+                            int index = (int)detectorEnemy.Properties["MovementIndex"];
                             ++index;
                             // MovementIndex cycles through MovementData and wraps to 0 after the
                             // last entry, so with three entries the order runs 1, 2, 0, 1, and so
                             // on.
-                            if (index >= stringList.Count)
+                            if (index >= movementData.Count)
                                 index = 0;
-                            string animationSequence = stringList[index];
-                            ktileSprite.RunAction(new CCSequence(CreateMovementAction(animationSequence).ToArray()));
-                            ktileSprite.Properties["MovementIndex"] = index;
+                            string animationSequence = movementData[index];
+                            detectorEnemy.RunAction(new CCSequence(CreateMovementAction(animationSequence).ToArray()));
+                            detectorEnemy.Properties["MovementIndex"] = index;
                             if (GameState.PlaySound)
                             {
                                 // A still-playing move sound is stopped first so only one enemy
@@ -73,21 +73,20 @@ namespace SuperAsqr
         /// </summary>
         private void ShootEnemyLaser(KTileSprite laserGun, HeroSprite target)
         {
-            CCPoint ccPoint = (target.Position - laserGun.Position) / CCPoint.Distance(target.Position, laserGun.Position);
-            KTileSprite node = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(19U));
-            node.AnchorPoint = new CCPoint(0.5f, 0.5f);
+            CCPoint direction = (target.Position - laserGun.Position) / CCPoint.Distance(target.Position, laserGun.Position);
+            KTileSprite beam = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(Tiles.Laser_Beam));
+            beam.AnchorPoint = new CCPoint(0.5f, 0.5f);
             // The beam starts half a tile from the gun centre along the aim direction, so it
             // appears at the muzzle rather than inside the gun.
-            node.Position = laserGun.Position + (ccPoint * MyLevelMap.TileWidth / 2f);
-            node.Rotation = laserGun.Rotation;
+            beam.Position = laserGun.Position + (direction * MyLevelMap.TileWidth / 2f);
+            beam.Rotation = laserGun.Rotation;
             // Tag -1 marks an enemy beam, while player beams carry their PlayerNo.
-            node.Tag = -1;
-            node.PhysicsEditorName = "LaserBeam";
-            MyLevelForeLayer.AddChild(node);
-            MyLaserBeams.Add(node);
+            beam.Tag = -1;
+            beam.PhysicsEditorName = "LaserBeam";
+            MyLevelForeLayer.AddChild(beam);
+            MyLaserBeams.Add(beam);
             // The beam keeps travelling 25 tiles per second until something else removes it.
-            CCRepeatForever ccRepeatForever = new CCRepeatForever(new CCMoveBy(1f, ((ccPoint * MyLevelMap.TileWidth) * 25f)));
-            node.RunAction(ccRepeatForever);
+            beam.RunAction(new CCRepeatForever(new CCMoveBy(1f, ((direction * MyLevelMap.TileWidth) * 25f))));
             if (!GameState.PlaySound)
                 return;
             CCSimpleAudioEngine.SharedEngine.PlayEffect("Laser");
@@ -99,18 +98,17 @@ namespace SuperAsqr
         /// </summary>
         private void ShootPlayerBomb(HeroSprite heroSprite, CCPoint heroPosition, CCPoint shootingDirection)
         {
-            HeroSprite node = new HeroSprite(heroSprite.Texture, heroSprite.TextureRect);
-            node.Position = heroSprite.Position;
-            node.Scale = 0.5f;
-            node.Tag = heroSprite.PlayerNo;
-            node.PhysicsEditorName = "Mine";
+            HeroSprite bomb = new HeroSprite(heroSprite.Texture, heroSprite.TextureRect);
+            bomb.Position = heroSprite.Position;
+            bomb.Scale = 0.5f;
+            bomb.Tag = heroSprite.PlayerNo;
+            bomb.PhysicsEditorName = "Mine";
             // Seeding the shadow position with the spawn point makes shadow trails measure
             // distance from where the mine appeared.
-            node.LastShadowPosition = heroSprite.Position;
-            MyPlayerNode.AddChild(node);
-            CCRepeatForever ccRepeatForever = new CCRepeatForever(new CCMoveBy(1f, shootingDirection * MyLevelMap.TileWidth * 2f));
-            node.RunAction(ccRepeatForever);
-            MyBombs.Add(node);
+            bomb.LastShadowPosition = heroSprite.Position;
+            MyPlayerNode.AddChild(bomb);
+            bomb.RunAction(new CCRepeatForever(new CCMoveBy(1f, shootingDirection * MyLevelMap.TileWidth * 2f)));
+            MyBombs.Add(bomb);
             if (GameState.PlaySound)
                 CCSimpleAudioEngine.SharedEngine.PlayEffect("BombShoot");
             --heroSprite.BombCount;
@@ -129,22 +127,20 @@ namespace SuperAsqr
             customEventContent.Add("Y", heroSprite.PositionY / MyDataScaleRatio);
             customEventContent.Add("SX", shootingDirection.X / MyDataScaleRatio);
             customEventContent.Add("SY", shootingDirection.Y / MyDataScaleRatio);
-            // Event code 8 is a bomb shot and 9 is a laser shot. The receiving side must use the
-            // same codes.
-            KMultiPlayer.SendData(true, customEventContent, 8, false);
+            // The receiving side tells bomb and laser shots apart by these event codes.
+            KMultiPlayer.SendData(true, customEventContent, MultiPlayerDatas.PlayerShotBomb, false);
         }
         private void ShootPlayerLaser(HeroSprite heroSprite, CCPoint heroPosition, CCPoint shootingDirection)
         {
-            KTileSprite node = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(19U));
-            node.AnchorPoint = new CCPoint(0.5f, 0.5f);
-            node.Position = heroSprite.Position + ((shootingDirection * MyLevelMap.TileWidth) / 2f);
-            node.Rotation = heroSprite.DirectionAngle;
-            node.Tag = heroSprite.PlayerNo;
-            node.PhysicsEditorName = "LaserBeam";
-            MyLevelForeLayer.AddChild(node);
-            MyLaserBeams.Add(node);
-            CCRepeatForever ccRepeatForever = new CCRepeatForever(new CCMoveBy(1f, ((shootingDirection * MyLevelMap.TileWidth) * 25f)));
-            node.RunAction(ccRepeatForever);
+            KTileSprite beam = new KTileSprite(MyLevelForeLayer.Texture, MyLevelForeLayer.GetRectForTileNo(Tiles.Laser_Beam));
+            beam.AnchorPoint = new CCPoint(0.5f, 0.5f);
+            beam.Position = heroSprite.Position + ((shootingDirection * MyLevelMap.TileWidth) / 2f);
+            beam.Rotation = heroSprite.DirectionAngle;
+            beam.Tag = heroSprite.PlayerNo;
+            beam.PhysicsEditorName = "LaserBeam";
+            MyLevelForeLayer.AddChild(beam);
+            MyLaserBeams.Add(beam);
+            beam.RunAction(new CCRepeatForever(new CCMoveBy(1f, ((shootingDirection * MyLevelMap.TileWidth) * 25f))));
             if (GameState.PlaySound)
                 CCSimpleAudioEngine.SharedEngine.PlayEffect("Laser");
             --heroSprite.LaserCount;
@@ -157,12 +153,10 @@ namespace SuperAsqr
             }
             else
             {
-                CCSprite childByTag = (CCSprite)heroSprite.GetChildByTag(2);
-                int num = 5;
+                CCSprite laserGauge = (CCSprite)heroSprite.GetChildByTag(2);
                 // Gauge height scales with LaserCount out of 5. For example, with 3 lasers left
                 // the height is 3/5 of the full height of its frame.
-                CCSize ccSize = new CCSize(childByTag.ContentSize.Width, childByTag.TextureRect.Size.Height * heroSprite.LaserCount / num);
-                childByTag.ContentSize = ccSize;
+                laserGauge.ContentSize = new CCSize(laserGauge.ContentSize.Width, laserGauge.TextureRect.Size.Height * heroSprite.LaserCount / Max_LaserCount);
             }
             if (GameState.GameType != GameTypes.OnlineMultiPlayer || !IsLocalPlayer(heroSprite))
                 return;
@@ -171,7 +165,7 @@ namespace SuperAsqr
             customEventContent.Add("Y", heroSprite.PositionY / MyDataScaleRatio);
             customEventContent.Add("SX", shootingDirection.X / MyDataScaleRatio);
             customEventContent.Add("SY", shootingDirection.Y / MyDataScaleRatio);
-            KMultiPlayer.SendData(true, customEventContent, 9, false);
+            KMultiPlayer.SendData(true, customEventContent, MultiPlayerDatas.PlayerShotLaser, false);
         }
         /// <summary>
         /// Returns false when the local player is out before the game is won, or when only one room
@@ -182,41 +176,41 @@ namespace SuperAsqr
         {
             if (GameState.Players[KMultiPlayer.PlayerNo] is HeroSprite player && !player.IsPlaying && MyGameState < GameStates.MultiPlayerCompleted)
                 return false;
-            Photon.Realtime.Player[] array = KMultiPlayer.Players.Values.ToArray();
-            int[] numArray = GameState.Players.Keys.ToArray();
-            for (int i = 0; i < numArray.Length; i++)
+            Photon.Realtime.Player[] roomPlayers = KMultiPlayer.Players.Values.ToArray();
+            int[] playerNos = GameState.Players.Keys.ToArray();
+            for (int i = 0; i < playerNos.Length; i++)
             {
-                HeroSprite player1 = GameState.Players[numArray[i]];
-                bool flag = false;
-                for (int index = 0; index < array.Length; ++index)
+                HeroSprite hero = GameState.Players[playerNos[i]];
+                bool isInRoom = false;
+                for (int index = 0; index < roomPlayers.Length; ++index)
                 {
-                    if (array[index].ActorNumber == numArray[i])
+                    if (roomPlayers[index].ActorNumber == playerNos[i])
                     {
-                        flag = true;
+                        isInRoom = true;
                         // A player still in the room who stopped without finishing, with
                         // FinishTime 0, is treated like one who left.
-                        if (!player1.IsPlaying && player1.FinishTime == 0f)
+                        if (!hero.IsPlaying && hero.FinishTime == 0f)
                         {
-                            flag = false;
+                            isInRoom = false;
                             break;
                         }
                     }
                 }
-                if (!flag && player1 != null && player1.IsPlaying)
-                    player1.IsPlaying = false;
-                if (player1 != null && player1.IsPlaying && player1.FinishTime == 0f)
-                    UpdateMultiPlayerPlayer(player1);
+                if (!isInRoom && hero != null && hero.IsPlaying)
+                    hero.IsPlaying = false;
+                if (hero != null && hero.IsPlaying && hero.FinishTime == 0f)
+                    UpdateMultiPlayerPlayer(hero);
             }
             // A single remaining player is the local client alone, so the session cannot go on
             // unless the match already ended.
-            if (array.Length == 1 && !MyMultiPlayerGameCompleted)
+            if (roomPlayers.Length == 1 && !MyMultiPlayerGameCompleted)
                 return false;
             return true;
         }
         public void OnUpdateTile(KTileSprite tile)
         {
-            // Only tile 27 spins, and only while it is attached to the scene.
-            if (tile.Parent == null || tile.TileNo != 27U)
+            // Only the speed trap tile spins, and only while it is attached to the scene.
+            if (tile.Parent == null || tile.TileNo != Tiles.SpeedTrap)
                 return;
             tile.Rotation = MyTileUpdateCounter * 100f;
         }
