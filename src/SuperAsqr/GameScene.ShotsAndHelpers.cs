@@ -218,8 +218,8 @@ namespace SuperAsqr
 		{
 			// The value 1 marks a channel not yet chosen, since the random values below are only
 			// ever 0, 128 or 255.
-			byte byteColor1 = 1, byteColor2 = 1, byteColor3 = 1;
-			while (byteColor1 == 1 || byteColor2 == 1 || byteColor3 == 1)
+			byte red = 1, green = 1, blue = 1;
+			while (red == 1 || green == 1 || blue == 1)
 			{
 				byte randomColor = (byte)Cocos2D.CCRandom.Next(100);
 				if (randomColor < 33) 
@@ -234,17 +234,17 @@ namespace SuperAsqr
 				{
 					randomColor = 255;
 				}
-				if (byteColor1 == 1)
+				if (red == 1)
 				{
-					byteColor1= randomColor;
+					red= randomColor;
 				} 
-                else if (byteColor2 == 1)
+                else if (green == 1)
 				{
-					byteColor2 = randomColor;	
+					green = randomColor;	
 				}
 				else 
                 {
-					byteColor3 = randomColor;
+					blue = randomColor;
 				}
 			}
 		
@@ -257,7 +257,7 @@ namespace SuperAsqr
 			float durationFall = 1f+Cocos2D.CCRandom.Next(10)/10f;
 	
 			FireWorkSprite fireWorkSprite = new FireWorkSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("FireWork.png"));
-			fireWorkSprite.Color = new CCColor3B(byteColor1, byteColor2, byteColor3);
+			fireWorkSprite.Color = new CCColor3B(red, green, blue);
 			// Starting one sprite height below the bottom edge keeps the launch out of sight until
 			// it moves.
 			fireWorkSprite.Position = new CCPoint(MyScreenSize.Width /4 + randomX, -fireWorkSprite.ContentSize.Height);
@@ -286,22 +286,22 @@ namespace SuperAsqr
 			FireWorkSprite originalFireWork = (FireWorkSprite)sender;
 	
 			float angle = 0f;
-            bool skipSound = true;
+            bool isFirstSpark = true;
 			while(angle<360)
 			{
 				angle+=Cocos2D.CCRandom.Next(30);
-				float durationBlow = 0.5f + ((float)Cocos2D.CCRandom.Next(5))/10f;	
+				float durationBlow = 0.5f + Cocos2D.CCRandom.Next(5)/10f;	
 				CCPoint relativeDestination = CCPoint.RotateByAngle(new CCPoint(-(40 + Cocos2D.CCRandom.Next(40)),0), new CCPoint(0,0),CCMathHelper.ToRadians(360-angle));
                 FireWorkSprite fireWork = new FireWorkSprite(CCSpriteFrameCache.SharedSpriteFrameCache.SpriteFrameByName("FireWork.png"));
                 fireWork.Color = originalFireWork.Color;
                 fireWork.Position = originalFireWork.Position;
                 fireWork.Opacity = 255;
-                if (skipSound)
+                if (isFirstSpark)
                 {
                     // Exactly one spark per burst carries tag -99. When it ends, a new firework is
                     // launched, which keeps the show running.
                     fireWork.Tag = -99;
-                    skipSound = false;
+                    isFirstSpark = false;
                 } 
                 else
                 {
@@ -458,17 +458,17 @@ namespace SuperAsqr
             label.Scale = 0.1f;
             CCDelayTime delayTime = new CCDelayTime(delay);
             CCShow show = new CCShow();
-            CCEaseElasticOut scaleTime = new CCEaseElasticOut(new CCScaleTo(2f, scaleTo));
-            CCEaseElasticOut moveTime = new CCEaseElasticOut(new CCMoveBy(2f, moveBy));
-            CCSpawn spawnTime = new CCSpawn(scaleTime , moveTime);
-            CCSequence seq = new CCSequence(delayTime, show, spawnTime);
+            CCEaseElasticOut scale = new CCEaseElasticOut(new CCScaleTo(2f, scaleTo));
+            CCEaseElasticOut move = new CCEaseElasticOut(new CCMoveBy(2f, moveBy));
+            CCSpawn spawn = new CCSpawn(scale , move);
+            CCSequence seq = new CCSequence(delayTime, show, spawn);
             label.RunAction(seq);
         }
         private CCPoint PointFromString(string point)
         {
             // Parses "{x,y}" into a point. Each part must be an integer, otherwise Convert throws.
-            string[] strArray = point.Replace("{", "").Replace("}", "").Split(",".ToArray());
-            return new CCPoint(Convert.ToInt32(strArray[0]), Convert.ToInt32(strArray[1]));
+            string[] coordinates = point.Replace("{", "").Replace("}", "").Split(",".ToArray());
+            return new CCPoint(Convert.ToInt32(coordinates[0]), Convert.ToInt32(coordinates[1]));
         }
         private void StartFingerTutorialAnimation()
         {
@@ -481,7 +481,7 @@ namespace SuperAsqr
 
             CCEaseSineOut easeMove = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(0, MyScreenSize.Height * 3 / 8)));
             CCScaleTo scale = new CCScaleTo(easeMove.Duration, 1f);
-            CCSpawn spawnTime = new CCSpawn(easeMove, scale);
+            CCSpawn spawn = new CCSpawn(easeMove, scale);
 
             CCEaseSineOut easeMoveLeft1 = new CCEaseSineOut(new CCMoveBy(0.8f, new CCPoint(-MyScreenSize.Width / 4, 0)));
             CCEaseSineIn easeMoveRight1 = new CCEaseSineIn(new CCMoveBy(0.8f, new CCPoint(MyScreenSize.Width / 4, 0)));
@@ -498,7 +498,7 @@ namespace SuperAsqr
             // Three separate actions run together: the rise and scale-up, then an X sway and a Y
             // bob that start once the rise ends. The Y loop is 1.6 s and the X loop 3.2 s, so the
             // finger traces a figure-of-eight.
-            MyFingerSprite.RunAction(new CCSequence(spawnTime));
+            MyFingerSprite.RunAction(new CCSequence(spawn));
             MyFingerSprite.RunAction(new CCSequence(new CCDelayTime(easeMove.Duration), animationX));
             MyFingerSprite.RunAction(new CCSequence(new CCDelayTime(easeMove.Duration), animationY));
 
@@ -512,10 +512,10 @@ namespace SuperAsqr
         {
             // Picks a random target within a square a quarter of the screen width on each side.
             // The square's offset comes from Width for both axes.
-            float X = MyScreenSize.Width / 2 - MyScreenSize.Width / 8 + CCRandom.Next((int)MyScreenSize.Width / 4);
-            float Y = MyScreenSize.Height / 8 - MyScreenSize.Width / 8 + CCRandom.Next((int)MyScreenSize.Width / 4);
+            float x = MyScreenSize.Width / 2 - MyScreenSize.Width / 8 + CCRandom.Next((int)MyScreenSize.Width / 4);
+            float y = MyScreenSize.Height / 8 - MyScreenSize.Width / 8 + CCRandom.Next((int)MyScreenSize.Width / 4);
 
-            CCEaseSineOut easeMove = new CCEaseSineOut(new CCMoveTo(0.5f + (float)CCRandom.NextDouble() * 0.25f, new CCPoint(X, Y)));
+            CCEaseSineOut easeMove = new CCEaseSineOut(new CCMoveTo(0.5f + (float)CCRandom.NextDouble() * 0.25f, new CCPoint(x, y)));
             CCDelayTime delay = new CCDelayTime((float)CCRandom.NextDouble() * 0.5f);
             // The animation reschedules itself without end until the sprite's actions are stopped.
             CCCallFunc nextAnimation = new CCCallFunc(RunNextFingerLocationAnimation);
