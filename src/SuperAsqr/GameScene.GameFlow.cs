@@ -48,18 +48,16 @@ namespace SuperAsqr
                 CCDelayTime tDelay = new CCDelayTime(3.0f);
                 CCEaseSineIn tEaseMoveOut = new CCEaseSineIn(
                     new CCMoveBy(0.5f, new CCPoint(MyMusicNameLayer.ContentSize.Width, 0)));
-                CCCallFuncN tCallFunction = null;
-                tCallFunction = new CCCallFuncN(RemoveMusicNameLayer);
-                CCSequence tSequence = null;
-                tSequence = new CCSequence(tEaseMoveIn, tDelay, tEaseMoveOut, tCallFunction);
+                CCCallFuncN tCallFunction = new CCCallFuncN(RemoveMusicNameLayer);
+                CCSequence tSequence = new CCSequence(tEaseMoveIn, tDelay, tEaseMoveOut, tCallFunction);
                 MyMusicNameLayer.RunAction(tSequence);
                 // The text fades in only after the 0.5 s slide-in and fades out 0.25 s before the
                 // slide-out, so it is never seen moving.
-                tMusicSprite.Opacity = (byte)0;
+                tMusicSprite.Opacity = 0;
                 CCDelayTime tDelayFadeIn = new CCDelayTime(0.5f);
-                CCFadeTo tFadeTo = new CCFadeTo(0.25f, (byte)255);
+                CCFadeTo tFadeTo = new CCFadeTo(0.25f, 255);
                 CCDelayTime tDelayFadeOut = new CCDelayTime(2.5f);
-                CCFadeTo tFadeOutTo = new CCFadeTo(0.25f, (byte)0);
+                CCFadeTo tFadeOutTo = new CCFadeTo(0.25f, 0);
                 CCSequence tSequence2 = new CCSequence(tDelayFadeIn, tFadeTo, tDelayFadeOut, tFadeOutTo);
                 tMusicSprite.RunAction(tSequence2);
                 CCSimpleAudioEngine.SharedEngine.BackgroundMusicVolume = 0.8f;
@@ -82,14 +80,14 @@ namespace SuperAsqr
             My3Logo.Position = new CCPoint(MyScreenSize.Width / 2, MyScreenSize.Height / 4);
             MyGoLogo.Position = new CCPoint(MyScreenSize.Width / 2, MyScreenSize.Height / 4);
 
-            CCShow tDelay1 = new CCShow();
+            CCShow tShow1 = new CCShow();
             CCCallFuncN tSound1 = new CCCallFuncN(PlayCountDown1Sound);
             CCEaseElasticOut tGrow1 = new CCEaseElasticOut(new CCScaleTo(1.0f, 1.0f));
             CCEaseElasticOut tMove1 = new CCEaseElasticOut(new CCMoveBy(1.0f, 
                 new CCPoint(0,MyScreenSize.Height / 4)));
             CCSpawn tEase1 = new CCSpawn(tGrow1, tMove1);
             CCHide tHide1 = new CCHide();
-            CCSequence tSequence1 = new CCSequence(tDelay1, tSound1, tEase1, tHide1);
+            CCSequence tSequence1 = new CCSequence(tShow1, tSound1, tEase1, tHide1);
             My3Logo.RunAction(tSequence1);
 
             CCDelayTime tDelay2 = new CCDelayTime(1.0f);
@@ -151,9 +149,9 @@ namespace SuperAsqr
             // Reset so sending of multiplayer data is counted from the start of the countdown.
             MyDataSendCounter = 0.0f;
 
-            CCFadeOut aFadeIn = new CCFadeOut(0.5f);
+            CCFadeOut tFadeOut = new CCFadeOut(0.5f);
 
-            MyFadeLayer.RunAction(aFadeIn);
+            MyFadeLayer.RunAction(tFadeOut);
 
             MoveTextBackground(true);
 
@@ -464,7 +462,7 @@ namespace SuperAsqr
                             Hashtable tEvent = new Hashtable();
                             tEvent.Add("D", true);
                             KMultiPlayer.SendData(true, tEvent, 
-                            (byte)MultiPlayerDatas.PlayerExplosion, false);
+                            MultiPlayerDatas.PlayerExplosion, false);
                         }
                         if ((GameState.GameType != GameTypes.SinglePlayer) &&
                             (GameState.MultiPlayerType == MultiPlayerTypes.Race))
@@ -519,8 +517,8 @@ namespace SuperAsqr
                         CCCallFuncN tCallFadeInFinished = new CCCallFuncN(FailedFadeInFinished);
                         CCSequence tFadeInSequence = new CCSequence(tFadeIn, tCallFadeInFinished);
                         MyFadeLayer.RunAction(tFadeInSequence);
-                        // Music is faded back in only when it has played for more than 90 seconds.
-                        if (MyMusicCounter > 90)
+                        // The music is faded out only when it has played for more than 90 seconds.
+                        if (MyMusicCounter > Music_Duration)
                         {
                             Schedule(FadeInMusic);
                         }
