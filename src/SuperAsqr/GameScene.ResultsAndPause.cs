@@ -101,7 +101,7 @@ namespace SuperAsqr
                     // lines them up.
                     aOrbSprite.Position = new CCPoint(aX + aGetOrbLabel.ContentSize.Width * aGetOrbLabel.Scale - MyScreenSize.Width, aY - aGetOrbLabel.ContentSize.Height * aGetOrbLabel.Scale / 2);
 
-                    var aCompletedSEnter = new CCEaseSineOut (new CCMoveBy(0.5f, new CCPoint(MyScreenSize.Width, 0)));
+                    var aSlideIn = new CCEaseSineOut (new CCMoveBy(0.5f, new CCPoint(MyScreenSize.Width, 0)));
                     var aDelay1 = new CCDelayTime(0.5f);
                     var aFadeTo = new CCFadeTo(0.5f, 0);
                     var aRemove = new CCRemoveSelf();
@@ -109,14 +109,14 @@ namespace SuperAsqr
                     // Each label gets its own copies of the actions because one action instance
                     // drives only one target. The orb sprite below takes the originals, which is
                     // why the copies are made first.
-                    aCompletedLabel.RunAction(new CCSequence((CCEaseSineOut)aCompletedSEnter.Copy(), (CCDelayTime)aDelay1.Copy(), (CCFadeTo)aFadeTo.Copy(), (CCRemoveSelf)aRemove.Copy()));
-                    aGetOrbLabel.RunAction(new CCSequence((CCEaseSineOut)aCompletedSEnter.Copy(), (CCDelayTime)aDelay1.Copy(), (CCFadeTo)aFadeTo.Copy(), (CCRemoveSelf)aRemove.Copy()));
-                    aOrbSprite.RunAction(new CCSequence(aCompletedSEnter, aDelay1, aFadeTo, aRemove));
+                    aCompletedLabel.RunAction(new CCSequence((CCEaseSineOut)aSlideIn.Copy(), (CCDelayTime)aDelay1.Copy(), (CCFadeTo)aFadeTo.Copy(), (CCRemoveSelf)aRemove.Copy()));
+                    aGetOrbLabel.RunAction(new CCSequence((CCEaseSineOut)aSlideIn.Copy(), (CCDelayTime)aDelay1.Copy(), (CCFadeTo)aFadeTo.Copy(), (CCRemoveSelf)aRemove.Copy()));
+                    aOrbSprite.RunAction(new CCSequence(aSlideIn, aDelay1, aFadeTo, aRemove));
                     // With a finished challenge this is 0.5 + 0.5 + 0.5 = 1.5 seconds: the
                     // banner's slide in, pause and fade. The menu buttons, stars and star voice
                     // all wait this long so they come in after the banner. When no challenge is
                     // finished it stays 0.
-                    aDelay = aCompletedSEnter.Duration + aDelay1.Duration + aFadeTo.Duration;
+                    aDelay = aSlideIn.Duration + aDelay1.Duration + aFadeTo.Duration;
                     if (GameState.PlaySound)
                         CCSimpleAudioEngine.SharedEngine.PlayEffect("Yay");
 
@@ -277,7 +277,7 @@ namespace SuperAsqr
                     var aScale1 = new CCEaseSineOut (new CCScaleTo(0.5f, 1.25f));
                     var aScale2 = new CCEaseSineIn (new CCScaleTo(0.5f, 1f)) ;
                     var aDelay3 = new CCDelayTime(1.25f - 0.1f * i);
-                    var aRepeat = new CCRepeatForever((CCActionInterval)new CCSequence(aDelay2, aScale1, aScale2, aDelay3));
+                    var aRepeat = new CCRepeatForever(new CCSequence(aDelay2, aScale1, aScale2, aDelay3));
                     var aSequence = new CCSequence(aDelay1, aShow, new CCSpawn(aScale, aMove), aRepeat);
                     aSprite.RunAction(aSequence);
                    
@@ -503,7 +503,7 @@ namespace SuperAsqr
             // Stars are the floor of the collected share times three. For example, 7 of 10 orbs
             // gives 2.1, so 2 stars, and 3 stars needs every orb. A level with no orbs (total zero
             // or less) gives 3 stars and also avoids dividing by zero.
-            return (int)Math.Floor((float)(MyCollectedEnergyOrbs / (float)MyTotalEnergyOrbs * 3));
+            return (int)Math.Floor(MyCollectedEnergyOrbs / (float)MyTotalEnergyOrbs * 3);
         }
         private List<int> CalculatePlayerRanks()
         {
