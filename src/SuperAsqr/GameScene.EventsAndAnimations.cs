@@ -31,31 +31,31 @@ namespace SuperAsqr
 
 							//  Touch Sensitivity Pressed
 						case 1:
-							var MyMessageBox = new KMessageBox
+							var MySensitivityMessageBox = new KMessageBox
 							{
 								Title = Translation.Sentences[SentenceDefinitions.TouchSensitivityCaption],
 								Message = Translation.Sentences[SentenceDefinitions.TouchSensitivityDescription],
 							};
 							// Adds a 1–10 range starting at the saved sensitivity. The chosen
 							// value is read back from KMessageBox.RangeValue in state 5.
-							MyMessageBox.AddRangeButtons(1, 10, GameState.TouchSensitivity, 1,
+							MySensitivityMessageBox.AddRangeButtons(1, 10, GameState.TouchSensitivity, 1,
 								Translation.Sentences[SentenceDefinitions.Sensitivity] + " : #");
-							MyMessageBox.AddButton(Translation.Sentences[SentenceDefinitions.Ok], true, true);
+							MySensitivityMessageBox.AddButton(Translation.Sentences[SentenceDefinitions.Ok], true, true);
 							MyCurrentPauseAlert = 5;
-							MyMessageBox.Show();
+							MySensitivityMessageBox.Show();
 							break;
 
 							//  Exit Game Pressed
 						case 2:
-							var MyMessageBox3 = new KMessageBox
+							var MyExitMessageBox = new KMessageBox
 							{
 								Title = Translation.Sentences[SentenceDefinitions.ExitGameCaption],
 								Message = Translation.Sentences[SentenceDefinitions.ExitGameDescription],
 							};
-							MyMessageBox3.AddButton(Translation.Sentences[SentenceDefinitions.Yes], true, false);
-							MyMessageBox3.AddButton(Translation.Sentences[SentenceDefinitions.No], false, true);
+							MyExitMessageBox.AddButton(Translation.Sentences[SentenceDefinitions.Yes], true, false);
+							MyExitMessageBox.AddButton(Translation.Sentences[SentenceDefinitions.No], false, true);
 							MyCurrentPauseAlert = 2;
-							MyMessageBox3.Show();
+							MyExitMessageBox.Show();
 							break;
 					}
 					break;
@@ -102,10 +102,10 @@ namespace SuperAsqr
 			MyGameState = GameStates.None;
 			Schedule(FadeInMusic);
 			var MyFade = new CCFadeIn(0.5f);
-			var MyRemove = new CCCallFuncN(MoveToMenuScene);
+			var MyMoveToMenu = new CCCallFuncN(MoveToMenuScene);
 			MyFadeLayer2.Opacity = 0;
 			MyFadeLayer2.Visible = true;
-			MyFadeLayer2.RunAction(new CCSequence(MyFade, MyRemove));
+			MyFadeLayer2.RunAction(new CCSequence(MyFade, MyMoveToMenu));
 		}
 
 		private void MoveToGame()
@@ -116,10 +116,10 @@ namespace SuperAsqr
 				Schedule(FadeInMusic);
 			}
 			var MyFade = new CCFadeIn(0.5f);
-			var MyRemove = new CCCallFuncN(PrepareGameStart);
+			var MyPrepareGame = new CCCallFuncN(PrepareGameStart);
 			MyFadeLayer2.Opacity = 0;
 			MyFadeLayer2.Visible = true;
-			MyFadeLayer2.RunAction(new CCSequence(MyFade, MyRemove));
+			MyFadeLayer2.RunAction(new CCSequence(MyFade, MyPrepareGame));
 		}
 
 		private void PrepareGameStart(CCNode sender)
@@ -156,8 +156,8 @@ namespace SuperAsqr
 			var MySequence2 = new CCSequence(MyDelay2, MyShow2, new CCSpawn(MyScaleTo2, MyMoveTo2));
 			MyBackButton.RunAction(MySequence2);
 
-			var MyFade3 = new CCFadeOut(0.5f);
-			MyFadeLayer.RunAction(MyFade3);
+			var MyFadeOut = new CCFadeOut(0.5f);
+			MyFadeLayer.RunAction(MyFadeOut);
 			MyFadeLayer2.Visible = false;
 
 			MyGameCompletedNode.Visible = true;
@@ -299,8 +299,8 @@ namespace SuperAsqr
 					var MyPosX = (float)MyData["X"];
 					var MyPosY = (float)MyData["Y"];
 					var MyRotation = (float)MyData["R"];
-					var MyPosX2 = (float)MyData["Q"];
-					var MyPosY2 = (float)MyData["W"];
+					var MyDeltaX = (float)MyData["Q"];
+					var MyDeltaY = (float)MyData["W"];
 
 					// Received coordinates are multiplied by MyDataScaleRatio before they are
 					// compared to local positions.
@@ -316,8 +316,8 @@ namespace SuperAsqr
 					}
 
 					MyPlayer.MultiPlayerData.Clear();
-					MyPlayer.MultiPlayerData.Add("X", MyPosX2);
-					MyPlayer.MultiPlayerData.Add("Y", MyPosY2);
+					MyPlayer.MultiPlayerData.Add("X", MyDeltaX);
+					MyPlayer.MultiPlayerData.Add("Y", MyDeltaY);
 					MyPlayer.MultiPlayerData.Add("R", MyRotation);
 
 					break;
@@ -527,8 +527,8 @@ namespace SuperAsqr
 			var MyMoveIn = new CCEaseSineOut(new CCMoveBy(0.5f, new CCPoint(-MyScreenSize.Width, 0)));
 			var MyFadeIn = new CCFadeTo(0.5f, 192);
 			var MySpawn = new CCSpawn(MyMoveIn, MyFadeIn);
-			var MyRemove = new CCCallFuncN(MenuBackLayerMoveInFinished);
-			var MySequence = new CCSequence(MySpawn, MyRemove);
+			var MyFinished = new CCCallFuncN(MenuBackLayerMoveInFinished);
+			var MySequence = new CCSequence(MySpawn, MyFinished);
 			MyMenuBackLayer.RunAction(MySequence);
 
 			MyGameState = GameStates.MultiPlayerCompleted;
@@ -548,8 +548,8 @@ namespace SuperAsqr
 				var MyScale = new CCScaleTo(0.5f, 1);
 				var MyRotate = new CCRotateTo(0.5f, 0);
 				var MyFade = new CCFadeTo(0.5f, finalOpacity);
-				var MyRemove = new CCCallFuncN(StartGameFinished);
-				var MySequence = new CCSequence(new CCSpawn(MyScale, MyRotate, MyFade), MyRemove);
+				var MyFinished = new CCCallFuncN(StartGameFinished);
+				var MySequence = new CCSequence(new CCSpawn(MyScale, MyRotate, MyFade), MyFinished);
 				sprite.RunAction(MySequence);
 
 				var MyDecal = sprite.GetChildByTag(HeroSprite.DecalTag) as CCSprite;
@@ -567,8 +567,8 @@ namespace SuperAsqr
 				var MyScale = new CCScaleBy(0.5f, 5);
 				var MyRotate = new CCRotateBy(0.5f, 180);
 				var MyFade = new CCFadeTo(0.5f, finalOpacity);
-				var MyRemove = new CCCallFuncN(EndGameFinished);
-				var MySequence = new CCSequence(new CCSpawn(MyScale, MyRotate, MyFade), MyRemove);
+				var MyFinished = new CCCallFuncN(EndGameFinished);
+				var MySequence = new CCSequence(new CCSpawn(MyScale, MyRotate, MyFade), MyFinished);
 				sprite.RunAction(MySequence);
 
 				var MyDecal = sprite.GetChildByTag(HeroSprite.DecalTag) as CCSprite;
@@ -629,9 +629,9 @@ namespace SuperAsqr
 			}
 
 			var MyDelay = new CCDelayTime(0.5f);
-			var MyRemove2 = new CCCallFuncN(EndGameFinished);
-			var MySequence2 = new CCSequence(MyDelay, MyRemove2);
-			sprite.RunAction(MySequence2);
+			var MyFinished = new CCCallFuncN(EndGameFinished);
+			var MyEndSequence = new CCSequence(MyDelay, MyFinished);
+			sprite.RunAction(MyEndSequence);
 
 			//  Remove TickSound
 			if (GameState.PlaySound && MyClockTickSoundId > 0)
@@ -864,14 +864,14 @@ namespace SuperAsqr
 			for (var MyIndex = 0; MyIndex < MyLaserBeams.Count; MyIndex++)
 			{
 				var MyChild = MyLaserBeams[MyIndex];
-				var MyRemoveStone = false;
+				var MyDetachAgain = false;
 
 				// A beam with no parent is attached to the fore layer only for the duration of the
 				// tile lookup, then detached again below. A beam that was already attached keeps
 				// its parent.
 				if (MyChild.Parent == null)
 				{
-					MyRemoveStone = true;
+					MyDetachAgain = true;
 					MyLevelForeLayer.AddChild(MyChild);
 				}
 
@@ -889,10 +889,10 @@ namespace SuperAsqr
 					MyIndex--;
 					// The beam has already been cleaned up, so it must not be detached a second
 					// time.
-					MyRemoveStone = false;
+					MyDetachAgain = false;
 				}
 
-				if (MyRemoveStone)
+				if (MyDetachAgain)
 				{
 					MyChild.RemoveFromParent();
 				}
@@ -904,11 +904,11 @@ namespace SuperAsqr
 			for (var MyIndex = 0; MyIndex < MyBombs.Count; MyIndex++)
 			{
 				var MyChild = MyBombs[MyIndex];
-				var MyRemoveStone = false;
+				var MyDetachAgain = false;
 
 				if (MyChild.Parent == null)
 				{
-					MyRemoveStone = true;
+					MyDetachAgain = true;
 					MyPlayerNode.AddChild(MyChild);
 				}
 
@@ -947,10 +947,10 @@ namespace SuperAsqr
 					MyBombs.Remove(MyChild);
 					MyChild.RemoveFromParentAndCleanup(true);
 					MyIndex--;
-					MyRemoveStone = false;
+					MyDetachAgain = false;
 				}
 
-				if (MyRemoveStone)
+				if (MyDetachAgain)
 				{
 					MyChild.RemoveFromParent();
 				}
