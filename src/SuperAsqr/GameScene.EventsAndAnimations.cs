@@ -111,7 +111,7 @@ namespace SuperAsqr
 		private void MoveToGame()
 		{
 			// The fade is only scheduled when the music counter is above 90.
-			if (MyMusicCounter > 90)
+			if (MyMusicCounter > Music_Duration)
 			{
 				Schedule(FadeInMusic);
 			}
@@ -237,7 +237,7 @@ namespace SuperAsqr
 			switch (MyEventCode)
 			{
 				// A ready event from an actor number not in GameState.Players is ignored.
-				case 98:
+				case MultiPlayerDatas.ReadySignal:
 					if (MyPlayer == null)
 					{
 						return;
@@ -267,19 +267,19 @@ namespace SuperAsqr
 					if (MyAllReady && KMultiPlayer.IsHost)
 					{
 						var MyMessage = new Hashtable { { "D", true } };
-						KMultiPlayer.SendData(true, MyMessage, (byte)MultiPlayerDatas.StartSignal, true);
+						KMultiPlayer.SendData(true, MyMessage, MultiPlayerDatas.StartSignal, true);
 
 						return;
 					}
 
 					break;
 
-				case (byte)MultiPlayerDatas.StartSignal:
+				case MultiPlayerDatas.StartSignal:
 					//  Start the game
 					StartMultiplayerGame();
 					break;
 
-				case (byte)MultiPlayerDatas.PlayerMove:
+				case MultiPlayerDatas.PlayerMove:
 					if (MyPlayer == null) break;
 
 					//  Get data
@@ -322,7 +322,7 @@ namespace SuperAsqr
 
 					break;
 
-				case (byte)MultiPlayerDatas.PlayerExplosion:
+				case MultiPlayerDatas.PlayerExplosion:
 					if (MyPlayer == null) break;
 
 					// In a race a hit only slows and blinks the victim. In other modes the hero
@@ -341,7 +341,7 @@ namespace SuperAsqr
 					}
 					break;
 
-				case (byte)MultiPlayerDatas.PlayerRaceElimination:
+				case MultiPlayerDatas.PlayerRaceElimination:
 					if (MyPlayer == null) break;
 
 					// The finisher's own hero is not exploded by this event.
@@ -370,7 +370,7 @@ namespace SuperAsqr
 					}
 					break;
 
-				case (byte)MultiPlayerDatas.PlayerPowerUp:
+				case MultiPlayerDatas.PlayerPowerUp:
 					if (MyPlayer == null) break;
 
 					var MyPowerUp = (PowerUps)KMultiPlayer.LastEventData["P"];
@@ -378,7 +378,7 @@ namespace SuperAsqr
 					CreatePowerUp(MyPlayer, MyPowerUp);
 					break;
 
-				case (byte)MultiPlayerDatas.PlayerMineOn:
+				case MultiPlayerDatas.PlayerMineOn:
 					if (MyPlayer == null) break;
 
 					MyData = KMultiPlayer.LastEventData;
@@ -390,7 +390,7 @@ namespace SuperAsqr
 
 					break;
 
-				case (byte)MultiPlayerDatas.PlayerDoorSwitchOn:
+				case MultiPlayerDatas.PlayerDoorSwitchOn:
 					MyData = KMultiPlayer.LastEventData;
 					
 					MyX = (int)MyData["X"];
@@ -400,8 +400,8 @@ namespace SuperAsqr
 
 					break;
 
-				case (byte)MultiPlayerDatas.PlayerShotLaser:
-				case (byte)MultiPlayerDatas.PlayerShotBomb:
+				case MultiPlayerDatas.PlayerShotLaser:
+				case MultiPlayerDatas.PlayerShotBomb:
 					if (MyPlayer == null) break;
 
 					MyData = KMultiPlayer.LastEventData;
@@ -414,7 +414,7 @@ namespace SuperAsqr
 					var MyPosition = new CCPoint(MyPX * MyDataScaleRatio, MyPY * MyDataScaleRatio);
 					var MyDirection = new CCPoint(MyDirX * MyDataScaleRatio, MyDirY * MyDataScaleRatio);
 
-					if (KMultiPlayer.LastEventCode == (byte)MultiPlayerDatas.PlayerShotBomb)
+					if (KMultiPlayer.LastEventCode == MultiPlayerDatas.PlayerShotBomb)
 					{
 						ShootPlayerBomb(MyPlayer, MyPosition, MyDirection);
 					}
@@ -882,7 +882,7 @@ namespace SuperAsqr
 				// Tile ids 5–7 and 31–32 are the ones that end a beam here. A beam standing on any
 				// of them is removed from the list and cleaned up. The index steps back so the
 				// element that shifted into this slot is not skipped.
-				if ((MyTileID >= 5 && MyTileID <= 7) || (MyTileID >= 31 && MyTileID <= 32))
+				if ((MyTileID >= Tiles.Border_Gray && MyTileID <= Tiles.Border_Green) || (MyTileID >= Tiles.Border_Gray_Electric && MyTileID <= Tiles.Border_Red_Electric))
 				{
 					MyLaserBeams.Remove(MyChild);
 					MyChild.RemoveFromParentAndCleanup(true);
@@ -942,7 +942,7 @@ namespace SuperAsqr
 
 				// This is the same wall test as for laser beams. The index steps back after
 				// removal so the next bomb is not skipped.
-				if ((MyTileID >= 5 && MyTileID <= 7) || (MyTileID >= 31 && MyTileID <= 32))
+				if ((MyTileID >= Tiles.Border_Gray && MyTileID <= Tiles.Border_Green) || (MyTileID >= Tiles.Border_Gray_Electric && MyTileID <= Tiles.Border_Red_Electric))
 				{
 					MyBombs.Remove(MyChild);
 					MyChild.RemoveFromParentAndCleanup(true);
