@@ -1013,14 +1013,14 @@ namespace SuperAsqr
 				linesHeight += tItem.ContentSize.Height * lineScale;
 			}
 
-			float MyNextY = General.ButtonGap + linesHeight;
+			float nextY = General.ButtonGap + linesHeight;
 			int index = 0;
 
 			foreach (CCLabelBMFont item in MyItems)
 			{
-				MyCreditsLayer.AddChild(item, (int)MyNextY);
+				MyCreditsLayer.AddChild(item, (int)nextY);
 
-				item.Position = new CCPoint(lastCreditsLine % 2 == 0 ? -MyScreenSize.Width / 2 : MyScreenSize.Width * 3 / 2, MyNextY);
+				item.Position = new CCPoint(lastCreditsLine % 2 == 0 ? -MyScreenSize.Width / 2 : MyScreenSize.Width * 3 / 2, nextY);
 				item.Visible = false;
 
 				item.AnchorPoint = new CCPoint(0.5f, 1f);
@@ -1035,7 +1035,7 @@ namespace SuperAsqr
 				CCSequence actionSequence = new CCSequence(delayAction, showAction, moveAction, delayAction2, fadeOutAction);
 				item.RunAction(actionSequence);
 
-				MyNextY -= item.ContentSize.Height * lineScale;
+				nextY -= item.ContentSize.Height * lineScale;
 				index++;
 
 				if (item.Text != " ") lastCreditsLine++;
