@@ -354,7 +354,7 @@ namespace SuperAsqr
 
 			CCDelayTime showDelay = new CCDelayTime(logoDelay);
 			CCShow showAction = new CCShow();
-			CCFadeTo showAction2 = new CCFadeTo(1f, 255);
+			CCFadeTo fadeInAction = new CCFadeTo(1f, 255);
 
 			CCDelayTime loopDelay = new CCDelayTime(0.7f);
 			CCDelayTime repeatDelay = new CCDelayTime(3.825f);
@@ -367,11 +367,11 @@ namespace SuperAsqr
 				// If Mobile grow the sprite and shrink periodically
 				CCEaseSineOut loopScaleOutAction = new CCEaseSineOut(new CCScaleTo(0.25f, MyLogoASprite.Scale * 1.25f));
 				CCEaseSineIn loopScaleInAction = new CCEaseSineIn(new CCScaleTo(0.25f, MyLogoASprite.Scale));
-				CCEaseSineOut loopScaleOutAction2 = new CCEaseSineOut(new CCScaleTo(0.1f, MyLogoASprite.Scale * 1.1f));
-				CCEaseSineIn loopScaleInAction2 = new CCEaseSineIn(new CCScaleTo(0.1f, MyLogoASprite.Scale));
+				CCEaseSineOut loopSmallScaleOutAction = new CCEaseSineOut(new CCScaleTo(0.1f, MyLogoASprite.Scale * 1.1f));
+				CCEaseSineIn loopSmallScaleInAction = new CCEaseSineIn(new CCScaleTo(0.1f, MyLogoASprite.Scale));
 
 				loopAction = new CCSequence(loopDelay, new CCRepeat(new CCSequence(repeatDelay, loopScaleOutAction, loopScaleInAction, nextLoopAction,
-					loopScaleOutAction2, loopScaleInAction2), 100000));
+					loopSmallScaleOutAction, loopSmallScaleInAction), 100000));
 			}
 			else
 			{
@@ -384,22 +384,22 @@ namespace SuperAsqr
 			CCEaseSineOut moveAction = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(0, MyLogoASprite.ContentSize.Height)));
 
 			MyLogoASprite.RunAction(new CCSequence(showDelay.Copy() as CCDelayTime, showAction.Copy() as CCShow,
-				new CCSpawn(moveAction, showAction2.Copy() as CCFadeTo), loopAction));
+				new CCSpawn(moveAction, fadeInAction.Copy() as CCFadeTo), loopAction));
 
 			MyLeftLine.Opacity = 0;
-			CCEaseSineOut moveAction2 = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(MyLogoASprite.ContentSize.Width, 0)));
+			CCEaseSineOut leftLineMoveAction = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(MyLogoASprite.ContentSize.Width, 0)));
 			MyLeftLine.RunAction(new CCSequence(showDelay.Copy() as CCDelayTime, showAction.Copy() as CCShow,
-				new CCSpawn(moveAction2, showAction2.Copy() as CCFadeTo)));
+				new CCSpawn(leftLineMoveAction, fadeInAction.Copy() as CCFadeTo)));
 
 			MyRightLine.Opacity = 0;
-			CCEaseSineOut moveAction3 = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(-MyLogoASprite.ContentSize.Width, 0)));
+			CCEaseSineOut rightLineMoveAction = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(-MyLogoASprite.ContentSize.Width, 0)));
 			MyRightLine.RunAction(new CCSequence(showDelay.Copy() as CCDelayTime, showAction as CCShow,
-				new CCSpawn(moveAction3, showAction2 as CCFadeTo)));
+				new CCSpawn(rightLineMoveAction, fadeInAction as CCFadeTo)));
 
-			CCFadeTo fadeAction2 = new CCFadeTo(1f, 0);
+			CCFadeTo fadeOutAction = new CCFadeTo(1f, 0);
 			CCHide hideAction = new CCHide();
 			CCCallFuncN nextAction = new CCCallFuncN(LogoEntryFinished);
-			MyFadeLayer.RunAction(new CCSequence(showDelay, fadeAction2, hideAction, nextAction));
+			MyFadeLayer.RunAction(new CCSequence(showDelay, fadeOutAction, hideAction, nextAction));
 		}
 
 		private void CreateNextLogoALoopAction()
@@ -1029,10 +1029,10 @@ namespace SuperAsqr
 				CCDelayTime delayAction = new CCDelayTime(0.1f * index);
 				CCShow showAction = new CCShow();
 				CCEaseSineOut moveAction = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(lastCreditsLine % 2 == 0 ? MyScreenSize.Width : -MyScreenSize.Width, 0f)));
-				CCDelayTime delayAction2 = new CCDelayTime(4f - 0.1f * index - 1f - 1f);
+				CCDelayTime fadeOutDelayAction = new CCDelayTime(4f - 0.1f * index - 1f - 1f);
 				CCFadeTo fadeOutAction = new CCFadeTo(1f, 0);
 
-				CCSequence actionSequence = new CCSequence(delayAction, showAction, moveAction, delayAction2, fadeOutAction);
+				CCSequence actionSequence = new CCSequence(delayAction, showAction, moveAction, fadeOutDelayAction, fadeOutAction);
 				item.RunAction(actionSequence);
 
 				nextY -= item.ContentSize.Height * lineScale;
@@ -2311,8 +2311,8 @@ namespace SuperAsqr
 				MyMultiPlayerLabel.StopAllActions();
 				MyMultiPlayerLabel.Opacity = 0;
 
-				CCFadeTo fadeOutAction = new CCFadeTo(0.5f, 255);
-				MyMultiPlayerLabel.RunAction(fadeOutAction);
+				CCFadeTo fadeInAction = new CCFadeTo(0.5f, 255);
+				MyMultiPlayerLabel.RunAction(fadeInAction);
 
 				MyMultiPlayerLayer.Visible = true;
 
@@ -2395,8 +2395,8 @@ namespace SuperAsqr
 				MyMultiPlayerLabel.StopAllActions();
 				MyMultiPlayerLabel.Opacity = 0;
 
-				CCFadeTo fadeOutAction = new CCFadeTo(0.5f, 255);
-				MyMultiPlayerLabel.RunAction(fadeOutAction);
+				CCFadeTo fadeInAction = new CCFadeTo(0.5f, 255);
+				MyMultiPlayerLabel.RunAction(fadeInAction);
 
 				if (MyMultiPlayerCounter != -1f)
 				{
