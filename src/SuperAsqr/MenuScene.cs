@@ -393,8 +393,8 @@ namespace SuperAsqr
 
 			MyRightLine.Opacity = 0;
 			CCEaseSineOut rightLineMoveAction = new CCEaseSineOut(new CCMoveBy(1f, new CCPoint(-MyLogoASprite.ContentSize.Width, 0)));
-			MyRightLine.RunAction(new CCSequence(showDelay.Copy() as CCDelayTime, showAction as CCShow,
-				new CCSpawn(rightLineMoveAction, fadeInAction as CCFadeTo)));
+			MyRightLine.RunAction(new CCSequence(showDelay.Copy() as CCDelayTime, showAction,
+				new CCSpawn(rightLineMoveAction, fadeInAction)));
 
 			CCFadeTo fadeOutAction = new CCFadeTo(1f, 0);
 			CCHide hideAction = new CCHide();
@@ -492,7 +492,7 @@ namespace SuperAsqr
 				}
 			}
 
-			if ((int)MyMenuState < (int)MenuStates.Menu_LocalMultiPlayer)
+			if (MyMenuState < MenuStates.Menu_LocalMultiPlayer)
 			{
 				KMultiPlayer.Update();
 			}
@@ -538,9 +538,9 @@ namespace SuperAsqr
 
 			// Slide in the back layer and put the main menu on top of it
 			MyMenuBackLayer.Visible = true;
-			MyMenuBackLayer.Position = new CCPoint((float)MyScreenSize.Width, (float)(MyScreenSize.Height / 2 - MyMenuBackLayer.ContentSize.Height / 2));
+			MyMenuBackLayer.Position = new CCPoint(MyScreenSize.Width, MyScreenSize.Height / 2 - MyMenuBackLayer.ContentSize.Height / 2);
 
-			CCEaseSineOut enterBackAction = new CCEaseSineOut(new CCMoveBy(0.5f, new CCPoint((float)-MyScreenSize.Width, 0)));
+			CCEaseSineOut enterBackAction = new CCEaseSineOut(new CCMoveBy(0.5f, new CCPoint(-MyScreenSize.Width, 0)));
 			CCFadeTo fadeInAction = new CCFadeTo(0.5f, 192);
 			CCCallFuncN backEnterAction = new CCCallFuncN(StartShowingMainMenu);
 			MyMenuBackLayer.RunAction(new CCSequence(new CCSpawn(enterBackAction, fadeInAction), backEnterAction));
