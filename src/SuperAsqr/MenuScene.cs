@@ -2580,7 +2580,7 @@ namespace SuperAsqr
 
 					break;
 
-				case 1:
+				case MultiPlayerDatas.GameProperties:
 
 					// The host has sent the message to start the game
 					GameState.CurrentLevel = (int)KMultiPlayer.LastEventData["L"];
@@ -2779,7 +2779,7 @@ namespace SuperAsqr
 
 			ExitGames.Client.Photon.Hashtable tHashTable = new ExitGames.Client.Photon.Hashtable();
 			tHashTable.Add("L", GameState.CurrentLevel);
-			KMultiPlayer.SendData(true, tHashTable, 1, true);
+			KMultiPlayer.SendData(true, tHashTable, MultiPlayerDatas.GameProperties, true);
 		}
 
 		private void RunMultiPlayerGameEntryAnimation()
