@@ -2777,9 +2777,9 @@ namespace SuperAsqr
 		{
 			KMultiPlayer.SetCurrentRoomOpen(false);
 
-			ExitGames.Client.Photon.Hashtable tHashTable = new ExitGames.Client.Photon.Hashtable();
-			tHashTable.Add("L", GameState.CurrentLevel);
-			KMultiPlayer.SendData(true, tHashTable, MultiPlayerDatas.GameProperties, true);
+			ExitGames.Client.Photon.Hashtable tGameProperties = new ExitGames.Client.Photon.Hashtable();
+			tGameProperties.Add("L", GameState.CurrentLevel);
+			KMultiPlayer.SendData(true, tGameProperties, MultiPlayerDatas.GameProperties, true);
 		}
 
 		private void RunMultiPlayerGameEntryAnimation()
