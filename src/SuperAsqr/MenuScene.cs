@@ -96,11 +96,11 @@ namespace SuperAsqr
 		private CCLayer MyMultiPlayerModeLayer;
 		private AsqrMenuItem MyRaceModeButton;
 		private AsqrMenuItem MyMultiSurvivalModeButton;
-		private AsqrMenuItem MyQuestion2Button;
+		private AsqrMenuItem MyQuestionButton;
 		private AsqrMenuItem MyMultiPlayerModeBackButton;
 		private CCMenu MyRaceModeMenu;
 		private CCMenu MyMultiSurvivalModeMenu;
-		private CCMenu MyQuestion2Menu;
+		private CCMenu MyQuestionMenu;
 		private CCMenu MyMultiPlayerModeBackMenu;
 
 		private CCLayer MyMultiPlayerLayer;
@@ -2195,7 +2195,7 @@ namespace SuperAsqr
 				new CCSize(MyScreenSize.Width / 2 - General.ButtonGap * 2, General.MenuButtonHeight - General.ButtonGap * 2), 0.5f));
 
 			// Create Top-Right Question Menu Button
-			MyMultiPlayerModeLayer.AddChild(General.CreateMenu("???", ref MyQuestion2Button, ref MyQuestion2Menu, QuestionTapped,
+			MyMultiPlayerModeLayer.AddChild(General.CreateMenu("???", ref MyQuestionButton, ref MyQuestionMenu, QuestionTapped,
 				new CCSize(MyScreenSize.Width / 2 - General.ButtonGap * 2, General.MenuButtonHeight - General.ButtonGap * 2), 0.5f));
 
 			// Create Center Bottom Back Menu Button
@@ -2211,20 +2211,20 @@ namespace SuperAsqr
 			MyRaceModeMenu.Position = new CCPoint(General.ButtonGap - MyScreenSize.Width / 2, General.ButtonGap + General.MenuButtonHeight);
 			MyMultiPlayerModeBackMenu.Position = new CCPoint(General.ButtonGap - MyScreenSize.Width / 2, General.ButtonGap);
 			MyMultiSurvivalModeMenu.Position = new CCPoint(General.ButtonGap + MyScreenSize.Width, General.ButtonGap + General.MenuButtonHeight);
-			MyQuestion2Menu.Position = new CCPoint(General.ButtonGap + MyScreenSize.Width, General.ButtonGap);
+			MyQuestionMenu.Position = new CCPoint(General.ButtonGap + MyScreenSize.Width, General.ButtonGap);
 
 			AnimateMenu(MyRaceModeMenu, 0f, true, true);
 			AnimateMenu(MyMultiSurvivalModeMenu, 0.1f, true, false);
 			AnimateMenu(MyMultiPlayerModeBackMenu, 0.2f, true, true);
-			AnimateMenu(MyQuestion2Menu, 0.3f, true, false, MenuActions.MenuAction_SetCurrent);
+			AnimateMenu(MyQuestionMenu, 0.3f, true, false, MenuActions.MenuAction_SetCurrent);
 
 			MyMultiPlayerModeLayer.Visible = true;
 
 			MenuManager.Clear();
 			MenuManager.MenuItems.Add(MyRaceModeButton, new MenuManagerItem(MyRaceModeButton, null, MyMultiSurvivalModeButton, null, MyMultiPlayerModeBackButton));
-			MenuManager.MenuItems.Add(MyMultiPlayerModeBackButton, new MenuManagerItem(MyMultiPlayerModeBackButton, null, MyQuestion2Button, MyRaceModeButton, null));
-			MenuManager.MenuItems.Add(MyMultiSurvivalModeButton, new MenuManagerItem(MyMultiSurvivalModeButton, MyRaceModeButton, null, null, MyQuestion2Button));
-			MenuManager.MenuItems.Add(MyQuestion2Button, new MenuManagerItem(MyQuestion2Button, MyMultiPlayerModeBackButton, null, MyMultiSurvivalModeButton, null));
+			MenuManager.MenuItems.Add(MyMultiPlayerModeBackButton, new MenuManagerItem(MyMultiPlayerModeBackButton, null, MyQuestionButton, MyRaceModeButton, null));
+			MenuManager.MenuItems.Add(MyMultiSurvivalModeButton, new MenuManagerItem(MyMultiSurvivalModeButton, MyRaceModeButton, null, null, MyQuestionButton));
+			MenuManager.MenuItems.Add(MyQuestionButton, new MenuManagerItem(MyQuestionButton, MyMultiPlayerModeBackButton, null, MyMultiSurvivalModeButton, null));
 			MenuManager.BackItem = MenuManager.MenuItems[MyMultiPlayerModeBackButton];
 			MenuManager.SetCurrentItem(MenuManager.MenuItems[MyRaceModeButton]);
 		}
@@ -2237,7 +2237,7 @@ namespace SuperAsqr
 			AnimateMenu(MyRaceModeMenu, 0f, false, false);
 			AnimateMenu(MyMultiSurvivalModeMenu, 0.1f, false, true);
 			AnimateMenu(MyMultiPlayerModeBackMenu, 0.2f, false, false);
-			AnimateMenu(MyQuestion2Menu, 0.3f, false, true, MenuActions.MenuAction_ShowNext);
+			AnimateMenu(MyQuestionMenu, 0.3f, false, true, MenuActions.MenuAction_ShowNext);
 
 			if (MyNextMenu == GameMenus.GameMenu_MatchMaking)
 			{
