@@ -197,8 +197,7 @@ namespace SuperAsqr
             Photon.Realtime.OpJoinRandomRoomParams opJoinRandomRoomParams = new Photon.Realtime.OpJoinRandomRoomParams();
             opJoinRandomRoomParams.TypedLobby = new Photon.Realtime.TypedLobby();
             opJoinRandomRoomParams.ExpectedMaxPlayers = KMultiPlayer.MaxPlayers;
-            ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable();
-            opJoinRandomRoomParams.ExpectedCustomRoomProperties = hashtable;
+            opJoinRandomRoomParams.ExpectedCustomRoomProperties = new ExitGames.Client.Photon.Hashtable();
             KMultiPlayer.MyClient.OpJoinRandomRoom(opJoinRandomRoomParams);
         }
 
@@ -219,8 +218,7 @@ namespace SuperAsqr
             Photon.Realtime.RoomOptions roomOptions = new Photon.Realtime.RoomOptions();
             roomOptions.MaxPlayers = (byte)KMultiPlayer.MaxPlayers;
             roomOptions.IsVisible = isVisible;
-            ExitGames.Client.Photon.Hashtable hashtable = new ExitGames.Client.Photon.Hashtable();
-            roomOptions.CustomRoomProperties = hashtable;
+            roomOptions.CustomRoomProperties = new ExitGames.Client.Photon.Hashtable();
             Photon.Realtime.EnterRoomParams enterRoomParams = new Photon.Realtime.EnterRoomParams();
             enterRoomParams.RoomOptions = roomOptions;
             // Visible rooms get no name from this code. Hidden rooms use RoomName so others can
