@@ -238,42 +238,42 @@ namespace SuperAsqr
             KMultiPlayer.MyClient.OpRaiseEvent(eventCode, data, raiseEventOptions, ((reliable ? ExitGames.Client.Photon.SendOptions.SendReliable : ExitGames.Client.Photon.SendOptions.SendUnreliable)));
         }
 
-        private static void MyClient_EventReceived(ExitGames.Client.Photon.EventData obj)
+        private static void MyClient_EventReceived(ExitGames.Client.Photon.EventData eventData)
         {
             // The sender number and payload are only overwritten when present. An event without
             // them leaves the previous values in place.
-            if (obj.Parameters.ContainsKey(254))
+            if (eventData.Parameters.ContainsKey(254))
             {
-                KMultiPlayer.LastEventPlayerNo = (int)obj.Parameters[254];
+                KMultiPlayer.LastEventPlayerNo = (int)eventData.Parameters[254];
             }
-            KMultiPlayer.LastEventCode = obj.Code;
-            if (obj.Parameters.ContainsKey(245))
+            KMultiPlayer.LastEventCode = eventData.Code;
+            if (eventData.Parameters.ContainsKey(245))
             {
-                KMultiPlayer.LastEventData = (ExitGames.Client.Photon.Hashtable)obj.Parameters[245];
+                KMultiPlayer.LastEventData = (ExitGames.Client.Photon.Hashtable)eventData.Parameters[245];
             }
             // Recomputes IsHost when event code 254 arrives, since the master client can change
             // while in the room.
-            if (obj.Code == 254)
+            if (eventData.Code == 254)
             {
                 KMultiPlayer.IsHost = (KMultiPlayer.MyClient.CurrentRoom.MasterClientId == KMultiPlayer.PlayerNo);
             }
             if (KMultiPlayer.PCallback != null)
             {
-                KMultiPlayer.PCallback.OnMultiPlayerEvent(obj);
+                KMultiPlayer.PCallback.OnMultiPlayerEvent(eventData);
             }
         }
 
-        private static void MyClient_OpResponseReceived(ExitGames.Client.Photon.OperationResponse obj)
+        private static void MyClient_OpResponseReceived(ExitGames.Client.Photon.OperationResponse response)
         {
             // When operation 225 fails with return code 32760, a visible room is created. The
             // callback still receives the failed response afterwards.
-            if (obj.OperationCode == 225 && obj.ReturnCode == 32760)
+            if (response.OperationCode == 225 && response.ReturnCode == 32760)
             {
                 CreateRoom();
             }
             if (KMultiPlayer.PCallback != null)
             {
-                KMultiPlayer.PCallback.OnMultiPlayerOpResponse(obj);
+                KMultiPlayer.PCallback.OnMultiPlayerOpResponse(response);
             }
         }
 
