@@ -216,7 +216,7 @@ namespace SuperAsqr
         public static void CreateRoom(bool isVisible = true)
         {
             Photon.Realtime.RoomOptions roomOptions = new Photon.Realtime.RoomOptions();
-            roomOptions.MaxPlayers = (byte)KMultiPlayer.MaxPlayers;
+            roomOptions.MaxPlayers = KMultiPlayer.MaxPlayers;
             roomOptions.IsVisible = isVisible;
             roomOptions.CustomRoomProperties = new ExitGames.Client.Photon.Hashtable();
             Photon.Realtime.EnterRoomParams enterRoomParams = new Photon.Realtime.EnterRoomParams();
