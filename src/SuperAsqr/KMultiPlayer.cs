@@ -251,9 +251,9 @@ namespace SuperAsqr
             {
                 KMultiPlayer.LastEventData = (ExitGames.Client.Photon.Hashtable)eventData.Parameters[245];
             }
-            // Recomputes IsHost when event code 254 arrives, since the master client can change
+            // Recomputes IsHost when a Leave event arrives, since the master client can change
             // while in the room.
-            if (eventData.Code == 254)
+            if (eventData.Code == Photon.Realtime.EventCode.Leave)
             {
                 KMultiPlayer.IsHost = (KMultiPlayer.MyClient.CurrentRoom.MasterClientId == KMultiPlayer.PlayerNo);
             }
