@@ -13,8 +13,8 @@ namespace SuperAsqr
         private static IMultiPlayerCallback PCallback;
         private static System.Collections.Generic.Dictionary<int, Photon.Realtime.Player> PPlayers;
         private static Photon.Realtime.LoadBalancingClient MyClient;
-        private static int MyShoudlUpdateClient;
-        private static int MyShouldSendOutgoingCommands;
+        private static int MyUpdateCallCount;
+        private static int MyUpdateOutgoingCommandsCallCount;
         public static string AppId
         {
             get;
@@ -126,7 +126,7 @@ namespace SuperAsqr
             KMultiPlayer.PCallback = null;
             KMultiPlayer.PPlayers = new System.Collections.Generic.Dictionary<int, Photon.Realtime.Player>();
             KMultiPlayer.MyClient = null;
-            KMultiPlayer.MyShoudlUpdateClient = 0;
+            KMultiPlayer.MyUpdateCallCount = 0;
             KMultiPlayer.RoomName = string.Empty;
             KMultiPlayer.AppId = "YOUR_PHOTON_APP_ID";
             KMultiPlayer.AppVersion = "1.0";
@@ -169,19 +169,19 @@ namespace SuperAsqr
         /// </summary>
         public static void Update()
         {
-            KMultiPlayer.MyShoudlUpdateClient++;
-            if (KMultiPlayer.MyShoudlUpdateClient < 2)
+            KMultiPlayer.MyUpdateCallCount++;
+            if (KMultiPlayer.MyUpdateCallCount < 2)
             {
                 return;
             }
             KMultiPlayer.MyClient.Service();
-            KMultiPlayer.MyShoudlUpdateClient = 0;
+            KMultiPlayer.MyUpdateCallCount = 0;
         }
 
         public static void UpdateOutgoingCommands()
         {
-            KMultiPlayer.MyShouldSendOutgoingCommands++;
-            if (KMultiPlayer.MyShouldSendOutgoingCommands < 2)
+            KMultiPlayer.MyUpdateOutgoingCommandsCallCount++;
+            if (KMultiPlayer.MyUpdateOutgoingCommandsCallCount < 2)
             {
                 return;
             }
@@ -189,7 +189,7 @@ namespace SuperAsqr
             {
                 KMultiPlayer.MyClient.LoadBalancingPeer.SendOutgoingCommands();
             }
-            KMultiPlayer.MyShouldSendOutgoingCommands = 0;
+            KMultiPlayer.MyUpdateOutgoingCommandsCallCount = 0;
         }
 
         public static void JoinRandomRoom()
