@@ -102,7 +102,7 @@ namespace SuperAsqr
         public void AddButton(string caption, bool isDefault, bool isCancel)
         {
             CCMenu menu = null;
-            AsqrMenuItem mItem = null;
+            AsqrMenuItem button = null;
             if (isDefault)
             {
                 // The index is the count before the add, so it is the position this button will
@@ -115,8 +115,8 @@ namespace SuperAsqr
             }
             // Needs ContentSize from Init, so a box that has not been initialised gets buttons
             // with a negative width.
-            this.MyMenus.Add(General.CreateMenu(caption, ref mItem, ref menu, new Action<CCMenuItem>(this.OnButtonClick), new CCSize(this.ContentSize.Width - General.ButtonGap * 2f, this.MyScreenSize.Height / 8f - General.ButtonGap * 2f), 0.5f));
-            this.MyButtons.Add(mItem);
+            this.MyMenus.Add(General.CreateMenu(caption, ref button, ref menu, new Action<CCMenuItem>(this.OnButtonClick), new CCSize(this.ContentSize.Width - General.ButtonGap * 2f, this.MyScreenSize.Height / 8f - General.ButtonGap * 2f), 0.5f));
+            this.MyButtons.Add(button);
         }
 
         /// <summary>
