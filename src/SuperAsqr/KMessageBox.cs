@@ -319,24 +319,22 @@ namespace SuperAsqr
         private void PauseRecursiveAllChildren(CCNode singleNode)
         {
             singleNode.PauseSchedulerAndActions();
-            int num = 0;
-            while (num < singleNode.ChildrenCount)
+            int i = 0;
+            while (i < singleNode.ChildrenCount)
             {
-                CCNode cCNode = singleNode.Children[num];
-                this.PauseRecursiveAllChildren(cCNode);
-                num++;
+                this.PauseRecursiveAllChildren(singleNode.Children[i]);
+                i++;
             }
         }
 
         private void ResumeRecursiveAllChildren(CCNode singleNode)
         {
             singleNode.ResumeSchedulerAndActions();
-            int num = 0;
-            while (num < singleNode.ChildrenCount)
+            int i = 0;
+            while (i < singleNode.ChildrenCount)
             {
-                CCNode cCNode = singleNode.Children[num];
-                this.ResumeRecursiveAllChildren(cCNode);
-                num++;
+                this.ResumeRecursiveAllChildren(singleNode.Children[i]);
+                i++;
             }
         }
 
