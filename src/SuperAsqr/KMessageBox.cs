@@ -222,7 +222,7 @@ namespace SuperAsqr
             // the vertical centre over 0.25 s.
             this.Position = new CCPoint((this.MyScreenSize.Width - this.ContentSize.Width) / 2f, this.MyScreenSize.Height + this.ContentSize.Height);
             // The highest int z-order, so the box draws above every other child of the scene.
-            scene.AddChild(this, 2147483647);
+            scene.AddChild(this, int.MaxValue);
             CCEaseSineIn action = new CCEaseSineIn(new CCMoveTo(0.25f, new CCPoint(this.PositionX, (this.MyScreenSize.Height - this.ContentSize.Height) / 2f)));
             this.RunAction(action);
             this.ScheduleUpdate();
