@@ -41,8 +41,7 @@ namespace SuperAsqr
 			this.Position = new CCPoint() { X = 0, Y = 0 };
 
 			// Next(4) gives 0 to 3, one value per case.
-			int randomElement = CCRandom.Next(4);
-			switch ( randomElement )
+			switch ( CCRandom.Next(4) )
 			{
 				case 0:
 					AnchorPoint = new CCPoint( 0, 0 );
@@ -56,8 +55,7 @@ namespace SuperAsqr
 
 					// One full turn every 25 s. Next(100) > 50 holds for 49 of the 100 values,
 					// which picks the direction.
-					CCRepeatForever repAction = new CCRepeatForever( new CCRotateBy( 25f, ( CCRandom.Next( 100 ) > 50 ? 360 : -360 ) ) );
-					this.RunAction( repAction );
+					this.RunAction( new CCRepeatForever( new CCRotateBy( 25f, ( CCRandom.Next( 100 ) > 50 ? 360 : -360 ) ) ) );
 					break;
 
 				case 1:
@@ -70,13 +68,11 @@ namespace SuperAsqr
 						DecorateBackground( new CCRect( -MyScreenSize.Width / 2, -MyScreenSize.Width / 2, MyScreenSize.Width * 2, MyScreenSize.Width * 2 ) );
 
 					CCRotateBy rot = new CCRotateBy( 25f, ( CCRandom.Next( 100 ) > 50 ? 360 : -360 ) );
-					CCScaleTo s1 = new CCScaleTo( 10f, 1.25f );
-					CCScaleTo s2 = new CCScaleTo( 10f, 0.75f );
+					CCScaleTo scaleUp = new CCScaleTo( 10f, 1.25f );
+					CCScaleTo scaleDown = new CCScaleTo( 10f, 0.75f );
 					// The rotation takes 25 s and the scale cycle 20 s. CCSpawn lasts 25 s, so the
 					// scale rests for the last 5 s of each loop.
-					CCRepeatForever repAction2 = new CCRepeatForever( new CCSpawn( rot, new CCSequence( s1, s2 ) ) );
-
-					this.RunAction( repAction2 );
+					this.RunAction( new CCRepeatForever( new CCSpawn( rot, new CCSequence( scaleUp, scaleDown ) ) ) );
 
 					break;
 
@@ -90,12 +86,10 @@ namespace SuperAsqr
 					// a -W/2 shift.
 					DecorateBackground( new CCRect( moveInX? -MyScreenSize.Width/2: 0, moveInY? -MyScreenSize.Height/2: 0, moveInX? MyScreenSize.Width*2: MyScreenSize.Width, moveInY? MyScreenSize.Height*2: MyScreenSize.Height ) );
 
-					CCEaseSineInOut ease1 = new CCEaseSineInOut( new CCMoveBy(10f, new CCPoint( moveInX ? shiftX : 0, moveInY ? shiftY : 0) ) );
+					CCEaseSineInOut moveOut = new CCEaseSineInOut( new CCMoveBy(10f, new CCPoint( moveInX ? shiftX : 0, moveInY ? shiftY : 0) ) );
 					// Undoes the first move, so each 20 s loop ends where it started.
-					CCEaseSineInOut ease2 = new CCEaseSineInOut( new CCMoveBy(10f, new CCPoint( moveInX ? -shiftX : 0, moveInY ? -shiftY : 0 ) ) );
-					CCRepeatForever repAction3 = new CCRepeatForever( new CCSequence( ease1, ease2 ) );
-
-					this.RunAction(repAction3);
+					CCEaseSineInOut moveBack = new CCEaseSineInOut( new CCMoveBy(10f, new CCPoint( moveInX ? -shiftX : 0, moveInY ? -shiftY : 0 ) ) );
+					this.RunAction( new CCRepeatForever( new CCSequence( moveOut, moveBack ) ) );
 					break;
 
 				case 3:
@@ -106,11 +100,7 @@ namespace SuperAsqr
 					else
 						DecorateBackground( new CCRect( -MyScreenSize.Width / 2, -MyScreenSize.Width / 2, MyScreenSize.Width * 2, MyScreenSize.Width * 2 ) );
 
-					CCScaleTo s12 = new CCScaleTo( 10f, 1.25f );
-					CCScaleTo s22 = new CCScaleTo( 10f, 0.75f );
-					CCRepeatForever repAction22 = new CCRepeatForever( new CCSequence( s12, s22 ) );
-
-					this.RunAction(repAction22);
+					this.RunAction( new CCRepeatForever( new CCSequence( new CCScaleTo( 10f, 1.25f ), new CCScaleTo( 10f, 0.75f ) ) ) );
 
 					break;
 			}
