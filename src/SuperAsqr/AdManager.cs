@@ -131,8 +131,7 @@ namespace SuperAsqr
 
 			if (!GameState.IsLocalPlay())
 			{
-				Thread MyThread = new Thread(OnlineManager.UpdateMultiplayer);
-				MyThread.Start();
+				new Thread(OnlineManager.UpdateMultiplayer).Start();
 			}
 		}
 
@@ -187,8 +186,7 @@ namespace SuperAsqr
 		{
 			if (!GameState.IsLocalPlay())
 			{
-				Thread MyThread = new Thread(OnlineManager.UpdateMultiplayer);
-				MyThread.Start();
+				new Thread(OnlineManager.UpdateMultiplayer).Start();
 			}
 		}
 
@@ -253,8 +251,7 @@ namespace SuperAsqr
 
 			if (!GameState.IsLocalPlay())
 			{
-				Thread MyThread = new Thread(OnlineManager.UpdateMultiplayer);
-				MyThread.Start();
+				new Thread(OnlineManager.UpdateMultiplayer).Start();
 			}
 		}
 
