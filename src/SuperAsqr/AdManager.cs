@@ -122,7 +122,7 @@ namespace SuperAsqr
 			}
 		}
 
-		public void OnInterstitialAdLoadFailed(IronSourceError p0)
+		public void OnInterstitialAdLoadFailed(IronSourceError error)
 		{}
 
 		public void OnInterstitialAdOpened()
@@ -138,7 +138,7 @@ namespace SuperAsqr
 		public void OnInterstitialAdReady()
 		{}
 
-		public void OnInterstitialAdShowFailed(IronSourceError p0)
+		public void OnInterstitialAdShowFailed(IronSourceError error)
 		{}
 
 		public void OnInterstitialAdShowSucceeded()
@@ -190,10 +190,10 @@ namespace SuperAsqr
 			}
 		}
 
-		public void OnRewardedVideoAdRewarded(Placement p0)
+		public void OnRewardedVideoAdRewarded(Placement placement)
 		{
 			General.IsRewarded = true;
-			General.AdReward = p0.RewardAmount;
+			General.AdReward = placement.RewardAmount;
 		}
 
 		public void OnRewardedVideoAdShowFailed(IronSourceError error)
@@ -266,7 +266,7 @@ namespace SuperAsqr
 		public void OnBannerAdLeftApplication()
 		{}
 
-		public void OnBannerAdLoadFailed(IronSourceError p0)
+		public void OnBannerAdLoadFailed(IronSourceError error)
 		{}
 
 		public void OnBannerAdLoaded()
