@@ -196,16 +196,16 @@ namespace SuperAsqr
 
                         // Perpendicular of the edge, used as the separating axis. It is normalised
                         // so interval distances on every axis share the same units.
-                        CCPoint axis1 = new CCPoint(-edge.Y, edge.X);
-                        axis1.Normalize();
+                        CCPoint edgeAxis = new CCPoint(-edge.Y, edge.X);
+                        edgeAxis.Normalize();
 
                         float minA = 0;
                         float minB = 0;
                         float maxA = 0;
                         float maxB = 0;
 
-                        ProjectPolygon(axis1, PCalculatedPoints, ref minA, ref maxA);
-                        ProjectPolygon(axis1, target.CalculatedPoints, ref minB, ref maxB);
+                        ProjectPolygon(edgeAxis, PCalculatedPoints, ref minA, ref maxA);
+                        ProjectPolygon(edgeAxis, target.CalculatedPoints, ref minB, ref maxB);
 
                         // A positive gap on any axis means the polygons are apart now. Touching,
                         // with a distance of exactly 0, still counts as a collision.
@@ -216,7 +216,7 @@ namespace SuperAsqr
 
                         // translationAxis is always zero here, so the swept interval equals the
                         // static one and WillCollide ends up matching Collided.
-                        float velocityProjection = CCPoint.DotProduct(axis1, translationAxis);
+                        float velocityProjection = CCPoint.DotProduct(edgeAxis, translationAxis);
 
                         if (velocityProjection < 0)
                         {
@@ -246,7 +246,7 @@ namespace SuperAsqr
                         if (intervalDistance < minimumTranslationVector)
                         {
                             minimumTranslationVector = intervalDistance;
-                            axis = axis1;
+                            axis = edgeAxis;
 
                             // Orients the axis to point from target towards this sprite, so the
                             // translation vector pushes this sprite away.
