@@ -74,11 +74,11 @@ namespace SuperAsqr
 		/// </summary>
 		public static void SignInUser()
 		{
-			bool SignedIn = false;
+			bool canSignIn = false;
 
 			if (HasAndroidGetAccountsPermission())
 			{
-				SignedIn = true;
+				canSignIn = true;
 			}
 			else
 			{
@@ -114,7 +114,7 @@ namespace SuperAsqr
 					ActivityCompat.RequestPermissions(MainActivity.Instance, new string[] { Android.Manifest.Permission.GetAccounts }, 9999);		
 			}
 
-			if (SignedIn)
+			if (canSignIn)
 			{
 				GooglePlayHelper.SignIn();
 			}
