@@ -109,7 +109,7 @@ namespace SuperAsqr
 			if (IsUpdating)
 				return;
 
-			bool MyCheck = false;
+			bool MyUpdateNeeded = false;
 			IsolatedStorageFile MyIsolatedStorageFile = IsolatedStorageFile.GetUserStoreForApplication();
 
 			if (MyIsolatedStorageFile.FileExists("Ads.xml"))
@@ -118,16 +118,16 @@ namespace SuperAsqr
 
 				if ((DateTime.Now.Subtract(MyLastWriteTime.DateTime)).TotalHours > UpdateIntervalInHours)
 				{
-					MyCheck = true;
+					MyUpdateNeeded = true;
 				}
 			}
 
 			else
 			{
-				MyCheck = true;
+				MyUpdateNeeded = true;
 			}
 
-			if (MyCheck)
+			if (MyUpdateNeeded)
 			{
 				Thread MyThread = new Thread(PerformUpdate);
 				MyThread.Start();
@@ -160,19 +160,19 @@ namespace SuperAsqr
 							/* only download if the file doesn't exist yet */
 							if (!MyIsolatedStorageFile.FileExists(MyElement.Attribute("File").Value))
 							{
-								WebClient MyWebClient2 = new WebClient();
+								WebClient MyFileClient = new WebClient();
 
-								MyWebClient2.OpenReadCompleted += (sender2, e2) =>
+								MyFileClient.OpenReadCompleted += (fileSender, fileArgs) =>
 								{
-									if (e2.Error != null)
+									if (fileArgs.Error != null)
 									{
 										NewsManager.DownloadState = NewsDownloadState.DownloadError;
 										return;
 									}
 
 									Stream MyIsolatedStream = MyIsolatedStorageFile.OpenFile(MyElement.Attribute("File").Value, FileMode.Create);
-									byte[] MyBuffer = new byte[e2.Result.Length];
-									e2.Result.Read(MyBuffer, 0, (int)e2.Result.Length);
+									byte[] MyBuffer = new byte[fileArgs.Result.Length];
+									fileArgs.Result.Read(MyBuffer, 0, (int)fileArgs.Result.Length);
 
 									MyIsolatedStream.Write(MyBuffer, 0, MyBuffer.Length);
 									MyIsolatedStream.Flush();
@@ -184,7 +184,7 @@ namespace SuperAsqr
 
 								NewsManager.DownloadState = NewsDownloadState.None;
 
-								MyWebClient2.OpenReadAsync(new Uri(MyElement.Attribute("URL").Value));
+								MyFileClient.OpenReadAsync(new Uri(MyElement.Attribute("URL").Value));
 
 								do // wait for download to finish ( synchronous mode )
 								{
@@ -202,19 +202,19 @@ namespace SuperAsqr
 							/* only download if a news image is given and its file doesn't exist yet */
 							if (MyElement.Attribute("NewsImage") != null && !MyIsolatedStorageFile.FileExists(MyElement.Attribute("NewsFile").Value))
 							{
-								WebClient MyWebClient2 = new WebClient();
+								WebClient MyImageClient = new WebClient();
 
-								MyWebClient2.OpenReadCompleted += (sender3, e3) =>
+								MyImageClient.OpenReadCompleted += (imageSender, imageArgs) =>
 								{
-									if (e3.Error != null)
+									if (imageArgs.Error != null)
 									{
 										NewsManager.DownloadState = NewsDownloadState.DownloadError;
 										return;
 									}
 
 									Stream MyIsolatedStream = MyIsolatedStorageFile.OpenFile(MyElement.Attribute("NewsFile").Value, FileMode.Create);
-									byte[] MyBuffer = new byte[e3.Result.Length];
-									e3.Result.Read(MyBuffer, 0, (int)e3.Result.Length);
+									byte[] MyBuffer = new byte[imageArgs.Result.Length];
+									imageArgs.Result.Read(MyBuffer, 0, (int)imageArgs.Result.Length);
 
 									MyIsolatedStream.Write(MyBuffer, 0, MyBuffer.Length);
 									MyIsolatedStream.Flush();
@@ -226,7 +226,7 @@ namespace SuperAsqr
 
 								NewsManager.DownloadState = NewsDownloadState.None;
 
-								MyWebClient2.OpenReadAsync(new Uri(MyElement.Attribute("NewsImage").Value));
+								MyImageClient.OpenReadAsync(new Uri(MyElement.Attribute("NewsImage").Value));
 
 								do // wait for download to finish ( synchronous mode )
 								{
@@ -261,29 +261,29 @@ namespace SuperAsqr
 			if (MyAdsXml != null && MyAdCount > 0)
 			{
 				Random MyRandom = new Random();
-				int MyNext = MyRandom.Next(100);
+				int MyAdIndex = MyRandom.Next(100);
 
-				while (MyNext >= MyAdCount)
+				while (MyAdIndex >= MyAdCount)
 				{
-					MyNext -= MyAdCount;
+					MyAdIndex -= MyAdCount;
 				}
 
 				foreach (var MyElement in MyAdsXml.Descendants("Item"))
 				{
-					if (MyNext == 0 && MyElement.Attribute("AppId").Value != NewsManager.AppId)
+					if (MyAdIndex == 0 && MyElement.Attribute("AppId").Value != NewsManager.AppId)
 					{
 						IsolatedStorageFileStream MyFile = IsolatedStorageFile.GetUserStoreForApplication().OpenFile(MyElement.Attribute("File").Value, FileMode.Open);
 						Texture2D MyTexture = Texture2D.FromStream(CCDrawManager.GraphicsDevice, MyFile);
 						MyFile.Close();
-						CCTexture2D MyTexture2 = new CCTexture2D();
-						MyTexture2.InitWithTexture(MyTexture);
-						return new CCSprite(MyTexture2);
+						CCTexture2D MySpriteTexture = new CCTexture2D();
+						MySpriteTexture.InitWithTexture(MyTexture);
+						return new CCSprite(MySpriteTexture);
 					}
 					else
 					{
 						if (MyElement.Attribute("AppId").Value != AppId)
 						{
-							MyNext--;
+							MyAdIndex--;
 						}
 					}
 				}
@@ -297,9 +297,9 @@ namespace SuperAsqr
 			IsolatedStorageFileStream MyFile = IsolatedStorageFile.GetUserStoreForApplication().OpenFile(imageFile, FileMode.Open);
 			Texture2D MyTexture = Texture2D.FromStream(CCDrawManager.GraphicsDevice, MyFile);
 			MyFile.Close();
-			CCTexture2D MyTexture2 = new CCTexture2D();
-			MyTexture2.InitWithTexture(MyTexture);
-			return new CCSprite(MyTexture2);
+			CCTexture2D MySpriteTexture = new CCTexture2D();
+			MySpriteTexture.InitWithTexture(MyTexture);
+			return new CCSprite(MySpriteTexture);
 		}
 	}
 }
