@@ -129,8 +129,7 @@ namespace SuperAsqr
 
 			if (MyUpdateNeeded)
 			{
-				Thread MyThread = new Thread(PerformUpdate);
-				MyThread.Start();
+				new Thread(PerformUpdate).Start();
 			}
 		}
 
