@@ -223,8 +223,7 @@ namespace SuperAsqr
             this.Position = new CCPoint((this.MyScreenSize.Width - this.ContentSize.Width) / 2f, this.MyScreenSize.Height + this.ContentSize.Height);
             // The highest int z-order, so the box draws above every other child of the scene.
             scene.AddChild(this, int.MaxValue);
-            CCEaseSineIn action = new CCEaseSineIn(new CCMoveTo(0.25f, new CCPoint(this.PositionX, (this.MyScreenSize.Height - this.ContentSize.Height) / 2f)));
-            this.RunAction(action);
+            this.RunAction(new CCEaseSineIn(new CCMoveTo(0.25f, new CCPoint(this.PositionX, (this.MyScreenSize.Height - this.ContentSize.Height) / 2f))));
             this.ScheduleUpdate();
             KMessageBox.IsShown = true;
         }
