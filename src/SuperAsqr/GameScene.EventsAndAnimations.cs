@@ -100,7 +100,7 @@ namespace SuperAsqr
 			// Clearing the game state first stops gameplay from running during the 0.5 s fade to
 			// the menu.
 			MyGameState = GameStates.None;
-			Schedule(FadeInMusic);
+			Schedule(FadeOutMusic);
 			var MyFade = new CCFadeIn(0.5f);
 			var MyMoveToMenu = new CCCallFuncN(MoveToMenuScene);
 			MyFadeLayer2.Opacity = 0;
@@ -113,7 +113,7 @@ namespace SuperAsqr
 			// The fade is only scheduled when the music counter is above 90.
 			if (MyMusicCounter > Music_Duration)
 			{
-				Schedule(FadeInMusic);
+				Schedule(FadeOutMusic);
 			}
 			var MyFade = new CCFadeIn(0.5f);
 			var MyPrepareGame = new CCCallFuncN(PrepareGameStart);
@@ -189,9 +189,9 @@ namespace SuperAsqr
 			CCDirector.SharedDirector.ReplaceScene(new MenuScene());
 		}
 
-		private void FadeInMusic(float time)
+		private void FadeOutMusic(float time)
 		{
-			// Despite its name, this lowers the music volume by twice the frame time each tick, so
+			// Lowers the music volume by twice the frame time each tick, so
 			// it reaches silence in about 0.4 s from 0.8. It then stops the music and restores the
 			// volume to 0.8 for the next track.
 			if (CCSimpleAudioEngine.SharedEngine.BackgroundMusicVolume > time * 2)
@@ -203,7 +203,7 @@ namespace SuperAsqr
 				CCSimpleAudioEngine.SharedEngine.StopBackgroundMusic();
 				CCSimpleAudioEngine.SharedEngine.BackgroundMusicVolume = 0.8f;
 
-				Unschedule(FadeInMusic);
+				Unschedule(FadeOutMusic);
 			}
 		}
 

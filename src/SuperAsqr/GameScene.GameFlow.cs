@@ -520,7 +520,7 @@ namespace SuperAsqr
                         // The music is faded out only when it has played for more than 90 seconds.
                         if (MyMusicCounter > Music_Duration)
                         {
-                            Schedule(FadeInMusic);
+                            Schedule(FadeOutMusic);
                         }
                         break;
                     case SinglePlayerTypes.Survival:

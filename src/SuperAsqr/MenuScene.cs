@@ -1308,7 +1308,7 @@ namespace SuperAsqr
 
 			MyFadeLayer.Visible = true;
 			ReorderChild(MyFadeLayer, 10000);
-			Schedule(FadeInMusic);
+			Schedule(FadeOutMusic);
 
 			CCFadeIn fadeInAction = new CCFadeIn(0.5f);
 			CCDelayTime delayAction = new CCDelayTime(0.5f);
@@ -2810,7 +2810,7 @@ namespace SuperAsqr
 		#endregion
 		
 		#region AV Effects
-		private void FadeInMusic(float time)
+		private void FadeOutMusic(float time)
 		{
 			if (CCSimpleAudioEngine.SharedEngine.BackgroundMusicVolume > time * 2f)
 			{
@@ -2820,7 +2820,7 @@ namespace SuperAsqr
 			{
 				CCSimpleAudioEngine.SharedEngine.StopBackgroundMusic();
 				CCSimpleAudioEngine.SharedEngine.BackgroundMusicVolume = 0.8f;
-				Unschedule(FadeInMusic);
+				Unschedule(FadeOutMusic);
 			}
 		}
 		#endregion
