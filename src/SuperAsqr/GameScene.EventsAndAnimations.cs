@@ -103,9 +103,9 @@ namespace SuperAsqr
 			Schedule(FadeOutMusic);
 			var MyFade = new CCFadeIn(0.5f);
 			var MyMoveToMenu = new CCCallFuncN(MoveToMenuScene);
-			MyFadeLayer2.Opacity = 0;
-			MyFadeLayer2.Visible = true;
-			MyFadeLayer2.RunAction(new CCSequence(MyFade, MyMoveToMenu));
+			MyTopFadeLayer.Opacity = 0;
+			MyTopFadeLayer.Visible = true;
+			MyTopFadeLayer.RunAction(new CCSequence(MyFade, MyMoveToMenu));
 		}
 
 		private void MoveToGame()
@@ -117,9 +117,9 @@ namespace SuperAsqr
 			}
 			var MyFade = new CCFadeIn(0.5f);
 			var MyPrepareGame = new CCCallFuncN(PrepareGameStart);
-			MyFadeLayer2.Opacity = 0;
-			MyFadeLayer2.Visible = true;
-			MyFadeLayer2.RunAction(new CCSequence(MyFade, MyPrepareGame));
+			MyTopFadeLayer.Opacity = 0;
+			MyTopFadeLayer.Visible = true;
+			MyTopFadeLayer.RunAction(new CCSequence(MyFade, MyPrepareGame));
 		}
 
 		private void PrepareGameStart(CCNode sender)
@@ -158,7 +158,7 @@ namespace SuperAsqr
 
 			var MyFadeOut = new CCFadeOut(0.5f);
 			MyFadeLayer.RunAction(MyFadeOut);
-			MyFadeLayer2.Visible = false;
+			MyTopFadeLayer.Visible = false;
 
 			MyGameCompletedNode.Visible = true;
 		}

@@ -486,7 +486,7 @@ namespace SuperAsqr
 
         private void ScheduledStartGameCall(float time)
         {
-            MyFadeLayer2.Visible = false;
+            MyTopFadeLayer.Visible = false;
 
             UpdateMusic();
             AnimateLevelEntry();

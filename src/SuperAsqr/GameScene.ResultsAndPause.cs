@@ -617,7 +617,7 @@ namespace SuperAsqr
         private void HomeTapped(CCMenuItem sender)
         {
             // Taps during either fade are ignored, so a scene change cannot start twice.
-            if (MyFadeLayer.NumberOfRunningActions() > 0 || MyFadeLayer2.NumberOfRunningActions() > 0)
+            if (MyFadeLayer.NumberOfRunningActions() > 0 || MyTopFadeLayer.NumberOfRunningActions() > 0)
                 return;
 
 
@@ -632,7 +632,7 @@ namespace SuperAsqr
         }
         private void RetryTapped(CCMenuItem sender)
         {
-            if (MyFadeLayer.NumberOfRunningActions() > 0 || MyFadeLayer2.NumberOfRunningActions() > 0)
+            if (MyFadeLayer.NumberOfRunningActions() > 0 || MyTopFadeLayer.NumberOfRunningActions() > 0)
                 return;
 
 
@@ -653,7 +653,7 @@ namespace SuperAsqr
         }
         private void PlayTapped(CCMenuItem sender)
         {
-            if (MyFadeLayer.NumberOfRunningActions() > 0 || MyFadeLayer2.NumberOfRunningActions() > 0)
+            if (MyFadeLayer.NumberOfRunningActions() > 0 || MyTopFadeLayer.NumberOfRunningActions() > 0)
                 return;
 
 

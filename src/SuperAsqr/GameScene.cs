@@ -55,7 +55,7 @@ namespace SuperAsqr
         private CCSpriteBatchNode MyFireWorksNode;
         private CCLayerColor MyMusicNameLayer;
         private AnimLayer MyAnimationLayer;
-        private CCLayerColor MyFadeLayer, MyFadeLayer2, MyTextBackLayer, MyMenuBackLayer;
+        private CCLayerColor MyFadeLayer, MyTopFadeLayer, MyTextBackLayer, MyMenuBackLayer;
         private CCLayer MyLogoNode;
         private CCSprite MyReadyLogo, MyCompletedLogo, MyResultsLogo, My1Logo, My2Logo, My3Logo, MyGoLogo;
         private AsqrMenuItem MyPlayButton, MyHomeButton, MyRetryButton;
@@ -234,9 +234,9 @@ namespace SuperAsqr
             }
             this.MyFadeLayer = new CCLayerColor(new CCColor4B(246, 246, 246, 255));
             this.AddChild(this.MyFadeLayer, 90);
-            this.MyFadeLayer2 = new CCLayerColor(new CCColor4B(246, 246, 246, 255));
-            this.MyFadeLayer2.Visible = false;
-            this.AddChild(this.MyFadeLayer2, 1000000);
+            this.MyTopFadeLayer = new CCLayerColor(new CCColor4B(246, 246, 246, 255));
+            this.MyTopFadeLayer.Visible = false;
+            this.AddChild(this.MyTopFadeLayer, 1000000);
             this.MyTextBackLayer = new CCLayerColor(new CCColor4B(246, 246, 246, 255), this.MyScreenSize.Width, this.MyScreenSize.Height / 4);
             this.MyTextBackLayer.Visible = false;
             this.AddChild(this.MyTextBackLayer, 91);

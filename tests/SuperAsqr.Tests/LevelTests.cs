@@ -315,7 +315,7 @@ namespace SuperAsqr.Tests
 				app.Run(1f);
 				app.TapButton(Sentence(SentenceDefinitions.NextLevel), 3f);
 				Assert.Contains("To be Continued..", app.VisibleTexts());
-				Assert.False(TvBoxTests.Field<CCLayerColor>(app, "MyFadeLayer2").Visible);
+				Assert.False(TvBoxTests.Field<CCLayerColor>(app, "MyTopFadeLayer").Visible);
 				app.TapButton("Menu");
 				Assert.IsType<MenuScene>(app.Scene);
 			}
