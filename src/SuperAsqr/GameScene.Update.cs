@@ -208,7 +208,7 @@ namespace SuperAsqr
               #endregion
 
               #region Update Player
-              UpdateHeroSprites(aHeroSprite, time);
+              UpdateHeroSprite(aHeroSprite, time);
               #endregion
 
               #region check hero collision
@@ -669,7 +669,7 @@ namespace SuperAsqr
     /// updates the player sprite
     /// moves the player and uses the powerup
     /// </summary>
-    void UpdateHeroSprites(HeroSprite aHeroSprite, float time)
+    void UpdateHeroSprite(HeroSprite aHeroSprite, float time)
     {
       float changeInX = 0;
       float changeInY = 0;
